@@ -1,0 +1,106 @@
+using System;
+using FA.FdtFacilitation.Utilities;
+using FA.CommonUtil.Processing;
+using Logging = Welbetor.Fa.Config.Utility.Logging;
+using FA.CommonUtil.Utility;
+
+namespace FA.FdtFacilitation.ProxyManagement
+{
+    internal class Fdt1DisconnectRequestHandler : Fdt1RequestHandler
+    {
+        public Fdt1DisconnectRequestHandler(string blKey, string uniqueDeviceTag, IFAFdtCommunication fdt1CommChannel, string invokeId, string request, string protocolId)
+                    : base(blKey, uniqueDeviceTag, fdt1CommChannel, invokeId, request, protocolId)
+        {
+        }
+
+        public override void Execute()
+        {
+            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, string.Format("Function started"), CLASS_NAME, "Execute()");
+            if (IsCancelTriggered)
+            {
+                return;
+            }
+
+            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, string.Format("Sending disconnect request. RequestId: {0}; FieldbusFrame: {1}", InvokeId, Request), CLASS_NAME, "Execute()");
+            InitRequestTimer();
+            try
+            {
+                Fdt1CommChannel.DisconnectResponseReceived += new ResponseEvent(OnResponseReceived);
+            }
+            catch (Exception easer)
+            {
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event subscription error: {0} on {1}:{2} -- {3}", easer.GetType().Name, easer.Source, easer.TargetSite, easer.Message), CLASS_NAME, "Execute()");
+            }
+
+            bool blnSendRequestResult = false;
+            try
+            {
+                blnSendRequestResult = Fdt1CommChannel.DisconnectRequest(BLKey, InvokeId, Request);
+            }
+            catch (Exception ex)
+            {
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("{0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message), CLASS_NAME, "Execute()");
+                Response = GenerateCommunicationError(Fdt1RequestHandler.CommErrType.unknownError, ex.Message);
+            }
+            if (!blnSendRequestResult)
+            {
+                try
+                {
+                    Fdt1CommChannel.DisconnectResponseReceived -= new ResponseEvent(OnResponseReceived);
+                }
+                catch (Exception easer)
+                {
+                    Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", easer.GetType().Name, easer.Source, easer.TargetSite, easer.Message), CLASS_NAME, "Execute()");
+                }
+                
+                UninitRequestTimer();
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Sending disconnect request failed."), CLASS_NAME, "Execute()");
+                Response = GenerateCommunicationError(Fdt1RequestHandler.CommErrType.unknownError, "Sending disconnect request failed.");
+                OnResponseReceivedEventHandler();
+                mWaitHandle.Set();
+            }
+
+            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, string.Format("Function ended"), CLASS_NAME, "Execute()");
+        }
+
+        public override void OnResponseReceived(string invokeId, string response)
+        {
+            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, string.Format("Response received with \nRequestInvokeId : {0} \nInvokeId : {1} \nResponse : {2}", InvokeId, invokeId, response), CLASS_NAME, "OnResponseReceived()");
+            if (!Utility.StringUtility.IsEqualStringNoCase(InvokeId, invokeId))
+            {
+                return;
+            }
+
+            try
+            {
+                Fdt1CommChannel.DisconnectResponseReceived -= new ResponseEvent(OnResponseReceived);
+            }
+            catch (Exception easer)
+            {
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", easer.GetType().Name, easer.Source, easer.TargetSite, easer.Message), CLASS_NAME, "OnResponseReceived()");
+            }
+
+            UninitRequestTimer();
+            Response = response;
+            OnResponseReceivedEventHandler();
+            mWaitHandle.Set();
+        }
+        protected override int GetRequestTimeout()
+        {
+            int intTimeout = base.GetRequestTimeout();
+            return intTimeout / 2;
+        }
+
+        protected override void UnsubsribeResponseEvent()
+        {
+            try
+            {
+                Fdt1CommChannel.DisconnectResponseReceived -= new ResponseEvent(OnResponseReceived);
+            }
+            catch (Exception easer)
+            {
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", easer.GetType().Name, easer.Source, easer.TargetSite, easer.Message), CLASS_NAME, "UnsubsribeResponseEvent()");
+            }
+        }
+    }
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace FA.FdtFacilitation.ProxyManagement
+{
+    public delegate void FunctionCallTimeOut(Guid id);
+}

@@ -1,0 +1,8 @@
+namespace FA.FdtFacilitation.ProxyManagement
+{
+    internal enum ProxyObject
+    {
+        DTM,
+        COMMUNICATION_CHANNEL
+    }
+}

@@ -1,0 +1,245 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using FA.CommonUtil;
+using FA.Exceptions;
+
+using Fdt;
+using Fdt.Communication;
+using Fdt.Transformers;
+
+namespace FA.FdtFacilitation.ProxyManagement
+{
+    internal class Fdt2ProxyTransactionRequestHandler : CancellableProxyRequestHandler
+    {
+        protected ProgressCallback<FdtList<TransactionResponse>> mProgressCallback;
+        protected FdtList<TransactionRequest> mRequest;
+        protected Dictionary<String, TransactionRequest> mSentRequest;
+        protected Guid mCommunicationReference;
+        protected FdtList<TransactionResponse> mResponse;
+        protected FdtCommunicationSchemaTransformer mTransformer;
+
+        protected bool mIsCancelled;
+
+        public Fdt2ProxyTransactionRequestHandler(String blKey, FdtList<TransactionRequest> request, ProgressCallback<FdtList<TransactionResponse>> progress,
+                                                    Guid communicationReference, Fdt1ChannelAgent channelAgent, FdtCommunicationSchemaTransformer transformer)
+            : base(blKey, channelAgent)
+        {
+            this.mRequest = request;
+            this.mCommunicationReference = communicationReference;
+            this.mProgressCallback = progress;
+            this.mTransformer = transformer;
+            mSentRequest = new Dictionary<string, TransactionRequest>();
+            this.mIsCancelled = false;
+        }
+
+        public override void Execute()
+        {
+            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, "Function started", "Fdt2ProxyTransactionRequestHandler", "Execute()");
+            if (mRequest == null)
+            {
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, "Transaction request is null.", "Fdt2ProxyTransactionRequestHandler", "Execute()");
+                HandleException(new FdtOperationFailedException("Null reference: Transaction request"));
+                return;
+            }
+            try
+            {
+                if (mResponse == null)
+                {
+                    mResponse = new FdtList<TransactionResponse>();
+                }
+                mResponse.Clear();
+                try
+                {
+                    Fdt1ChannelAgent.TransactionResponseReceived += OnResponseReceived;
+                }
+                catch (Exception except)
+                {
+                    Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Event subscription error: {0} on {1}:{2} -- {3}", except.GetType().Name, except.Source,
+                            except.TargetSite, except.Message), "Fdt2ProxyTransactionRequestHandler", "Execute()");
+                }
+                foreach (TransactionRequest request in mRequest)
+                {
+                    TransactionResponse response = null;
+                    String requestString = String.Empty;
+                    if (mIsCancelled)
+                    {
+                        Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, String.Format("Transaction request is cancelled.", "Fdt2ProxyTransactionRequestHandler", "Execute()"), "", "");
+                        CommunicationError cCError = GenerateCommunicationError(CommunicationErrors.RequestCanceled, "Transaction request is cancelled.");
+
+                        response = CommServiceTypeConversionHelper.CreateTransactionResponse(request.GetType());
+                        response.Id = request.Id;
+                        response.ErrorInformation = cCError;
+                        AddTransactionResponse(response);
+                    }
+                    else
+                    {
+                        try
+                        {
+                            requestString = mTransformer.CreateTransactionRequestXml(request, mCommunicationReference);
+                        }
+                        catch (Exception except)
+                        {
+                            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Error converting the transaction request to FDT 1.2 request: {0} on {1}:{2} -- {3}", except.GetType().Name,
+                                except.Source, except.TargetSite, except.Message), "Fdt2ProxyConnectRequestHandler", "Execute()");
+                            CommunicationError cCError = GenerateCommunicationError(CommunicationErrors.InternalError, "Error converting the transaction request to FDT 1.2 request.");
+
+                            response = CommServiceTypeConversionHelper.CreateTransactionResponse(request.GetType());
+                            response.Id = request.Id;
+                            response.ErrorInformation = cCError;
+                            AddTransactionResponse(response);
+                            continue;
+                        }
+
+                        Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, String.Format("Sending transaction request. RequestId: {0}; FieldbusFrame: {1}", request.Id,
+                                                           requestString), "Fdt2ProxyTransactionRequestHandler", "Execute()");
+                        String invokeId = Guid.NewGuid().ToString();
+                        try
+                        {
+                            Fdt1ChannelAgent.TransactionRequest(mBLKey, invokeId, requestString);
+                            if (!mSentRequest.ContainsKey(invokeId))
+                            {
+                                lock (mSentRequest)
+                                {
+                                    mSentRequest.Add(invokeId, request);
+                                }
+                            }
+                        }
+                        catch (Exception except)
+                        {
+                            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Communication channel throws an exception while sending transaction request.: {0} on {1}:{2} -- {3}",
+                                                                except.GetType().Name, except.Source, except.TargetSite, except.Message), "Fdt2ProxyTransactionRequestHandler", "Execute()");
+
+                            CommunicationError cCError = GenerateCommunicationError(CommunicationErrors.InternalError, String.Format("Communication channel throws an exception while sending transaction request. Exception: {0}",
+                                                                                                                    except.Message));
+
+                            response = CommServiceTypeConversionHelper.CreateTransactionResponse(request.GetType());
+                            response.Id = request.Id;
+                            response.ErrorInformation = cCError;
+                            AddTransactionResponse(response);
+                        }
+                    }
+                }
+            }
+            catch (Exception except)
+            {
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Communication channel throws an exception while sending transaction request.: {0} on {1}:{2} -- {3}",
+                                                                                                                except.GetType().Name, except.Source, except.TargetSite, except.Message),
+                                                                                                                "Fdt2ProxyTransactionRequestHandler", "Execute()");
+                HandleException(new FdtOperationFailedException("Communication channel throws an exception while sending transaction request.", except));
+                Fdt1ChannelAgent.TransactionResponseReceived -= OnResponseReceived;
+                return;
+            }
+            finally
+            {
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, "Function ended", "Fdt2ProxyTransactionRequestHandler", "Execute()");
+            }
+        }
+
+        public override void Cancel()
+        {
+            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, "Function started", "Fdt2ProxyTransactionRequestHandler", "Cancel()");
+
+            mIsCancelled = true;
+
+            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, "Function ended", "Fdt2ProxyTransactionRequestHandler", "Cancel()");
+        }
+
+        public void OnResponseReceived(string invokeId, string response)
+        {
+            //  Get the sent request based on invokeId
+            TransactionRequest sentRequest = null;
+            if (!mSentRequest.TryGetValue(invokeId, out sentRequest))
+            {
+                return;
+            }
+            lock (mSentRequest)
+            {
+                mSentRequest.Remove(invokeId);
+            }
+            
+            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, "Function started", "Fdt2ProxyTransactionRequestHandler", "OnResponseReceived()");
+            if (mResponse == null)
+            {
+                mResponse = new FdtList<TransactionResponse>();
+            }
+            TransactionResponse transactResponse = null;
+
+            if (FdtCommunicationSchemaTransformer.TypeOfTransactionResponse.Error == mTransformer.GetTypeOfTransactionResponse(response))
+            {
+                try
+                {
+                    CommunicationError cCError = mTransformer.CreateCommunicationErrorFromXml(response);
+                    transactResponse = mTransformer.CreateEmptyTransactionResponse(sentRequest);
+                    transactResponse.CommunicationReference = mCommunicationReference;
+                    transactResponse.ErrorInformation = cCError;
+                    transactResponse.Id = sentRequest.Id;
+                }
+                catch (Exception except)
+                {
+                    Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Error converting FDT 1.2 response to FDT 2.0 response: Response: {0}, {1} on {2}:{3} -- {4}", response,
+                                                                                                                        except.GetType().Name, except.Source, except.TargetSite, except.Message), "Fdt2ProxyTransactionRequestHandler", "OnResponseReceived()");
+                    HandleException(new FdtOperationFailedException(String.Format("Error converting Fdt 1.2 response to FDT 2.0 response: {0}", response), except));
+                    Fdt1ChannelAgent.TransactionResponseReceived -= OnResponseReceived;
+                    return;
+                }
+            }
+            else
+            {
+                try
+                {
+                    transactResponse = mTransformer.CreateTransactionResponseFromXml(response);
+                    transactResponse.Id = sentRequest.Id;
+                }
+                catch (Exception except)
+                {
+                    Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Error converting FDT 1.2 response to FDT 2.0 response: Response: {0}, {1} on {2}:{3} -- {4}", response,
+                                                                                                                    except.GetType().Name, except.Source, except.TargetSite, except.Message),
+                                                                                                                    "Fdt2ProxyTransactionRequestHandler", "OnResponseReceived()");
+                    HandleException(new FdtOperationFailedException(String.Format("Error converting Fdt 1.2 response to FDT 2.0 response: {0}", response), except));
+                    Fdt1ChannelAgent.TransactionResponseReceived -= OnResponseReceived;
+                    return;
+                }
+            }
+
+            AddTransactionResponse(transactResponse);
+            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, "Function ended", "Fdt2ProxyTransactionRequestHandler", "OnResponseReceived()");
+        }
+
+        private void AddTransactionResponse(TransactionResponse response)
+        {
+            mResponse.Add(response);
+            if (mResponse.Count >= mRequest.Count)
+            {
+                try
+                {
+                    Fdt1ChannelAgent.TransactionResponseReceived -= OnResponseReceived;
+                }
+                catch (Exception except)
+                {
+                    Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", except.GetType().Name, except.Source, 
+                                                            except.TargetSite, except.Message), "Fdt2ProxyTransactionRequestHandler", "AddTransactionResponse()");
+                }
+
+                (mAsyncResult as CancellableAsyncResult<Object>).Complete(mResponse);
+                return;
+            }
+            int percentage = mResponse.Count * 100 / mRequest.Count;
+            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, String.Format("Sending progress callback: Percentage: {0}",
+                                                                                                        percentage), "Fdt2ProxyTransactionRequestHandler", "AddTransactionResponse()");
+            ProgressInfo<FdtList<TransactionResponse>> info = new ProgressInfo<FdtList<TransactionResponse>>(percentage, mResponse);
+            this.mProgressCallback.BeginInvoke(info, null, null, null);
+        }
+
+        private CommunicationError GenerateCommunicationError(CommunicationErrors errType, string defaultDesc)
+        {
+            CommunicationError cCError = new CommunicationError();
+            cCError.Error = errType;
+            cCError.ErrorDescriptor = defaultDesc;
+            cCError.DtmSystemGuiLabel = Fdt1ChannelAgent.UniqueDeviceTag;
+
+            return cCError;
+        }
+    }
+}

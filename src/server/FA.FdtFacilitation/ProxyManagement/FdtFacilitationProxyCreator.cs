@@ -1,0 +1,7 @@
+namespace FA.FdtFacilitation.ProxyManagement
+{
+    internal abstract class ProxyFactoryCreator
+    {
+        public abstract IProxy CreateProxy(string BLKey, string uniqueDeviceTag, ProxyMode mode, object toBeProxeid, ProtocolInfo protocol);
+    }
+}
