@@ -28,6 +28,14 @@ namespace FA.FdtFacilitation.ProxyManagement
         /// To enable handling of communication events. 
         /// </summary>
 		protected bool mEnableCommunicationResponse; 
+        /// <summary>
+        /// Id of this proxy.
+        /// </summary>
+		protected Guid mProxyGuid;
+        /// <summary>
+        /// Cookie of the DTM's communication events in the interface table.
+        /// </summary>
+		protected uint mIFdtCommunicationEventsGITCookie;
 		#endregion
 
 		/// <summary>

@@ -245,6 +245,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                         var xfarResponse = mConversionHelper.Transformer.CreateTransactionResponseFromXml(response);
                         transactionResponse = mConversionHelper.ConvertTransactionResponseToCS(xfarResponse, null);
                     }
+                    transactionResponse.Id = invokeId;
                 }
                 catch (Exception e)
                 {

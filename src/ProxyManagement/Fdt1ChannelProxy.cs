@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Fdt.Datatypes;
 using Jigfdt.Fdt100;
 
 namespace FA.FdtFacilitation.ProxyManagement

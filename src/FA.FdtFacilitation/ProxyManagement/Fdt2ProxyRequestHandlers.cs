@@ -7,7 +7,6 @@ using Fdt.Communication;
 using Fdt.Transformers;
 using FA.ServiceClients;
 using Logging;
-using FA.Exceptions;
 
 namespace FA.FdtFacilitation.ProxyManagement
 {

@@ -129,6 +129,14 @@ namespace FA.FdtFacilitation.ProxyManagement
                  {
                     agent = new Fdt1ISAChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
                  }
+                 else if (genericProtocolName.Equals("MODBUS", StringComparison.InvariantCultureIgnoreCase))
+                 {
+                    agent = new Fdt1ModbusChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
+                 }
+                 else if (genericProtocolName.Equals("BRAIN", StringComparison.InvariantCultureIgnoreCase))
+                 {
+                    agent = new Fdt1BrainChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
+                 }
                  else
                  {
                     agent = new Fdt1ChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);

@@ -88,7 +88,7 @@ namespace FA.FdtFacilitation.ProxyManagement
         #endregion
 
         #region IScanning members
-        public virtual IAsyncResult BeginScanRequest(ScanRequest request, ProgressCallback<FdtList<Dtm.DeviceScanInfo>> progress, AsyncCallback callback, object asyncState)
+        public virtual IAsyncResult BeginScanRequest(ScanRequest request, ProgressCallback<FdtList<Fdt.Dtm.DeviceScanInfo>> progress, AsyncCallback callback, object asyncState)
         {
             return GetAgent().BeginScanRequest(request, progress, callback, asyncState);
         }
@@ -100,7 +100,7 @@ namespace FA.FdtFacilitation.ProxyManagement
         }
 
 
-        public virtual FdtList<Dtm.DeviceScanInfo> EndScanRequest(IAsyncResult asyncResult)
+        public virtual FdtList<Fdt.Dtm.DeviceScanInfo> EndScanRequest(IAsyncResult asyncResult)
         {
             return GetAgent().EndScanRequest(asyncResult);
         }

@@ -1,9 +1,6 @@
 using FA.CommonUtil.Utility;
 using System;
 using System.Linq;
-using FA.FdtFacilitation.Utilities;
-using FA.CommonUtil.Processing;
-using Logging = Welbetor.Fa.Config.Utility.Logging;
 
 
 namespace FA.FdtFacilitation.ProxyManagement

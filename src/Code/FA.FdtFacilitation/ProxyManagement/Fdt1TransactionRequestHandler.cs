@@ -1,7 +1,4 @@
 using System;
-using FA.FdtFacilitation.Utilities;
-using FA.CommonUtil.Processing;
-using Logging = Welbetor.Fa.Config.Utility.Logging;
 using FA.CommonUtil.Utility;
 
 namespace FA.FdtFacilitation.ProxyManagement
@@ -66,7 +63,7 @@ namespace FA.FdtFacilitation.ProxyManagement
         public override void OnResponseReceived(string invokeId, string response)
         {
             Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, string.Format("Response received with \nRequestInvokeId : {0} \nInvokeId : {1} \nResponse : {2}", InvokeId, invokeId, response), CLASS_NAME, "OnResponseReceived()");
-            if (!Utility.StringUtility.IsEqualStringNoCase(InvokeId, invokeId))
+            if (!StringUtility.IsEqualStringNoCase(InvokeId, invokeId))
             {
                 return;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading;
 
-using FA.Exceptions;
 using FA.ServiceClients;
 using FA.DataTypes;
 using FA.CommonUtil;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Fdt.Datatypes;
 using FA.DataTypes.HelperClasses;
 using Logging;
 using System.Linq;

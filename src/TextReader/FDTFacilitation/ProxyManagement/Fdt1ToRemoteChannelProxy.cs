@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 
-using FA.Exceptions;
 using Logging;
 using FA.ServiceClients;
 using FA.CommonUtil;
@@ -48,7 +47,7 @@ namespace FA.FdtFacilitation.ProxyManagement
         {
             if (!string.IsNullOrEmpty(mCurrentRequest.Key))
             {
-                Guid uniqueTag = GetChannelAgentUniqueTag();
+                string uniqueTag = GetChannelAgentUniqueTag();
                 FACommunicationError communicationError = new FACommunicationError(FACommunicationErrors.RequestTimeOut, uniqueTag);
                 communicationError.ErrorCode = "21";
                 communicationError.ErrorDescriptor = "Communication has been aborted by frame.";
@@ -237,7 +236,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                   string.Format("Function started: FieldbusFrame = {0}", fieldbusFrame),
                   "Fdt1ToRemoteChannelProxy", "SequenceEnd()");
 
-            bool result = GetAgent().SequenceBegin();
+            bool result = GetAgent().SequenceEnd();
 
             Logger.LogInternalMessage(InternalLogCategory.Trace,
                 string.Format("Function ended"),

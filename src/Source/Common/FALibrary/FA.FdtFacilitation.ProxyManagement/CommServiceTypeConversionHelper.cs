@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Fdt;
 using Fdt.Communication.Hart;
-using Fdt.Exceptions;
 using Fdt.Transformers;
 using ConnectRequest = Fdt.Communication.ConnectRequest;
 using ConnectResponse = Fdt.Communication.ConnectResponse;
@@ -867,6 +866,10 @@ namespace FA.FdtFacilitation.ProxyManagement
                             transactionRequest = mTransformer.CreateTransactionRequestFromXml(transactionReq.FieldbusFrame);
                             transactionRequest.Id = transactionReq.Id;
                         }
+                    }
+                    else
+                    {
+                        transactionRequest = ConvertTransactionRequestToFdt(item);
                     }
                     if (transactionRequest != null)
                     {
@@ -1738,6 +1741,10 @@ namespace FA.FdtFacilitation.ProxyManagement
                         fADpv1WriteResponse.Index = Dpv1WriteResponse.Index;
                         fADpv1WriteResponse.Slot = Dpv1WriteResponse.Slot;
                         fATransactionResponse = fADpv1WriteResponse;
+                    }
+                    else
+                    {
+                        fATransactionResponse = ConvertTransactionResponseToCS(item, request);
                     }
                     if (fATransactionResponse != null)
                     {

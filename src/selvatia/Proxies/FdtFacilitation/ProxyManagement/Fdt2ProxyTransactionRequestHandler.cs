@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using FA.CommonUtil;
-using FA.Exceptions;
 
 using Fdt;
 using Fdt.Communication;
@@ -97,7 +96,6 @@ namespace FA.FdtFacilitation.ProxyManagement
                         String invokeId = Guid.NewGuid().ToString();
                         try
                         {
-                            Fdt1ChannelAgent.TransactionRequest(mBLKey, invokeId, requestString);
                             if (!mSentRequest.ContainsKey(invokeId))
                             {
                                 lock (mSentRequest)
@@ -105,6 +103,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                                     mSentRequest.Add(invokeId, request);
                                 }
                             }
+                            Fdt1ChannelAgent.TransactionRequest(mBLKey, invokeId, requestString);
                         }
                         catch (Exception except)
                         {

@@ -2,7 +2,7 @@ using System;
 using Fdt;
 using FA;
 using FA.CommonUtil;
-using Jigfdt.fdt100;
+using Jigfdt.Fdt100;
 using Logging;
 
 namespace FA.FdtFacilitation.ProxyManagement

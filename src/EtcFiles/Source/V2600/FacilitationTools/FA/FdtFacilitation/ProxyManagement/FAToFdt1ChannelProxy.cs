@@ -3,17 +3,11 @@ using System.Collections.Generic;
 using Fdt;
 using FA;
 using FA.CommonUtil;
-using Jigfdt.fdt100;
+using Jigfdt.Fdt100;
 using Logging;
 using DatatypeKey = System.Collections.Generic.Dictionary<string, System.Object>;
-using FDTAbortCallback = Fdt.CommServices.AbortCallback;
-using FdtCommSvcDiscreteResponseTypes = Fdt.Communication.CommSvcDiscrete6XXXResponseTypes;
 using FdtConnectResponse = Fdt.Communication.ConnectResponse;
 using FdtDisconnectResponse = Fdt.Communication.DisconnectResponse;
-using FdtCommunicationResponse = Fdt.Communication.Response;
-using FdtCommSvcDiscreteResponse = Fdt.Communication.ICommSvcDiscrete6XXXResponse;
-using FdtCommunicationRequest = Fdt.Communication.Request;
-using FdtCommunicationXXXRequest = Fdt.Communication.ICommSvcDiscrete6XXXRequest;
 
 namespace FA.FdtFacilitation.ProxyManagement
 {
@@ -291,7 +285,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             List<FABusCategory> supportedProtocols = new List<FABusCategory>();
 
             var xmlSupportedProtocols = GetAgent().GetSupportedProtocols(this.BLKey);
-            var basicProtocolTransformer = new Yokogawa.Transformer.FABasicDtmProtocolsSchemaTransformer();
+            var basicProtocolTransformer = new Welbetor.Transformer.FABasicDtmProtocolsSchemaTransformer();
             var fdtBusCategoreisList = basicProtocolTransformer.CreateBusCategoriesFromXml(xmlSupportedProtocols);
             FAFdtPassThroughBusCategory busCat;
 
