@@ -44,6 +44,12 @@ namespace Hosts
         /// <summary>The device behind the channel.</summary>
         public SimulatedDevice Device { get; private set; }
 
+        /// <summary>Number of agents listening for the channel's aborts.</summary>
+        public int AbortSubscribers
+        {
+            get { return Aborted == null ? 0 : Aborted.GetInvocationList().Length; }
+        }
+
         /// <summary>False while the device is silent: requests are taken but never answered.</summary>
         public bool Answering { get; set; }
 

@@ -1,7 +1,7 @@
 // Stand-in for the remote communication services the frame hands in (FA.ServiceClients.ICommunicationServices), in
 // front of a simulated device: pass-through requests carry FDT 1.2 documents; the device's answer comes back on another
-// thread, wrapped in the matching pass-through response, for the device tag and invoke id of the request; an error
-// document comes back on ErrorResponseReceived.
+// thread, wrapped in the matching pass-through response, for the device tag and invoke id of the request (of each
+// transaction of a list); an error document comes back on ErrorResponseReceived.
 using System;
 using System.Collections.Generic;
 using FA;
@@ -69,25 +69,19 @@ namespace Hosts
             return true;
         }
 
-        /// <summary>Sends pass-through transaction requests on a connection.</summary>
+        /// <summary>Sends pass-through transaction requests on a connection; each is answered on its own, under its id.</summary>
         public bool TransactionRequest(string uniqueDeviceTag, string invokeId, List<TransactionRequest> requests, Guid communicationReference)
         {
-            List<TransactionRequest> transactions = new List<TransactionRequest>(requests);
+            TransactionRequest[] transactions = requests.ToArray();
             Async.Later(() =>
             {
-                List<TransactionResponse> responses = new List<TransactionResponse>();
                 foreach (TransactionRequest transaction in transactions)
                 {
                     string answer = Device.TransactXml(((FAFdtPassThroughTransactionRequest)transaction).FieldbusFrame);
-                    if (IsError(uniqueDeviceTag, invokeId, answer, ErrorReceivedFrom.Transaction))
+                    if (!IsError(uniqueDeviceTag, transaction.Id, answer, ErrorReceivedFrom.Transaction) && TransactionResponseReceived != null)
                     {
-                        return;
+                        TransactionResponseReceived(uniqueDeviceTag, transaction.Id, new List<TransactionResponse> { new FAFdtPassThroughTransactionResponse(answer, transaction.Id) });
                     }
-                    responses.Add(new FAFdtPassThroughTransactionResponse(answer, transaction.Id));
-                }
-                if (TransactionResponseReceived != null)
-                {
-                    TransactionResponseReceived(uniqueDeviceTag, invokeId, responses);
                 }
             });
             return true;

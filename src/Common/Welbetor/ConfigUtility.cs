@@ -5,7 +5,7 @@ using System.IO;
 namespace Welbetor.Fa.Config.Utility
 {
     /// <summary>
-    /// The library's settings, read once from FA.FdtFacilitation.settings beside the library.
+    /// The library's settings, read once from FA.FdtFacilitation.settings in the application folder, where the build copies it.
     /// </summary>
     public class ConfigUtility
     {
@@ -27,7 +27,7 @@ namespace Welbetor.Fa.Config.Utility
                 { "Protocols", ProtocolConfigUtility }
             };
 
-            string path = Path.Combine(Path.GetDirectoryName(typeof(ConfigUtility).Assembly.Location), SETTINGS_FILE);
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SETTINGS_FILE);
             ConfigSectionUtility section = null;
             foreach (string rawLine in File.ReadAllLines(path))
             {
