@@ -178,15 +178,6 @@ namespace FA.FdtFacilitation.ProxyManagement
             
             Logger.LogInternalMessage(InternalLogCategory.DEBUG_DETAIL, String.Format("Processing connect response"), CLASS_NAME, methodName);
 
-            lock (deviceConnectInfos)
-            {
-                foreach (DeviceConnectInfo connectInfo in deviceConnectInfos.Values)
-                {
-                    Logger.LogInternalMessage(InternalLogCategory.DEBUG_DETAIL, String.Format("Sending connect response: invokeId:{0}", connectInfo.FdtConnectInvokeId), CLASS_NAME, methodName);
-                    base.OnConnectResponseReceived(blKey, connectInfo.FdtConnectInvokeId, response);
-                }
-            }
-
             //set to connected only if current device status is 'connecting'
             if (deviceState == DeviceState.Connecting)
             {
@@ -203,12 +194,21 @@ namespace FA.FdtFacilitation.ProxyManagement
                     fdtConnectResponse = response;
                     deviceState = DeviceState.Connected;
                 }
+            }
 
-                else
+            lock (deviceConnectInfos)
+            {
+                foreach (DeviceConnectInfo connectInfo in deviceConnectInfos.Values)
                 {
-                    Logger.LogInternalMessage(InternalLogCategory.DEBUG_DETAIL, String.Format("Connection unsuccessful"), CLASS_NAME, methodName);
-                    ClearConnectionInfo();
+                    Logger.LogInternalMessage(InternalLogCategory.DEBUG_DETAIL, String.Format("Sending connect response: invokeId:{0}", connectInfo.FdtConnectInvokeId), CLASS_NAME, methodName);
+                    base.OnConnectResponseReceived(blKey, connectInfo.FdtConnectInvokeId, response);
                 }
+            }
+
+            if (deviceState == DeviceState.Connecting)
+            {
+                Logger.LogInternalMessage(InternalLogCategory.DEBUG_DETAIL, String.Format("Connection unsuccessful"), CLASS_NAME, methodName);
+                ClearConnectionInfo();
             }
         }
 
