@@ -631,16 +631,6 @@ namespace FA.FdtFacilitation.ProxyManagement
 
                 Logger.LogInternalMessage(InternalLogCategory.Info, string.Format("Send connect port response"), CLASS_NAME, "OnConnectPortResponse()");
 
-                lock (pInfo.InvokeIds)
-                {
-                    foreach (string iId in pInfo.InvokeIds)
-                    {
-                        Logger.LogInternalMessage(InternalLogCategory.Debug, string.Format("Sending connect port response invokeId:{0}", iId), CLASS_NAME, "OnConnectPortResponse()");
-                        base.OnTransactionResponseReceived(blkey, iId, response);
-                    }
-                    pInfo.InvokeIds.Clear();
-                }
-
                 string portCommRef = GetTagValueFromXml(response, "isa100types:portCommunicationReference", string.Empty);
                 if (!string.IsNullOrEmpty(portCommRef))
                 {
@@ -660,6 +650,16 @@ namespace FA.FdtFacilitation.ProxyManagement
                     {
                         pInfo.ConnectedBLKeys.Clear();
                     }
+                }
+
+                lock (pInfo.InvokeIds)
+                {
+                    foreach (string iId in pInfo.InvokeIds)
+                    {
+                        Logger.LogInternalMessage(InternalLogCategory.Debug, string.Format("Sending connect port response invokeId:{0}", iId), CLASS_NAME, "OnConnectPortResponse()");
+                        base.OnTransactionResponseReceived(blkey, iId, response);
+                    }
+                    pInfo.InvokeIds.Clear();
                 }
             }
 

@@ -178,6 +178,12 @@ namespace FA.FdtFacilitation.ProxyManagement
             
             Logger.LogInternalMessage(InternalLogCategory.DEBUG_DETAIL, String.Format("Processing connect response"), CLASS_NAME, methodName);
 
+            List<DeviceConnectInfo> connectInfos;
+            lock (deviceConnectInfos)
+            {
+                connectInfos = new List<DeviceConnectInfo>(deviceConnectInfos.Values);
+            }
+
             //set to connected only if current device status is 'connecting'
             if (deviceState == DeviceState.Connecting)
             {
@@ -194,21 +200,18 @@ namespace FA.FdtFacilitation.ProxyManagement
                     fdtConnectResponse = response;
                     deviceState = DeviceState.Connected;
                 }
-            }
 
-            lock (deviceConnectInfos)
-            {
-                foreach (DeviceConnectInfo connectInfo in deviceConnectInfos.Values)
+                else
                 {
-                    Logger.LogInternalMessage(InternalLogCategory.DEBUG_DETAIL, String.Format("Sending connect response: invokeId:{0}", connectInfo.FdtConnectInvokeId), CLASS_NAME, methodName);
-                    base.OnConnectResponseReceived(blKey, connectInfo.FdtConnectInvokeId, response);
+                    Logger.LogInternalMessage(InternalLogCategory.DEBUG_DETAIL, String.Format("Connection unsuccessful"), CLASS_NAME, methodName);
+                    ClearConnectionInfo();
                 }
             }
 
-            if (deviceState == DeviceState.Connecting)
+            foreach (DeviceConnectInfo connectInfo in connectInfos)
             {
-                Logger.LogInternalMessage(InternalLogCategory.DEBUG_DETAIL, String.Format("Connection unsuccessful"), CLASS_NAME, methodName);
-                ClearConnectionInfo();
+                Logger.LogInternalMessage(InternalLogCategory.DEBUG_DETAIL, String.Format("Sending connect response: invokeId:{0}", connectInfo.FdtConnectInvokeId), CLASS_NAME, methodName);
+                base.OnConnectResponseReceived(blKey, connectInfo.FdtConnectInvokeId, response);
             }
         }
 

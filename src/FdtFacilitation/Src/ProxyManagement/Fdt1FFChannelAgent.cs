@@ -271,20 +271,6 @@ namespace FA.FdtFacilitation.ProxyManagement
             {
                 Logger.LogInternalMessage(InternalLogCategory.DebugInfo,
                     "Send fms initiate response", CLASS_NAME, "OnFmsInitiateResponse()");
-                // send back the fms initiate response and all pending invoke id
-                lock (vfdConnectInfo.InvokeIds)
-                {
-                    foreach (var id in vfdConnectInfo.InvokeIds)
-                    {
-                        Logger.LogInternalMessage(InternalLogCategory.DebugInfo,
-                            string.Format("Sending fms initiate response invokeId:{0}", id),
-                            CLASS_NAME, "OnFmsInitiateResponse()");
-                        this.OnTransactionResponseReceived(blkey, id, response);
-                    }
-
-                    vfdConnectInfo.InvokeIds.Clear();
-                }
-
                 var commRef = GetTagValueFromXml(response, "fftypes:communicationReference", string.Empty);
                 if (!string.IsNullOrEmpty(commRef))
                 {
@@ -306,6 +292,20 @@ namespace FA.FdtFacilitation.ProxyManagement
                     {
                         vfdConnectInfo.ConnectedBLKeys.Clear();
                     }
+                }
+
+                // send back the fms initiate response and all pending invoke id
+                lock (vfdConnectInfo.InvokeIds)
+                {
+                    foreach (var id in vfdConnectInfo.InvokeIds)
+                    {
+                        Logger.LogInternalMessage(InternalLogCategory.DebugInfo,
+                            string.Format("Sending fms initiate response invokeId:{0}", id),
+                            CLASS_NAME, "OnFmsInitiateResponse()");
+                        this.OnTransactionResponseReceived(blkey, id, response);
+                    }
+
+                    vfdConnectInfo.InvokeIds.Clear();
                 }
             }
 

@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using FA.FdtFacilitation.ProxyManagement;
+using FA.FrameCommon.Utility;
+using Fdt;
+using Fdt.Communication;
+using Fdt.Communication.Hart;
+using Fdt.Transformers;
+using Hosts;
+using Jigfdt.Fdt100;
+using Lannovex.Fdt.Communication.FFH1;
+using Lannovex.Fdt.Communication.ISA100;
+using Lannovex.Fdt.Datatypes.FFH1;
+using Welbetor.Fa.Config.Utility;
+using Xunit;
+
+namespace FA.FdtFacilitation.Tests
+{
+    /// <summary>
+    /// The rules of the FDT 1.2 request queue, the FF and ISA100 agents' shared VFDs and ports, and the response relay of
+    /// Fdt1ToFdt1, through the channel proxies FdtFacilitator creates.
+    /// </summary>
+    public class Fdt1RuleTests
+    {
+        private readonly FdtFacilitator mFacilitator = new FdtFacilitator();
+
+        private readonly HartCommunicationSchemaTransformer mXml = new HartCommunicationSchemaTransformer();
+
+        private readonly ConfigSectionUtility mSettings = ConfigUtility.GetInstance().BLFrameServerConfigUtility;
+
+        private T Create<T>(string blKey, ProxyMode mode, Fdt1Channel channel, Guid protocol)
+        {
+            return (T)mFacilitator.CreateChannelProxy(blKey, channel.Device.Tag, mode, channel, Devices.Protocol(protocol));
+        }
+
+        /// <summary>Two BLKeys of FDT 2.0 clients connected to one FDT 1.2 device; returns the shared reference.</summary>
+        private ICommunicationChannelProxy[] Clients(Fdt1Channel channel, Guid protocol, Func<ConnectRequest> connect, out Guid reference)
+        {
+            ICommunicationChannelProxy[] clients = { Create<ICommunicationChannelProxy>("K1", ProxyMode.Fdt2ToFdt1, channel, protocol), Create<ICommunicationChannelProxy>("K2", ProxyMode.Fdt2ToFdt1, channel, protocol) };
+            reference = clients.Select(c => c.EndConnect(Done(c.BeginConnect(connect(), null, null, null, null))).CommunicationReference).ToArray()[0];
+            return clients;
+        }
+
+        private static IAsyncResult Done(IAsyncResult sent)
+        {
+            Assert.True(sent.AsyncWaitHandle.WaitOne(5000), "no answer");
+            return sent;
+        }
+
+        private Guid Connect(IFACommunicationChannelProxy proxy)
+        {
+            return proxy.EndConnect(Done(proxy.BeginConnect(new FAFdtPassThroughConnectRequest(Devices.Hart, Guid.NewGuid(), mXml.CreateConnectRequestXml(new HartConnectRequest(Devices.Hart, Guid.NewGuid(), null))), null, null, null, null))).CommunicationReference;
+        }
+
+        private IAsyncResult Send(IFACommunicationChannelProxy proxy, Guid reference, string id)
+        {
+            string frame = mXml.CreateTransactionRequestXml(new HartTransactionRequest(1) { CommunicationData = new byte[] { 7 } }, reference);
+            return proxy.BeginCommunicationRequest(new List<FATransactionRequest> { new FAFdtPassThroughTransactionRequest(frame, id) }, reference, null, null, null);
+        }
+
+        private static string Answer(IFACommunicationChannelProxy proxy, IAsyncResult sent)
+        {
+            return ((FAFdtPassThroughTransactionResponse)proxy.EndCommunicationRequest(Done(sent)).Single()).Response;
+        }
+
+        private static TransactionResponse Transact(ICommunicationChannelProxy proxy, Guid reference, TransactionRequest request)
+        {
+            return proxy.EndCommunicationRequest(Done(proxy.BeginCommunicationRequest(new FdtList<TransactionRequest> { request }, reference, null, null, null))).Single();
+        }
+
+        [Fact]
+        public void QueueSendsOneRequestAtATimeAndEndsUnansweredAndCancelledOnes()
+        {
+            // a protocol without a generic name gets the plain FDT 1.2 agent: each BLKey connects on its own
+            Fdt1Channel channel = new Fdt1Channel(Devices.HartDevice("PT-1"));
+            IFACommunicationChannelProxy k1 = Create<IFACommunicationChannelProxy>("K1", ProxyMode.FAToFdt1Frame, channel, Guid.Empty);
+            IFACommunicationChannelProxy k2 = Create<IFACommunicationChannelProxy>("K2", ProxyMode.FAToFdt1Frame, channel, Guid.Empty);
+            string timeout = mSettings.GetValueFromKey("ProxyRequestTimeOut", "60000");
+            try
+            {
+                mSettings.Values["ProxyRequestTimeOut"] = "400";
+                Guid r1 = Connect(k1), r2 = Connect(k2);
+                channel.Answering = false;
+                Stopwatch watch = Stopwatch.StartNew();
+                IAsyncResult c = Send(k2, r2, "c"), b = Send(k1, r1, "b"), e = Send(k2, r2, "e");
+                k1.BeginDisconnect(new FAFdtPassThroughDisconnectRequest(mXml.CreateDisconnectRequestXml(new HartDisconnectRequest(r1))), null, null, null);
+                Assert.True(b.IsCompleted);
+                Assert.Contains("communicationError=\"abort\"", Answer(k1, b));
+                Assert.Contains("communicationError=\"timeout\"", Answer(k2, c));
+                Assert.Contains("communicationError=\"timeout\"", Answer(k2, e));
+                Assert.True(watch.ElapsedMilliseconds >= 380, "e was sent before c timed out: " + watch.ElapsedMilliseconds);
+                channel.Answering = true;
+                HartTransactionResponse answer = (HartTransactionResponse)mXml.CreateTransactionResponseFromXml(Answer(k2, Send(k2, r2, "d")));
+                Assert.Equal(new byte[] { 7 }, answer.CommunicationData);
+            }
+            finally
+            {
+                mSettings.Values["ProxyRequestTimeOut"] = timeout;
+            }
+        }
+
+        [Fact]
+        public void FFAgentSendsOneFmsInitiatePerVfd()
+        {
+            SimulatedDevice device = new SimulatedDevice("FF-1", Devices.FF, "FF H1", new FFH1CommunicationSchemaTransformer());
+            Guid reference;
+            ICommunicationChannelProxy[] clients = Clients(new Fdt1Channel(device), Devices.FF, () => new FFH1ConnectRequest { ProtocolId = Devices.FF }, out reference);
+
+            // the second client asks for a VFD already open: the agent answers at once with the first answer
+            string[] fms = clients.Concat(clients.Take(1)).Select((c, i) => ((FFH1FmsInitiateResponse)Transact(c, reference, new FFH1FmsInitiateRequest { VfdTag = new FFH1VfdTag(i < 2 ? "VFD-1" : "VFD-2") })).FmsCommunicationReference).ToArray();
+            Assert.True(device.IsOpen(new Guid(fms[0])));
+            Assert.Equal(fms[0], fms[1]);
+            Assert.True(device.IsOpen(new Guid(fms[2])));
+            Assert.NotEqual(fms[0], fms[2]);
+        }
+
+        [Fact]
+        public void IsaAgentKeepsOnePortPerDevice()
+        {
+            SimulatedDevice device = new SimulatedDevice("IS-1", Devices.Isa, "ISA100", new ISA100CommunicationSchemaTransformer());
+            Guid reference;
+            ICommunicationChannelProxy[] clients = Clients(new Fdt1Channel(device), Devices.Isa, () => new ISA100ConnectRequest { ProtocolId = Devices.Isa }, out reference);
+
+            Guid[] ports = clients.Select(c => ((ISA100ConnectPortResponse)Transact(c, reference, new ISA100ConnectPortRequest { ShortPort = 5 })).PortCommunicationReference).ToArray();
+            Assert.Equal(ports[0], ports[1]);
+            Assert.True(device.IsOpen(ports[0]));
+            Assert.Equal(ports[0], ((ISA100DisconnectPortResponse)Transact(clients[0], reference, new ISA100DisconnectPortRequest { PortCommunicationReference = ports[0] })).PortCommunicationReference);
+            Assert.True(device.IsOpen(ports[0]));
+            Transact(clients[1], reference, new ISA100DisconnectPortRequest { PortCommunicationReference = ports[0] });
+            Assert.False(device.IsOpen(ports[0]));
+        }
+
+        [Fact]
+        public void Fdt1ToFdt1RelaysTheDeviceAnswersAndAbortsToTheDtm()
+        {
+            Fdt1Channel[] channels = { new Fdt1Channel(Devices.HartDevice("PT-1")), new Fdt1Channel(Devices.HartDevice("PT-2")) };
+            IFdtCommunication[] proxies;
+            string relay = mSettings.GetValueFromKey("ChannelProxyEnableFDT1CommunicationResponse", "false");
+            try
+            {
+                mSettings.Values["ChannelProxyEnableFDT1CommunicationResponse"] = "true";
+                proxies = channels.Select((c, i) => Create<IFdtCommunication>("K" + i, ProxyMode.Fdt1ToFdt1, c, Devices.Hart)).ToArray();
+            }
+            finally
+            {
+                mSettings.Values["ChannelProxyEnableFDT1CommunicationResponse"] = relay;
+            }
+            Fdt1Dtm dtm = new Fdt1Dtm();
+            Guid iid = Guid.Empty;
+            Func<IFdtCommunication, object> registered = proxy => GlobarInterfaceTableUtility.GetInterfaceFromGlobal((uint)typeof(Fdt1ToFdt1ChannelProxy).GetField("mIFdtCommunicationEventsGITCookie", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxy), ref iid);
+            Func<IFdtCommunication, Guid> connect = proxy =>
+            {
+                proxy.ConnectRequest(dtm, "c", Devices.Hart.ToString(), mXml.CreateConnectRequestXml(new HartConnectRequest(Devices.Hart, Guid.NewGuid(), null)));
+                string[] connected = dtm.NextCallback();
+                Assert.Equal(new[] { "OnConnectResponse", "c" }, connected.Take(2));
+                return mXml.CreateConnectResponseFromXml(connected[2]).CommunicationReference;
+            };
+
+            // the DTM is kept in the interface table while connected, and the answers come through the proxy's events
+            Guid reference = connect(proxies[0]);
+            Assert.Same(dtm, registered(proxies[0]));
+            proxies[0].TransactionRequest("t", mXml.CreateTransactionRequestXml(new HartTransactionRequest(13) { CommunicationData = new byte[] { 7 } }, reference));
+            string[] answered = dtm.NextCallback();
+            Assert.Equal(new[] { "OnTransactionResponse", "t" }, answered.Take(2));
+            Assert.Equal(13, ((HartTransactionResponse)mXml.CreateTransactionResponseFromXml(answered[2])).CommandNumber);
+            proxies[0].DisconnectRequest("d", mXml.CreateDisconnectRequestXml(new HartDisconnectRequest(reference)));
+            Assert.Equal(new[] { "OnDisconnectResponse", "d" }, dtm.NextCallback().Take(2));
+            Assert.True(Devices.Eventually(() => registered(proxies[0]) == null));
+
+            reference = connect(proxies[1]);
+            channels[1].AbortConnections();
+            Assert.Equal(new[] { "OnAbort", reference.ToString() }, dtm.NextCallback().Take(2));
+        }
+    }
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using FA.FdtFacilitation.ProxyManagement;
+using Fdt;
+using Fdt.Communication;
+using Fdt.Communication.Hart;
+using Fdt.Dtm.Network.Hart;
+using Fdt.Transformers;
+using Hosts;
+using Jigfdt.Fdt100;
+using Xunit;
+
+namespace FA.FdtFacilitation.Tests
+{
+    /// <summary>
+    /// The error paths of the FA, FDT 2.0-over-FDT 1.2 and remote proxies (device errors, failed connects, aborts,
+    /// cancels) and ISA100 through FAToFdt2Frame, created by FdtFacilitator.
+    /// </summary>
+    public class ProxyErrorTests
+    {
+        private readonly FdtFacilitator mFacilitator = new FdtFacilitator();
+
+        private readonly HartCommunicationSchemaTransformer mXml = new HartCommunicationSchemaTransformer();
+
+        private T Create<T>(string tag, ProxyMode mode, object channel, Guid protocol)
+        {
+            return (T)mFacilitator.CreateChannelProxy(tag, tag, mode, channel, Devices.Protocol(protocol));
+        }
+
+        private static FAHartConnectRequest FAHartConnect(string tag)
+        {
+            return new FAHartConnectRequest { ProtocolId = Devices.Hart, BusProtocolId = Devices.Hart, Address = new FAHartDeviceAddress(3, tag, tag, FAHartDeviceAddress.FAAddressingModeSelection.STANDARD, null) };
+        }
+
+        /// <summary>A pass-through connect whose document the device cannot read.</summary>
+        private static FAFdtPassThroughConnectRequest Unreadable()
+        {
+            return new FAFdtPassThroughConnectRequest(Devices.Hart, Guid.NewGuid(), "no document");
+        }
+
+        private static void NoProgress<T>(ProgressInfo<T> progress, object asyncState)
+        {
+        }
+
+        private static void InvalidReference(CommunicationError error, Guid reference)
+        {
+            Assert.Equal(CommunicationErrors.InvalidCommunicationReference, error.Error);
+            Assert.Equal("Unknown communication reference " + reference, error.ErrorDescriptor);
+        }
+
+        /// <summary>Checks the name and invoke id of a DTM callback and reads the error document it carries.</summary>
+        private CommunicationError ErrorCallback(Fdt1Dtm dtm, string name, string invokeId)
+        {
+            string[] callback = dtm.NextCallback();
+            Assert.Equal(new[] { name, invokeId }, callback.Take(2));
+            Assert.Equal(FdtCommunicationSchemaTransformer.TypeOfTransactionResponse.Error, mXml.GetTypeOfTransactionResponse(callback[2]));
+            return mXml.CreateCommunicationErrorFromXml(callback[2]);
+        }
+
+        [Fact]
+        public void DeviceErrorDocumentsBecomeTheErrorInformationOfTheRequestsResponse()
+        {
+            Guid unknown = Guid.NewGuid();
+            IFACommunicationChannelProxy fa = Create<IFACommunicationChannelProxy>("PT-1", ProxyMode.FAToFdt1Frame, new Fdt1Channel(Devices.HartDevice("PT-1")), Devices.Hart);
+            Guid reference = fa.EndConnect(fa.BeginConnect(FAHartConnect("PT-1"), null, null, null, null)).CommunicationReference;
+            List<FATransactionResponse> answers = fa.EndCommunicationRequest(fa.BeginCommunicationRequest(new List<FATransactionRequest>
+            {
+                new FAHartTransactionRequest { Id = "a", CommandNumber = 1, CommunicationReference = reference },
+                new FAHartTransactionRequest { Id = "b", CommandNumber = 2, CommunicationReference = unknown }
+            }, reference, NoProgress, null, null));
+            Assert.Null(Assert.IsType<FAHartTransactionResponse>(answers.Single(a => a.Id == "a")).ErrorInformation);
+            InvalidReference(Assert.IsType<FACommunicationError>(Assert.IsType<FAErrorTransactionResponse>(answers.Single(a => a.Id == "b")).ErrorInformation), unknown);
+
+            ICommunicationChannelProxy fdt2 = Create<ICommunicationChannelProxy>("PT-2", ProxyMode.Fdt2ToFdt1, new Fdt1Channel(Devices.HartDevice("PT-2")), Devices.Hart);
+            fdt2.EndConnect(fdt2.BeginConnect(new HartConnectRequest(Devices.Hart, Guid.NewGuid(), new HartDeviceAddress(3, "PT-2", "PT-2", HartDeviceAddress.AddressingModeSelection.STANDARD, null)), null, null, null, null));
+            TransactionResponse answer = fdt2.EndCommunicationRequest(fdt2.BeginCommunicationRequest(new FdtList<TransactionRequest> { new HartTransactionRequest(1) { Id = "x" } }, unknown, NoProgress, null, null)).Single();
+            Assert.Equal("x", Assert.IsType<HartTransactionResponse>(answer).Id);
+            InvalidReference(answer.ErrorInformation, unknown);
+        }
+
+        [Fact]
+        public void FailedPassThroughConnectsReachTheFrame()
+        {
+            // FAToFdt1Frame hands the device's error document back and leaves the agent disconnected: the next connect is sent
+            Fdt1Channel fdt1 = new Fdt1Channel(Devices.HartDevice("PT-1"));
+            IFACommunicationChannelProxy fa1 = Create<IFACommunicationChannelProxy>("PT-1", ProxyMode.FAToFdt1Frame, fdt1, Devices.Hart);
+            FAFdtPassThroughConnectResponse refused = Assert.IsType<FAFdtPassThroughConnectResponse>(fa1.EndConnect(fa1.BeginConnect(Unreadable(), null, null, null, null)));
+            Assert.Equal(Guid.Empty, refused.CommunicationReference);
+            Assert.Equal(FdtCommunicationSchemaTransformer.TypeOfTransactionResponse.Error, mXml.GetTypeOfTransactionResponse(refused.Response));
+            IAsyncResult connect = fa1.BeginConnect(FAHartConnect("PT-1"), null, null, null, null);
+            Assert.True(connect.AsyncWaitHandle.WaitOne(10000), "the second connect was not sent");
+            Assert.True(fdt1.Device.IsOpen(fa1.EndConnect(connect).CommunicationReference));
+
+            // FAToFdt2Frame reads the document itself and refuses it; FAToRSCFrame throws the remote frame's failure
+            IFACommunicationChannelProxy fa2 = Create<IFACommunicationChannelProxy>("PT-2", ProxyMode.FAToFdt2Frame, new Fdt2Channel(Devices.HartDevice("PT-2")), Devices.Hart);
+            Assert.IsType<XmlException>(Assert.Throws<FAException>(() => fa2.BeginConnect(Unreadable(), null, null, null, null)).InnerException);
+            IFACommunicationChannelProxy remote = Create<IFACommunicationChannelProxy>("PT-3", ProxyMode.FAToRSCFrame, new Fdt2Channel(Devices.HartDevice("PT-3")), Devices.Hart);
+            Assert.Equal(mXml.CreateCommunicationErrorFromXml(refused.Response).ErrorDescriptor,
+                Assert.Throws<FdtOperationFailedException>(() => remote.EndConnect(remote.BeginConnect(Unreadable(), null, null, null, null))).Message);
+        }
+
+        [Fact]
+        public void DeviceAbortsReachTheFramesAbortCallback()
+        {
+            Fdt1Channel fdt1 = new Fdt1Channel(Devices.HartDevice("PT-1"));
+            Fdt2Channel fdt2 = new Fdt2Channel(Devices.HartDevice("PT-2"));
+            IFACommunicationChannelProxy fa1 = Create<IFACommunicationChannelProxy>("PT-1", ProxyMode.FAToFdt1Frame, fdt1, Devices.Hart);
+            IFACommunicationChannelProxy fa2 = Create<IFACommunicationChannelProxy>("PT-2", ProxyMode.FAToFdt2Frame, fdt2, Devices.Hart);
+            FAAbortMessage aborted1 = null, aborted2 = null;
+            Guid reference1 = fa1.EndConnect(fa1.BeginConnect(FAHartConnect("PT-1"), null, message => aborted1 = message, null, null)).CommunicationReference;
+            Guid reference2 = fa2.EndConnect(fa2.BeginConnect(FAHartConnect("PT-2"), null, message => aborted2 = message, null, null)).CommunicationReference;
+
+            fdt1.AbortConnections();
+            fdt2.AbortConnections();
+            Assert.True(Devices.Eventually(() => aborted1 != null && aborted2 != null));
+            Assert.Equal(reference1, aborted1.CommunicationReference);
+            Assert.Equal(reference2, aborted2.CommunicationReference);
+            Assert.Equal("Device aborted PT-2", string.Join(";", aborted2.Details.Select(d => d.Cause + " " + d.DtmSystemGuiLabel)));
+        }
+
+        [Fact]
+        public void FATransactionCancelledThroughFAToFdt2EndsWithTheCancel()
+        {
+            IFACommunicationChannelProxy proxy = Create<IFACommunicationChannelProxy>("PT-1", ProxyMode.FAToFdt2Frame, new Fdt2Channel(Devices.HartDevice("PT-1")), Devices.Hart);
+            Guid reference = proxy.EndConnect(proxy.BeginConnect(FAHartConnect("PT-1"), null, null, null, null)).CommunicationReference;
+            IAsyncResult cancelled = proxy.BeginCommunicationRequest(new List<FATransactionRequest> { new FAHartTransactionRequest { Id = "c", CommandNumber = 3 } }, reference, null, null, null);
+            proxy.CancelCommunicationRequest(cancelled);
+            Assert.Throws<FdtOperationCancelledException>(() => proxy.EndCommunicationRequest(cancelled));
+        }
+
+        [Fact]
+        public void FAToFdt2CarriesISA100Transactions()
+        {
+            SimulatedDevice device = new SimulatedDevice("TT-1", Devices.Isa, "ISA100", new ISA100CommunicationSchemaTransformer());
+            IFACommunicationChannelProxy proxy = Create<IFACommunicationChannelProxy>("TT-1", ProxyMode.FAToFdt2Frame, new Fdt2Channel(device), Devices.Isa);
+            Guid reference = Assert.IsType<FAISA100ConnectResponse>(proxy.EndConnect(proxy.BeginConnect(new FAISA100ConnectRequest { ProtocolId = Devices.Isa, NodeId = 5, Tag = "TT-1" }, null, null, null, null))).CommunicationReference;
+            List<FATransactionResponse> answers = proxy.EndCommunicationRequest(proxy.BeginCommunicationRequest(new List<FATransactionRequest>
+            {
+                new FAISA100ConnectPortRequest { Id = "p", CommunicationReference = reference, NodeId = 5, ShortPort = 7 },
+                new FAISA100ReadRequest { Id = "r", CommunicationReference = reference, NodeId = 5, ReadAccessSpecificationVar = new FAISA100ReadAccessSpecificationVar { ObjectId = 2 } }
+            }, reference, null, null, null));
+            Assert.Equal(2, answers.Count);
+            Assert.True(device.IsOpen(Assert.IsType<FAISA100ConnectPortResponse>(answers[0]).PortCommunicationReference));
+            FAISA100ReadResponse read = Assert.IsType<FAISA100ReadResponse>(answers[1]);
+            Assert.Equal(new object[] { "p", "r", 5, reference }, new object[] { answers[0].Id, read.Id, read.NodeId, read.PortCommunicationReference });
+        }
+
+        [Fact]
+        public void RemoteServiceErrorsReachTheFdt1DtmAsCommunicationErrorDocuments()
+        {
+            IFdtCommunication proxy = Create<IFdtCommunication>("PT-1", ProxyMode.Fdt1ToRSCFrameProxy, new RemoteCommunicationServices(Devices.HartDevice("PT-1")), Devices.Hart);
+            Fdt1Dtm dtm = new Fdt1Dtm();
+            proxy.ConnectRequest(dtm, "c", Devices.Hart.ToString(), "no document");
+            Assert.Equal("PT-1", ErrorCallback(dtm, "OnConnectResponse", "c").DtmSystemGuiLabel);
+
+            Guid unknown = Guid.NewGuid();
+            proxy.TransactionRequest("t", mXml.CreateTransactionRequestXml(new HartTransactionRequest(1), unknown));
+            CommunicationError error = ErrorCallback(dtm, "OnTransactionResponse", "t");
+            Assert.Equal(new[] { "PT-1", "5", "Unknown communication reference " + unknown }, new[] { error.DtmSystemGuiLabel, error.ErrorCode, error.ErrorDescriptor });
+        }
+    }
+}
