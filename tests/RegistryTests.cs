@@ -55,6 +55,7 @@ namespace FA.FdtFacilitation.Tests
             Assert.Same(gatewayProvider, mFacilitator.GetFdtServiceProvider(device));
             Assert.Same(gatewayProvider, mFacilitator.GetFdtServiceProvider(mSession, "PT-1"));
             Assert.Same(gatewayProvider, mFacilitator.GetParentFdtServiceProvider(device));
+            Assert.Null(mFacilitator.GetParentFdtServiceProvider(other));
             Assert.Same(fdt2Provider, mFacilitator.GetFdtServiceProvider(fdt2Device));
             Assert.Same(fdt2Provider, mFacilitator.GetFdtServiceProvider(FAFdtVersion.FDT20));
 
@@ -65,6 +66,7 @@ namespace FA.FdtFacilitation.Tests
 
             mFacilitator.KillAllFdt1ImplService();
             Assert.True(otherProvider.Uninitialized.WaitOne(0));
+            Assert.False(fdt2Provider.Uninitialized.WaitOne(0));
         }
 
         [Fact]
@@ -148,6 +150,10 @@ namespace FA.FdtFacilitation.Tests
             Assert.Equal(new[] { "Unit" }, changed);
             Assert.Equal(ModificationInDtm.Modified, instanceData.ModifiedInDtm);
             Assert.Throws<Fdt.FdtException>(() => proxy.Comparison);
+
+            proxy.Dispose();
+            dtm.InstanceData.EndWrite(dtm.InstanceData.BeginWrite(new Fdt.FdtList<WriteRequest> { new WriteRequest { Id = "Unit", Value = "kg/h" } }, null, null, null));
+            Assert.Equal(new[] { "Unit" }, changed);
         }
 
         [Fact]

@@ -52,13 +52,16 @@ namespace FA.FdtFacilitation
         {
             List<string> keysFound = new List<string>();
 
-            foreach (KeyValuePair<string, List<CommTopologyInfo>> pair in mCommTopologyDictionary)
+            lock (mCommTopologyDictionary)
             {
-                foreach (CommTopologyInfo commTopologyInfo in pair.Value)
+                foreach (KeyValuePair<string, List<CommTopologyInfo>> pair in mCommTopologyDictionary)
                 {
-                    if (commTopologyInfo.BLKey == parentBLKey)
+                    foreach (CommTopologyInfo commTopologyInfo in pair.Value)
                     {
-                        keysFound.Add(pair.Key);
+                        if (commTopologyInfo.BLKey == parentBLKey)
+                        {
+                            keysFound.Add(pair.Key);
+                        }
                     }
                 }
             }
@@ -76,14 +79,17 @@ namespace FA.FdtFacilitation
         {
             List<string> keysFound = new List<string>();
 
-            foreach (KeyValuePair<string, List<CommTopologyInfo>> pair in mCommTopologyDictionary)
+            lock (mCommTopologyDictionary)
             {
-                foreach (CommTopologyInfo commTopologyInfo in pair.Value)
+                foreach (KeyValuePair<string, List<CommTopologyInfo>> pair in mCommTopologyDictionary)
                 {
-                    if (commTopologyInfo.BLKey == parentBLKey &&
-                        commTopologyInfo.ChannelId == parentChannelId)
+                    foreach (CommTopologyInfo commTopologyInfo in pair.Value)
                     {
-                        keysFound.Add(pair.Key);
+                        if (commTopologyInfo.BLKey == parentBLKey &&
+                            commTopologyInfo.ChannelId == parentChannelId)
+                        {
+                            keysFound.Add(pair.Key);
+                        }
                     }
                 }
             }
@@ -99,25 +105,28 @@ namespace FA.FdtFacilitation
         public List<string> GetSiblingsInfo(string BLKey)
         {
             List<string> siblingsFound = new List<string>();
-            List<CommTopologyInfo> parentInfo = GetParentInfo(BLKey);
-
-            if (parentInfo != null && parentInfo.Count > 0)
+            lock (mCommTopologyDictionary)
             {
-                foreach (KeyValuePair<string, List<CommTopologyInfo>> pair in mCommTopologyDictionary)
+                List<CommTopologyInfo> parentInfo = GetParentInfo(BLKey);
+
+                if (parentInfo != null && parentInfo.Count > 0)
                 {
-                    // For each parent, check if they have the same parent BL key
-                    // Add devices that have the same parent BL key as siblings
-                    foreach (CommTopologyInfo commTopologyInfo in pair.Value)
+                    foreach (KeyValuePair<string, List<CommTopologyInfo>> pair in mCommTopologyDictionary)
                     {
-                        if (commTopologyInfo.BLKey == parentInfo[0].BLKey)
+                        // For each parent, check if they have the same parent BL key
+                        // Add devices that have the same parent BL key as siblings
+                        foreach (CommTopologyInfo commTopologyInfo in pair.Value)
                         {
-                            siblingsFound.Add(pair.Key);
+                            if (commTopologyInfo.BLKey == parentInfo[0].BLKey)
+                            {
+                                siblingsFound.Add(pair.Key);
+                            }
                         }
                     }
-                }
 
-                // remove the given BLKey
-                siblingsFound.Remove(BLKey);
+                    // remove the given BLKey
+                    siblingsFound.Remove(BLKey);
+                }
             }
 
             return siblingsFound;
@@ -134,7 +143,11 @@ namespace FA.FdtFacilitation
 
             lock (mCommTopologyDictionary)
             {
-                mCommTopologyDictionary.TryGetValue(childBLKey, out commTopologyInfoNode);
+                if (mCommTopologyDictionary.TryGetValue(childBLKey, out commTopologyInfoNode))
+                {
+                    // a copy, as Add replaces the parent list's content
+                    commTopologyInfoNode = new List<CommTopologyInfo>(commTopologyInfoNode);
+                }
             }
 
             return commTopologyInfoNode;

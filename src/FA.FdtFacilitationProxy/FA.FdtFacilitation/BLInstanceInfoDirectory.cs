@@ -29,11 +29,11 @@ namespace FA.FdtFacilitation
 
         public void AddBLInstanceInfo(BLInstanceInfo instanceInfo)
         {
-            if (IsExistBLInstanceInfo(instanceInfo.BLKey))
-                return;
-
             lock (mBLInfoDictionary)
             {
+                if (IsExistBLInstanceInfo(instanceInfo.BLKey))
+                    return;
+
                 mBLInfoDictionary.Add(instanceInfo.BLKey, instanceInfo);
             }
         }
@@ -51,18 +51,24 @@ namespace FA.FdtFacilitation
 
         public BLInstanceInfo GetBLInstanceInfo(string BLKey)
         {
-            if (IsExistBLInstanceInfo(BLKey))
+            lock (mBLInfoDictionary)
             {
-                return mBLInfoDictionary[BLKey];
+                if (IsExistBLInstanceInfo(BLKey))
+                {
+                    return mBLInfoDictionary[BLKey];
+                }
             }
             return null;
         }
 
         public FAFdtVersion GetFdtVersion(string strBLKey)
         {
-            if (IsExistBLInstanceInfo(strBLKey))
+            lock (mBLInfoDictionary)
             {
-                return mBLInfoDictionary[strBLKey].CatalogInfo.FdtVersion;
+                if (IsExistBLInstanceInfo(strBLKey))
+                {
+                    return mBLInfoDictionary[strBLKey].CatalogInfo.FdtVersion;
+                }
             }
             throw new Exception("BLInstance,FdtVersion does not exists!!");
         }
@@ -72,11 +78,14 @@ namespace FA.FdtFacilitation
         {
             var returnValues = new List<BLInstanceInfo>();
             
-            foreach (var item in mBLInfoDictionary)
+            lock (mBLInfoDictionary)
             {
-                if ((item.Value.SessionId == SessionId))
+                foreach (var item in mBLInfoDictionary)
                 {
-                    returnValues.Add(item.Value);
+                    if ((item.Value.SessionId == SessionId))
+                    {
+                        returnValues.Add(item.Value);
+                    }
                 }
             }
 
@@ -87,11 +96,14 @@ namespace FA.FdtFacilitation
         {
             var returnValues = new List<BLInstanceInfo>();
 
-            foreach (var item in mBLInfoDictionary)
+            lock (mBLInfoDictionary)
             {
-                if ((item.Value.UniqueDeviceTag == udt))
+                foreach (var item in mBLInfoDictionary)
                 {
-                    returnValues.Add(item.Value);
+                    if ((item.Value.UniqueDeviceTag == udt))
+                    {
+                        returnValues.Add(item.Value);
+                    }
                 }
             }
 
@@ -100,30 +112,41 @@ namespace FA.FdtFacilitation
 
         public Guid GetSessionId(string BLKey)
         {
-            if (IsExistBLInstanceInfo(BLKey))
+            lock (mBLInfoDictionary)
             {
-                return mBLInfoDictionary[BLKey].SessionId;
+                if (IsExistBLInstanceInfo(BLKey))
+                {
+                    return mBLInfoDictionary[BLKey].SessionId;
+                }
             }
             throw new Exception("BLInstance,SessionId does not exists!!");
         }
 
         public string GetCatalogItemKey(string strBLKey)
         {
-            return GetBLInstanceInfo(strBLKey).CatalogInfo.CatalogItemKey;
+            BLInstanceInfo instanceInfo = GetBLInstanceInfo(strBLKey);
+            if (instanceInfo != null)
+            {
+                return instanceInfo.CatalogInfo.CatalogItemKey;
+            }
+            throw new Exception("BLInstance,CatalogItemKey does not exists!!");
         }
 
         public string GetUniqueDeviceTag(string BLKey)
         {
-            if (IsExistBLInstanceInfo(BLKey))
+            lock (mBLInfoDictionary)
             {
-                return mBLInfoDictionary[BLKey].UniqueDeviceTag;
-            }
-            else
-            {
-                Logger.LogInternalMessage(InternalLogCategory.DEBUG_LOG, "BLKey not found: " + BLKey, "BLInstanceInfoDirectory", "GetUniqueDeviceTag()");
-                foreach (string key in mBLInfoDictionary.Keys)
+                if (IsExistBLInstanceInfo(BLKey))
                 {
-                    Logger.LogInternalMessage(InternalLogCategory.DEBUG_LOG, "BLinstance keys: " + key, "BLInstanceInfoDirectory", "GetUniqueDeviceTag()");
+                    return mBLInfoDictionary[BLKey].UniqueDeviceTag;
+                }
+                else
+                {
+                    Logger.LogInternalMessage(InternalLogCategory.DEBUG_LOG, "BLKey not found: " + BLKey, "BLInstanceInfoDirectory", "GetUniqueDeviceTag()");
+                    foreach (string key in mBLInfoDictionary.Keys)
+                    {
+                        Logger.LogInternalMessage(InternalLogCategory.DEBUG_LOG, "BLinstance keys: " + key, "BLInstanceInfoDirectory", "GetUniqueDeviceTag()");
+                    }
                 }
             }
             throw new Exception("BLInstance,UniqueDeviceTag does not exists!!");
@@ -131,36 +154,48 @@ namespace FA.FdtFacilitation
 
         public ConnectionType GetConnectionType(string BLKey)
         {
-            if (IsExistBLInstanceInfo(BLKey))
+            lock (mBLInfoDictionary)
             {
-                return mBLInfoDictionary[BLKey].InstanceConfig.ConnectionType;
+                if (IsExistBLInstanceInfo(BLKey))
+                {
+                    return mBLInfoDictionary[BLKey].InstanceConfig.ConnectionType;
+                }
             }
             throw new Exception("BLInstance,ConnectionType does not exists!!");
         }
 
         public string GetSystemGuiLabel(string strBLKey)
         {
-            if (IsExistBLInstanceInfo(strBLKey))
+            lock (mBLInfoDictionary)
             {
-                return mBLInfoDictionary[strBLKey].SystemGuiLabel;
+                if (IsExistBLInstanceInfo(strBLKey))
+                {
+                    return mBLInfoDictionary[strBLKey].SystemGuiLabel;
+                }
             }
             throw new Exception("BLInstance,SystemGuiLabel does not exists!!");
         }
 
         public Fdt.Dtm.TypeInfo GetTypeInfo(string strBLKey)
         {
-            if (IsExistBLInstanceInfo(strBLKey))
+            lock (mBLInfoDictionary)
             {
-                return mBLInfoDictionary[strBLKey].CatalogInfo.InstanceTypeInfo;
+                if (IsExistBLInstanceInfo(strBLKey))
+                {
+                    return mBLInfoDictionary[strBLKey].CatalogInfo.InstanceTypeInfo;
+                }
             }
             throw new Exception("BLInstance,TypeInfo does not exists!!");
         }
 
         public void UpdateSystemGuiLabel(string strBLKey, string systemGuiLabel)
         {
-            if (IsExistBLInstanceInfo(strBLKey))
+            lock (mBLInfoDictionary)
             {
-                mBLInfoDictionary[strBLKey].SystemGuiLabel = systemGuiLabel;
+                if (IsExistBLInstanceInfo(strBLKey))
+                {
+                    mBLInfoDictionary[strBLKey].SystemGuiLabel = systemGuiLabel;
+                }
             }
         }        
 
@@ -170,7 +205,10 @@ namespace FA.FdtFacilitation
 
             try
             {
-                dbKey = mBLInfoDictionary.Where(c => string.Compare(c.Value.PersistentDataInfo.DatasetKey, datasetKey, true) == 0).ToList().FirstOrDefault().Value.InstanceConfig.DBKey;
+                lock (mBLInfoDictionary)
+                {
+                    dbKey = mBLInfoDictionary.Where(c => string.Compare(c.Value.PersistentDataInfo.DatasetKey, datasetKey, true) == 0).ToList().FirstOrDefault().Value.InstanceConfig.DBKey;
+                }
             }
             catch (Exception e)
             {
@@ -186,7 +224,10 @@ namespace FA.FdtFacilitation
 
             try
             {
-                udt = mBLInfoDictionary.Where(c => string.Compare(c.Value.PersistentDataInfo.DatasetKey, datasetKey, true) == 0).ToList().FirstOrDefault().Value.UniqueDeviceTag;
+                lock (mBLInfoDictionary)
+                {
+                    udt = mBLInfoDictionary.Where(c => string.Compare(c.Value.PersistentDataInfo.DatasetKey, datasetKey, true) == 0).ToList().FirstOrDefault().Value.UniqueDeviceTag;
+                }
             }
             catch (Exception e)
             {

@@ -186,11 +186,11 @@ namespace FA.FdtFacilitation.ProxyManagement
             lock (mCommAgentMap)
             {
                 mCommAgentMap.TryGetValue(uniqueDeviceTag, out agent);
-            }
 
-            if (agent != null)
-            {
-                agent.AddReference();
+                if (agent != null)
+                {
+                    agent.AddReference();
+                }
             }
             return agent;
         }

@@ -196,7 +196,11 @@ namespace FA.FdtFacilitation
         public IFdtServiceProvider GetParentFdtServiceProvider(string childBLKey)
         {
             List<CommTopologyInfo> links = this.GetParentInfo(childBLKey);
-            CommTopologyInfo firstLink = links.FirstOrDefault();
+            CommTopologyInfo firstLink = links == null ? null : links.FirstOrDefault();
+            if (firstLink == null)
+            {
+                return null;
+            }
             string parentBLKey = firstLink.BLKey;
             return GetFdtServiceProvider(parentBLKey);
         }
@@ -259,7 +263,23 @@ namespace FA.FdtFacilitation
             foreach (string blKey in this.mFdtSPLocator.ServiceProviderMapKeys)
             {
                 serviceProvider = this.mFdtSPLocator.GetFdtServiceProvider(blKey);
-                serviceProvider.Uninitialize();
+                // uninitialize FDT1.0 serviceProvider - others not applicable
+                if (serviceProvider == null || GetServiceProviderBLKey(blKey) == FAFdtVersion.FDT20.ToString())
+                {
+                    continue;
+                }
+                try
+                {
+                    serviceProvider.Uninitialize();
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogInternalMessage(InternalLogCategory.Error,
+                        string.Format("FDT1ImplService for BLKey={0} is already killed. Message={1}",
+                            blKey, ex.Message),
+                            "FdtFacilitator",
+                            "KillAllFdt1ImplService()");
+                }
             }
         }
 

@@ -8,7 +8,7 @@ namespace FA.FdtFacilitation
     class FdtSPLocator
     {
         private Dictionary<FAFdtVersion, IFdtServiceProvider> mFdtServiceProviderMap;
-        private Dictionary<string, IFdtServiceProvider> mFdtServiceProviderMap2;
+        private Dictionary<string, IFdtServiceProvider> mFdtServiceProviderMap2 = new Dictionary<string, IFdtServiceProvider>();
 
         public void AttachFdtServiceProvider(FAFdtVersion version, IFdtServiceProvider fdtServiceProvider)
         {
@@ -85,7 +85,10 @@ namespace FA.FdtFacilitation
                 {
                     return new string[0];
                 }
-                return mFdtServiceProviderMap2.Keys;
+                lock (mFdtServiceProviderMap2)
+                {
+                    return new List<string>(mFdtServiceProviderMap2.Keys);
+                }
             }
         }
     }

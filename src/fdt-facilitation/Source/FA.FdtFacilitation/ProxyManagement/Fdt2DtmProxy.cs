@@ -79,6 +79,7 @@ namespace FA.FdtFacilitation.ProxyManagement
         /// </summary>
         public void Dispose()
         {
+            Dispose(mIsDisposed);
         }
 
         /// <summary>
@@ -101,6 +102,8 @@ namespace FA.FdtFacilitation.ProxyManagement
             UnregisterEvents();
 
             mDtm = null;
+
+            mIsDisposed = true;
         }
 
         /// <summary>

@@ -34,19 +34,22 @@ namespace FA.FdtFacilitation.ProxyManagement
                 System.Reflection.MethodInfo.GetCurrentMethod().Name);
 
             IProxy retVal;
-            retVal = GetChannelProxy(BLKey);
-            if (retVal == null)
+            lock (mCommChannelProxyMap)
             {
-                retVal = GetProxyCreator(ProxyObject.COMMUNICATION_CHANNEL).CreateProxy(BLKey, channelDeviceTag, mode, commChannel, protocol);
-                AddCommChannelProxy(BLKey, retVal as ChannelProxy);
-
-                if(retVal is ChannelProxy)
+                retVal = GetChannelProxy(BLKey);
+                if (retVal == null)
                 {
-                    ChannelProxy proxy = retVal  as ChannelProxy;
-                    proxy.DisposeMe +=(() =>
+                    retVal = GetProxyCreator(ProxyObject.COMMUNICATION_CHANNEL).CreateProxy(BLKey, channelDeviceTag, mode, commChannel, protocol);
+                    AddCommChannelProxy(BLKey, retVal as ChannelProxy);
+
+                    if(retVal is ChannelProxy)
                     {
-                        RemoveChannelProxy(BLKey);
-                    });
+                        ChannelProxy proxy = retVal  as ChannelProxy;
+                        proxy.DisposeMe +=(() =>
+                        {
+                            RemoveChannelProxy(BLKey);
+                        });
+                    }
                 }
             }
 
@@ -64,11 +67,15 @@ namespace FA.FdtFacilitation.ProxyManagement
         /// </summary>
         public IProxy CreateDtmProxy(string BLKey, string uniqueDeviceTag, ProxyMode mode, object dtm)
         {
-            IProxy retVal = GetDtmProxy(BLKey);
-            if (retVal == null)
+            IProxy retVal;
+            lock (mDtmProxyMap)
             {
-                retVal = GetProxyCreator(ProxyObject.DTM).CreateProxy(BLKey, uniqueDeviceTag, mode, dtm, null);
-                AddDtmProxy(BLKey, retVal as DtmProxy);
+                retVal = GetDtmProxy(BLKey);
+                if (retVal == null)
+                {
+                    retVal = GetProxyCreator(ProxyObject.DTM).CreateProxy(BLKey, uniqueDeviceTag, mode, dtm, null);
+                    AddDtmProxy(BLKey, retVal as DtmProxy);
+                }
             }
 
             return retVal;
@@ -158,7 +165,11 @@ namespace FA.FdtFacilitation.ProxyManagement
                 }
                 lock (mProxyCreatorMap)
                 {
-                    mProxyCreatorMap.Add(proxyObject, retVal);
+                    ProxyFactoryCreator stored;
+                    if (mProxyCreatorMap.TryGetValue(proxyObject, out stored)) // created meanwhile by another thread
+                        retVal = stored;
+                    else
+                        mProxyCreatorMap.Add(proxyObject, retVal);
                 }
             }
 
