@@ -106,15 +106,27 @@ namespace FA.FdtFacilitation.Tests
         public void FFAgentSendsOneFmsInitiatePerVfd()
         {
             SimulatedDevice device = new SimulatedDevice("FF-1", Devices.FF, "FF H1", new FFH1CommunicationSchemaTransformer());
+            Fdt1Channel channel = new Fdt1Channel(device);
             Guid reference;
-            ICommunicationChannelProxy[] clients = Clients(new Fdt1Channel(device), Devices.FF, () => new FFH1ConnectRequest { ProtocolId = Devices.FF }, out reference);
+            ICommunicationChannelProxy[] clients = Clients(channel, Devices.FF, () => new FFH1ConnectRequest { ProtocolId = Devices.FF }, out reference);
 
             // the second client asks for a VFD already open: the agent answers at once with the first answer
-            string[] fms = clients.Concat(clients.Take(1)).Select((c, i) => ((FFH1FmsInitiateResponse)Transact(c, reference, new FFH1FmsInitiateRequest { VfdTag = new FFH1VfdTag(i < 2 ? "VFD-1" : "VFD-2") })).FmsCommunicationReference).ToArray();
+            string[] fms = clients.Concat(clients).Select((c, i) => ((FFH1FmsInitiateResponse)Transact(c, reference, new FFH1FmsInitiateRequest { VfdTag = new FFH1VfdTag(i < 2 ? "VFD-1" : "VFD-2") })).FmsCommunicationReference).ToArray();
             Assert.True(device.IsOpen(new Guid(fms[0])));
             Assert.Equal(fms[0], fms[1]);
             Assert.True(device.IsOpen(new Guid(fms[2])));
             Assert.NotEqual(fms[0], fms[2]);
+            Assert.Equal(fms[2], fms[3]);
+
+            // both sessions leave VFD-1; while VFD-3 is being opened in its place, a session leaving VFD-2 is answered at once
+            Assert.Equal(new[] { fms[0], fms[0] }, clients.Select(c => ((FFH1FmsStandardResponse)Transact(c, reference, new FFH1FmsAbortRequest { FmsCommunicationReference = fms[0] })).FmsCommunicationReference));
+            channel.Answering = false;
+            clients[1].BeginCommunicationRequest(new FdtList<TransactionRequest> { new FFH1FmsInitiateRequest { VfdTag = new FFH1VfdTag("VFD-3") } }, reference, null, null, null);
+            Assert.Equal(fms[2], ((FFH1FmsStandardResponse)Transact(clients[0], reference, new FFH1FmsAbortRequest { FmsCommunicationReference = fms[2] })).FmsCommunicationReference);
+
+            // the abort of an FMS connection the agent does not hold is refused
+            string unknown = device.Transformer.CreateTransactionRequestXml(new FFH1FmsAbortRequest { FmsCommunicationReference = Guid.NewGuid().ToString() }, reference);
+            Assert.False(((Fdt1ChannelAgent)Devices.AgentOf((IProxy)clients[0])).TransactionRequest("K1", "u", unknown));
         }
 
         [Fact]
@@ -131,6 +143,28 @@ namespace FA.FdtFacilitation.Tests
             Assert.True(device.IsOpen(ports[0]));
             Transact(clients[1], reference, new ISA100DisconnectPortRequest { PortCommunicationReference = ports[0] });
             Assert.False(device.IsOpen(ports[0]));
+            string closed = device.Transformer.CreateTransactionRequestXml(new ISA100DisconnectPortRequest { PortCommunicationReference = ports[0] }, reference);
+            Assert.False(((Fdt1ChannelAgent)Devices.AgentOf((IProxy)clients[1])).TransactionRequest("K2", "u", closed));
+        }
+
+        [Fact]
+        public void IsaAgentReconnectsForALowerBurstAndKeepsTheClientsReferences()
+        {
+            SimulatedDevice device = new SimulatedDevice("IS-1", Devices.Isa, "ISA100", new ISA100CommunicationSchemaTransformer());
+            Fdt1Channel channel = new Fdt1Channel(device);
+            ICommunicationChannelProxy first = Create<ICommunicationChannelProxy>("K1", ProxyMode.Fdt2ToFdt1, channel, Devices.Isa), second = Create<ICommunicationChannelProxy>("K2", ProxyMode.Fdt2ToFdt1, channel, Devices.Isa);
+            Guid reference = first.EndConnect(Done(first.BeginConnect(new ISA100ConnectRequest { ProtocolId = Devices.Isa, Burst = 10 }, null, null, null, null))).CommunicationReference;
+            Guid port = ((ISA100ConnectPortResponse)Transact(first, reference, new ISA100ConnectPortRequest { ShortPort = 5 })).PortCommunicationReference;
+
+            // a session asking for a lower burst than the first connect makes the agent connect again, under the same reference
+            Assert.Equal(reference, second.EndConnect(Done(second.BeginConnect(new ISA100ConnectRequest { ProtocolId = Devices.Isa, Burst = 5 }, null, null, null, null))).CommunicationReference);
+            Assert.Equal(2, device.ConnectCount);
+            Assert.False(device.IsOpen(reference));
+
+            // the queue runs again, the new connection opens new ports, and the port opened before keeps its reference
+            Assert.True(device.IsOpen(((ISA100ConnectPortResponse)Transact(first, reference, new ISA100ConnectPortRequest { ShortPort = 6 })).PortCommunicationReference));
+            Assert.Equal(port, ((ISA100ConnectPortResponse)Transact(second, reference, new ISA100ConnectPortRequest { ShortPort = 5 })).PortCommunicationReference);
+            Assert.Equal(port, ((ISA100DisconnectPortResponse)Transact(first, reference, new ISA100DisconnectPortRequest { PortCommunicationReference = port })).PortCommunicationReference);
         }
 
         [Fact]

@@ -71,7 +71,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                 }
                 else //sent by scenario except offline parameter transfer
                 {
-                    response.Replace(fdtTagPair, "fdt:tag=\"\"");
+                    response = response.Replace(fdtTagPair, "fdt:tag=\"\"");
                 }
 
                 HartDeviceConnectInfo dConnectInfo = this.GetDeviceConnectInfo(blkey) as HartDeviceConnectInfo;

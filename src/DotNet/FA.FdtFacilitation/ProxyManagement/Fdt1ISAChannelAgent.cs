@@ -125,11 +125,11 @@ namespace FA.FdtFacilitation.ProxyManagement
                     {
                         Logger.LogInternalMessage(InternalLogCategory.Info, string.Format("Processing DisconnectPortRequest"), CLASS_NAME, "TransactionRequest()");
                         
-                        ProcessDisconnectPortRequest(blKey, invokeId, fieldbusFrame);
+                        processed = ProcessDisconnectPortRequest(blKey, invokeId, fieldbusFrame);
                     }
                     else
                     {
-                        base.TransactionRequest(blKey, invokeId, fieldbusFrame);
+                        processed = base.TransactionRequest(blKey, invokeId, fieldbusFrame);
                     }
                 }
 
@@ -180,10 +180,11 @@ namespace FA.FdtFacilitation.ProxyManagement
             //If the device was reconnected, replace the port communication reference of the response
             //with the initial communication reference known to the FDT 1.1 client applications.
             string portCommRef = GetTagValueFromXml(response, "isa100types:portCommunicationReference", string.Empty);
-            if (!string.IsNullOrEmpty(this.newCommRef) && !string.IsNullOrEmpty(portCommRef))
+            PortConnectInfo info = GetPortConnectInfoByPortCommRef(portCommRef);
+            if (!string.IsNullOrEmpty(this.newCommRef) && !string.IsNullOrEmpty(portCommRef) && info != null)
             {
-                Logger.LogInternalMessage(InternalLogCategory.Debug, string.Format("Connection was reconnected newCommRef:{0}. replace commRef with the initial commRef:{1}; response:{2}", newCommRef, communicationReference, response), CLASS_NAME, "OnTransactionResponseReceived()");
-                response = response.Replace(portCommRef, communicationReference);
+                Logger.LogInternalMessage(InternalLogCategory.Debug, string.Format("Connection was reconnected newCommRef:{0}. replace commRef with the initial commRef:{1}; response:{2}", newCommRef, info.PortCommRef, response), CLASS_NAME, "OnTransactionResponseReceived()");
+                response = response.Replace(portCommRef, info.PortCommRef);
             }
 
             base.OnTransactionResponseReceived(blkey, invokeId, response);
@@ -262,14 +263,14 @@ namespace FA.FdtFacilitation.ProxyManagement
             Logger.LogInternalMessage(InternalLogCategory.Info, string.Format("Function started"), CLASS_NAME, "CheckBurstValue()");
             bool processed = false;
 
-            if (deviceState == DeviceState.Connected)
+            if (deviceState != DeviceState.Connecting)
             {
                 string burstStr = GetTagValueFromXml(fieldbusFrame, "isa100types:burst", string.Empty);
                 int burst = 0;
 
                 if (int.TryParse(burstStr, out burst))
                 {
-                    if (currentBurst != null && burst < currentBurst)
+                    if (deviceState == DeviceState.Connected && currentBurst != null && burst < currentBurst)
                     {
                         Logger.LogInternalMessage(InternalLogCategory.Debug, string.Format("Lower burst received, initial: {0}, new: {1}", currentBurst, burst), CLASS_NAME, "CheckBurstValue()");
                         holdTransactions.Reset();
@@ -358,6 +359,10 @@ namespace FA.FdtFacilitation.ProxyManagement
 
                     //try to reconnect all ports
                     this.ReconnectPorts();
+                    mRequestManager.SetProcessThreadToPaused(false);
+
+                    //answer the requesting session with the initial communication reference
+                    base.OnConnectResponseReceived(key, id, response.Replace(this.newCommRef, communicationReference));
                 }
 
                 Logger.LogInternalMessage(InternalLogCategory.Debug, string.Format("Function started"), CLASS_NAME, "Reconnect()");
@@ -395,8 +400,6 @@ namespace FA.FdtFacilitation.ProxyManagement
 
                     connectPortRequestHandler.ResponseReceived += delegate(string key, string id, string response)
                     {
-                        reconnectPortEvent.Set();
-
                         Logger.LogInternalMessage(InternalLogCategory.Info, string.Format("Connect port response received"), CLASS_NAME, "ReconnectPorts()");
                         Logger.LogInternalMessage(InternalLogCategory.Debug, string.Format("response:{0}, blkey:{1}", response, key), CLASS_NAME, "ReconnectPorts()");
 
@@ -416,6 +419,8 @@ namespace FA.FdtFacilitation.ProxyManagement
                                 mRequestManager.ReplaceRequestCommRef(connectedBlKey, info.PortCommRef, info.NewPortCommRef);
                             }
                         }
+
+                        reconnectPortEvent.Set();
                     };
 
                     mRequestManager.ProcessPriorityRequest(connectPortRequestHandler);
@@ -501,9 +506,9 @@ namespace FA.FdtFacilitation.ProxyManagement
                     OnConnectPortResponse(port, key, id, response);
                 };
 
-                mRequestManager.ProcessRequest(requestHandler);
-
                 pInfo.PortDeviceStatus = DeviceState.Connecting;
+
+                mRequestManager.ProcessRequest(requestHandler);
             }
             else if (pInfo.PortDeviceStatus == DeviceState.Connected)
             {
@@ -557,7 +562,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                             Logger.LogInternalMessage(InternalLogCategory.Info, string.Format("Other sessions are still connected."), CLASS_NAME, "ProcessDisconnectPortRequest()");
 
                             //generate response
-                            base.OnTransactionResponseReceived(blKey, invokeId, GenerateDisconnectPortResponse(portCommRef));
+                            base.OnTransactionResponseReceived(blKey, invokeId, GenerateDisconnectPortResponse(pInfo.PortCommRef));
 
                             lock (pInfo.ConnectedBLKeys)
                             {
@@ -682,7 +687,7 @@ namespace FA.FdtFacilitation.ProxyManagement
 
             if (pInfo != null)
             {
-                base.OnTransactionResponseReceived(blkey, invokeId, response);
+                OnTransactionResponseReceived(blkey, invokeId, response);
 
                 RemovePortConnectInfo(port);
             }
@@ -772,12 +777,15 @@ namespace FA.FdtFacilitation.ProxyManagement
         private PortConnectInfo GetPortConnectInfo(string port)
         {
             PortConnectInfo pInfo = null;
-            portConnectInfos.TryGetValue(port, out pInfo);
+            lock (portConnectInfos)
+            {
+                portConnectInfos.TryGetValue(port, out pInfo);
+            }
             return pInfo;
         }
 
         /// <summary>
-        /// Retrieves the port connection info based on the PortCommRef
+        /// Retrieves the port connection info based on the PortCommRef, or on the NewPortCommRef after a reconnect
         /// </summary>
         /// <param name="portCommRef">Port Comm Ref</param>
         /// <returns>Port connection information</returns>
@@ -789,7 +797,8 @@ namespace FA.FdtFacilitation.ProxyManagement
             {
                 try
                 {
-                    pInfo = portConnectInfos.FirstOrDefault(kp => string.Equals(kp.Value.PortCommRef, portCommRef, StringComparison.InvariantCultureIgnoreCase)).Value;
+                    pInfo = portConnectInfos.FirstOrDefault(kp => string.Equals(kp.Value.PortCommRef, portCommRef, StringComparison.InvariantCultureIgnoreCase) ||
+                                                                   string.Equals(kp.Value.NewPortCommRef, portCommRef, StringComparison.InvariantCultureIgnoreCase)).Value;
                 }
                 catch { }
             }

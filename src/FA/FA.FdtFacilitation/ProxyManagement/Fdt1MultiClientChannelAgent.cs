@@ -211,7 +211,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             foreach (DeviceConnectInfo connectInfo in connectInfos)
             {
                 Logger.LogInternalMessage(InternalLogCategory.DEBUG_DETAIL, String.Format("Sending connect response: invokeId:{0}", connectInfo.FdtConnectInvokeId), CLASS_NAME, methodName);
-                base.OnConnectResponseReceived(blKey, connectInfo.FdtConnectInvokeId, response);
+                base.OnConnectResponseReceived(connectInfo.BLKey, connectInfo.FdtConnectInvokeId, response);
             }
         }
 

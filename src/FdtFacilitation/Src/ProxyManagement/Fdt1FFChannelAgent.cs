@@ -56,11 +56,11 @@ namespace FA.FdtFacilitation.ProxyManagement
             {
                 Logger.LogInternalMessage(InternalLogCategory.DebugInfo,
                     "Processing FmsAbortRequest", CLASS_NAME, "TransactionRequest()");
-                this.ProcessFmsAbortRequest(blKey, invokeId, fieldbusFrame);
+                transactionStatus = this.ProcessFmsAbortRequest(blKey, invokeId, fieldbusFrame);
             }
             else
             {
-                base.TransactionRequest(blKey, invokeId, fieldbusFrame);
+                transactionStatus = base.TransactionRequest(blKey, invokeId, fieldbusFrame);
             }
             this.ResetTimer();
             return transactionStatus;
@@ -126,8 +126,8 @@ namespace FA.FdtFacilitation.ProxyManagement
                     {
                         this.OnFmsInitiateResponse(vfdTag, key, id, response);
                     };
-                this.mRequestManager.ProcessRequest(transactionRequest);
                 vfdConnectInfo.VfdDeviceStatus = DeviceState.Connecting;
+                this.mRequestManager.ProcessRequest(transactionRequest);
             }
             else if (vfdConnectInfo.VfdDeviceStatus == DeviceState.Connected)
             {
@@ -176,7 +176,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                 {
                     try
                     {
-                        vfdConnectInfo = this.vfdConnectInfos.FirstOrDefault(kp => kp.Value.FmsCommunicationReference.Equals(
+                        vfdConnectInfo = this.vfdConnectInfos.FirstOrDefault(kp => string.Equals(kp.Value.FmsCommunicationReference,
                             fmsCommRef, System.StringComparison.InvariantCultureIgnoreCase)).Value;
                     }
                     catch
@@ -371,7 +371,10 @@ namespace FA.FdtFacilitation.ProxyManagement
         private VfdConnectInfo GetVfdConnectInfo(string tag)
         {
             VfdConnectInfo connectInfo = null;
-            this.vfdConnectInfos.TryGetValue(tag, out connectInfo);
+            lock (this.vfdConnectInfos)
+            {
+                this.vfdConnectInfos.TryGetValue(tag, out connectInfo);
+            }
 
             return connectInfo;
         }
@@ -388,7 +391,7 @@ namespace FA.FdtFacilitation.ProxyManagement
         protected override string GenerateAbortRequest(string commRef)
         {
             return string.Format(
-                @"<FDT xmlns="""" xmlns:fdt=""x-schema:FDTDataTypesSchema.xml""><Abort fftypes:communicationReference=""{0}""/></FDT>",
+                @"<FDT xmlns="""" xmlns:fdt=""x-schema:FDTDataTypesSchema.xml"" xmlns:fftypes=""x-schema:FdtFFDataTypesSchema.xml""><Abort fftypes:communicationReference=""{0}""/></FDT>",
                 commRef);
         }
 
