@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using FA.FdtFacilitation.ProxyManagement;
 using FA.FrameCommon.Utility;
 using Fdt;
@@ -99,6 +100,50 @@ namespace FA.FdtFacilitation.Tests
             finally
             {
                 mSettings.Values["ProxyRequestTimeOut"] = timeout;
+            }
+        }
+
+        [Fact]
+        public void PausedQueueKeepsEveryKeysRequestsAndACancelAnswersOnce()
+        {
+            // as the ISA100 agent does when it reconnects: the queue is paused, K1's requests move to the new reference
+            SimulatedDevice device = Devices.HartDevice("PT-1");
+            Fdt1Channel channel = new Fdt1Channel(device);
+            Guid[] references = Enumerable.Range(0, 3).Select(i => device.Connect(new HartConnectRequest(Devices.Hart, Guid.NewGuid(), null)).CommunicationReference).ToArray();
+            device.Abort(references[0]);
+            Func<string, Guid, string, Fdt1RequestHandler> request = (blKey, reference, id) => new Fdt1TransactionRequestHandler(blKey, "PT-1", channel, id,
+                mXml.CreateTransactionRequestXml(new HartTransactionRequest(1) { CommunicationData = new byte[] { 7 } }, reference), Devices.Hart.ToString());
+            Fdt1RequestHandler[] requests = { request("K1", references[0], "a"), request("K2", references[2], "b") };
+            RequestManager manager = new RequestManager();
+            string timeout = mSettings.GetValueFromKey("ProxyRequestTimeOut", "60000");
+            try
+            {
+                manager.SetProcessThreadToPaused(true);
+                Array.ForEach(requests, manager.ProcessRequest);
+                Assert.False(requests[0].AsyncWaitHandle.WaitOne(500), "sent while paused");
+                manager.ReplaceRequestCommRef("K1", references[0].ToString(), references[1].ToString());
+                manager.SetProcessThreadToPaused(false);
+                for (int i = 0; i < 2; i++)
+                {
+                    Assert.True(requests[i].AsyncWaitHandle.WaitOne(5000), "no answer to " + requests[i].InvokeId);
+                    Assert.Equal(references[i + 1], mXml.CreateTransactionResponseFromXml(requests[i].Response).CommunicationReference);
+                }
+
+                // a request cancelled while the device is silent ends with the abort alone, not with a later timeout too
+                mSettings.Values["ProxyRequestTimeOut"] = "2000";
+                channel.Answering = false;
+                Fdt1RequestHandler silent = request("K1", references[1], "c");
+                int answers = 0;
+                silent.ResponseReceived += (k, id, response) => Interlocked.Increment(ref answers);
+                silent.Execute();
+                silent.HandleCancel();
+                Assert.Contains("communicationError=\"abort\"", silent.Response);
+                Assert.False(Devices.Eventually(() => answers > 1), "answered twice: " + silent.Response);
+            }
+            finally
+            {
+                mSettings.Values["ProxyRequestTimeOut"] = timeout;
+                manager.Dispose();
             }
         }
 
@@ -204,9 +249,13 @@ namespace FA.FdtFacilitation.Tests
             Assert.Equal(new[] { "OnDisconnectResponse", "d" }, dtm.NextCallback().Take(2));
             Assert.True(Devices.Eventually(() => registered(proxies[0]) == null));
 
+            // a second listener of the proxy's aborts hears them too
             reference = connect(proxies[1]);
+            string[] heard = new string[1];
+            ((Fdt1CommunicationEvents)typeof(Fdt1ToFdt1ChannelProxy).GetField("mCommunicationEventsHandler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proxies[1])).Aborted += r => heard[0] = r;
             channels[1].AbortConnections();
             Assert.Equal(new[] { "OnAbort", reference.ToString() }, dtm.NextCallback().Take(2));
+            Assert.True(Devices.Eventually(() => heard[0] == reference.ToString()));
         }
     }
 }

@@ -40,7 +40,7 @@ namespace FA.CommonUtil
         public bool CompletedSynchronously { get { return false; } }
 
         /// <summary>Whether the operation completed.</summary>
-        public bool IsCompleted { get { return mCompleted != 0; } }
+        public bool IsCompleted { get { return mWaitHandle.WaitOne(0); } }
 
         /// <summary>
         /// Completes the operation with an exception.

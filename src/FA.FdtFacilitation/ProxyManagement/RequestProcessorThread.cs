@@ -17,7 +17,7 @@ namespace FA.FdtFacilitation.ProxyManagement
         protected Thread mRequestThread;
         bool mPauseProcessQueue;
 
-        private ManualResetEvent LastProcessCompletedSignal = new ManualResetEvent(false);
+        private ManualResetEvent LastProcessCompletedSignal = new ManualResetEvent(true);
         public ManualResetEvent ContinueProcessingSignal = new ManualResetEvent(false);
 
 
@@ -125,21 +125,27 @@ namespace FA.FdtFacilitation.ProxyManagement
                     foreach (var obj in matchRetryBLkey)
                     {
                         var request = obj as Fdt1RequestHandler;
-                        request.Request.Replace(oldCommRef, newCommRef);
-                        AddToQueue(request);
+                        request.Request = request.Request.Replace(oldCommRef, newCommRef);
                     }
+                }
+                foreach (var obj in list)
+                {
+                    AddToQueue(obj as Fdt1RequestHandler);
                 }
             }
         }
 
         public void AddToQueue(Fdt1RequestHandler request)
         {
-            if (mRequestThread.ThreadState != ThreadState.Running
-            && mRequestThread.ThreadState != ThreadState.WaitSleepJoin)
+            lock (mProcessQueue)
             {
-                mRequestThread = null;
-                mRequestThread = new Thread(ProcessRequestQueueThread);
-                mRequestThread.Start(this);
+                if (mRequestThread.ThreadState != ThreadState.Running
+                && mRequestThread.ThreadState != ThreadState.WaitSleepJoin)
+                {
+                    mRequestThread = null;
+                    mRequestThread = new Thread(ProcessRequestQueueThread);
+                    mRequestThread.Start(this);
+                }
             }
 
             if (null != request)
@@ -161,7 +167,10 @@ namespace FA.FdtFacilitation.ProxyManagement
             Fdt1RequestHandler retVal = null;
             lock (mProcessQueue)
             {
-                retVal = mProcessQueue.Dequeue() as Fdt1RequestHandler;
+                if (mProcessQueue.Count > 0)
+                {
+                    retVal = mProcessQueue.Dequeue() as Fdt1RequestHandler;
+                }
             }
             mNewMessageEvent.Set();
 
@@ -204,6 +213,7 @@ namespace FA.FdtFacilitation.ProxyManagement
 
                         LastProcessCompletedSignal.Reset();
                         ProcessRequestQueue();
+                        LastProcessCompletedSignal.Set();
                     }
                 }
             }

@@ -2,6 +2,7 @@ namespace FA.FdtFacilitation.ProxyManagement
 {
     using Logging;
     using System;
+    using System.Security;
     using System.Threading;
     using System.Timers;
     using Welbetor.Fa.Config.Utility;
@@ -102,12 +103,12 @@ namespace FA.FdtFacilitation.ProxyManagement
         }
 
         /// <summary>
-        /// Gets the request
+        /// Gets or sets the request
         /// </summary>
         public string Request
         {
             get;
-            private set;
+            internal set;
         }
 
         /// <summary>
@@ -246,6 +247,7 @@ namespace FA.FdtFacilitation.ProxyManagement
         public virtual void HandleCancel()
         {
             IsCancelTriggered = true;
+            UninitRequestTimer();
             UnsubsribeResponseEvent();
             Logger.LogInternalMessage(InternalLogCategory.INFO, string.Format("Request has been cancelled"),
                 CLASS_NAME, "HandleCancel()");
@@ -304,7 +306,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             }
 
             string internalError = string.Format(@"<fdt:CommunicationError communicationError=""{0}""  tag=""{1}"" descriptor=""{2}""/>",
-                errType.ToString(), UniqueDeviceTag, defaultDesc);
+                errType.ToString(), SecurityElement.Escape(UniqueDeviceTag), SecurityElement.Escape(defaultDesc));
             string errorResponse = string.Format(@"<FDT xmlns=""x-schema:{0}"" xmlns:fdt=""x-schema:FDTDataTypesSchema.xml"">{1}</FDT>",
                 fdtTypeSchema, internalError);
             string actualResult = string.Format(@"<?xml version=""1.0""?>{0}", errorResponse);
@@ -371,11 +373,11 @@ namespace FA.FdtFacilitation.ProxyManagement
         /// </summary>
         protected void UninitRequestTimer()
         {
-            if (mRequestTimer != null)
+            System.Timers.Timer requestTimer = Interlocked.Exchange(ref mRequestTimer, null);
+            if (requestTimer != null)
             {
-                mRequestTimer.Stop();
-                mRequestTimer.Dispose();
-                mRequestTimer = null;
+                requestTimer.Stop();
+                requestTimer.Dispose();
             }
         }
 

@@ -54,11 +54,11 @@ namespace FA.FdtFacilitation.ProxyManagement
         /// <param name="request">request</param>
         public void ProcessRequest(Fdt1RequestHandler request)
         {
-            mRequestProcessor.AddToQueue(request);
             lock (mRequestMap)
             {
                 mRequestMap.Add(request.InvokeId, request);
             }
+            mRequestProcessor.AddToQueue(request);
         }
 
         /// <summary>

@@ -20,7 +20,10 @@ namespace FA.FdtFacilitation.ProxyManagement
         {
             if (Aborted != null)
             {
-                Aborted.BeginInvoke(communicationReference, null, null);
+                foreach (AbortEvent aborted in Aborted.GetInvocationList())
+                {
+                    aborted.BeginInvoke(communicationReference, null, null);
+                }
             }
         }
 
