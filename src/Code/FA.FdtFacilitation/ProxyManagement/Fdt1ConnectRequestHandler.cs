@@ -52,7 +52,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                 
                 UninitRequestTimer();
                 Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Sending connect request failed."), CLASS_NAME, "Execute()");
-                Response = GenerateCommunicationError(Fdt1RequestHandler.CommErrType.unknownError, "Sending connect request failed.");
+                Response = Response ?? GenerateCommunicationError(Fdt1RequestHandler.CommErrType.unknownError, "Sending connect request failed.");
                 OnResponseReceivedEventHandler();
                 mWaitHandle.Set();
             }

@@ -52,7 +52,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                 
                 UninitRequestTimer();
                 Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Sending disconnect request failed."), CLASS_NAME, "Execute()");
-                Response = GenerateCommunicationError(Fdt1RequestHandler.CommErrType.unknownError, "Sending disconnect request failed.");
+                Response = Response ?? GenerateCommunicationError(Fdt1RequestHandler.CommErrType.unknownError, "Sending disconnect request failed.");
                 OnResponseReceivedEventHandler();
                 mWaitHandle.Set();
             }
