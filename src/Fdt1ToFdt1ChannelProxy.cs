@@ -354,28 +354,41 @@ namespace FA.FdtFacilitation.ProxyManagement
                                   "Fdt1ToFdt1ChannelProxy",
                                   "OnAbortCallback()");
 
-			object _communicationEventObj = GlobarInterfaceTableUtility.GetInterfaceFromGlobal(mIFdtCommunicationEventsGITCookie, ref CLSID_IFdtCommunicationEvents);
+			// Unregister event
+			UnregisterEvents();
 
-			if (_communicationEventObj is IFdtCommunicationEvents)
+			try
 			{
-                Logger.LogInternalMessage(InternalLogCategory.Trace,
-                                                          string.Format("Invoking OnAbort"),
-                                                          "Fdt1ToFdt1ChannelProxy",
-                                                          "OnAbortCallback()");
+				object _communicationEventObj = GlobarInterfaceTableUtility.GetInterfaceFromGlobal(mIFdtCommunicationEventsGITCookie, ref CLSID_IFdtCommunicationEvents);
+
+				if (_communicationEventObj is IFdtCommunicationEvents)
+				{
+					GlobarInterfaceTableUtility.RevokeInterfaceFromGlobal(mIFdtCommunicationEventsGITCookie);
+					mIFdtCommunicationEventsGITCookie = 0;
+
+                    Logger.LogInternalMessage(InternalLogCategory.Trace,
+                                                              string.Format("Invoking OnAbort"),
+                                                              "Fdt1ToFdt1ChannelProxy",
+                                                              "OnAbortCallback()");
 
 
-				(_communicationEventObj as IFdtCommunicationEvents).OnAbort(communicationReference);
+					(_communicationEventObj as IFdtCommunicationEvents).OnAbort(communicationReference);
+				}
+				else
+				{
+                    Logger.LogInternalMessage(InternalLogCategory.Trace,
+                                              string.Format("Error getting IFdtCommunicationEvents object from GIT: mIFdtCommunicationEventsGITCookie = {0}", mIFdtCommunicationEventsGITCookie),
+                                              "Fdt1ToFdt1ChannelProxy",
+                                              "OnAbortCallback()");
+				}
 			}
-			else
+			catch (Exception ex)
 			{
                 Logger.LogInternalMessage(InternalLogCategory.Trace,
-                                          string.Format("Error getting IFdtCommunicationEvents object from GIT: mIFdtCommunicationEventsGITCookie = {0}", mIFdtCommunicationEventsGITCookie),
+                                          string.Format("{0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message),
                                           "Fdt1ToFdt1ChannelProxy",
                                           "OnAbortCallback()");
 			}
-
-			// Unregister event
-			UnregisterEvents();
 
 
             Logger.LogInternalMessage(InternalLogCategory.Trace,
@@ -475,6 +488,8 @@ namespace FA.FdtFacilitation.ProxyManagement
                                       "Fdt1ToFdt1ChannelProxy",
                                       "OnDisconnectResponseReceived()");
 
+			UnregisterEvents();
+
 			try
 			{
 				object _communicationEventObj = GlobarInterfaceTableUtility.GetInterfaceFromGlobal(mIFdtCommunicationEventsGITCookie, ref CLSID_IFdtCommunicationEvents);
@@ -482,18 +497,19 @@ namespace FA.FdtFacilitation.ProxyManagement
 				if (_communicationEventObj is IFdtCommunicationEvents)
 				{
                     Logger.LogInternalMessage(InternalLogCategory.Trace,
-                                              "Invoking OnDisconnectResponse",
-                                              "Fdt1ToFdt1ChannelProxy",
-                                              "OnDisconnectResponseReceived()");
-
-					(_communicationEventObj as IFdtCommunicationEvents).OnDisconnectResponse(invokeId, response);
-
-                    Logger.LogInternalMessage(InternalLogCategory.Trace,
                                               "Removing IFdtCommunicationEvents object from GIT",
                                               "Fdt1ToFdt1ChannelProxy",
                                               "OnDisconnectResponseReceived()");
 
 					GlobarInterfaceTableUtility.RevokeInterfaceFromGlobal(mIFdtCommunicationEventsGITCookie);
+					mIFdtCommunicationEventsGITCookie = 0;
+
+                    Logger.LogInternalMessage(InternalLogCategory.Trace,
+                                              "Invoking OnDisconnectResponse",
+                                              "Fdt1ToFdt1ChannelProxy",
+                                              "OnDisconnectResponseReceived()");
+
+					(_communicationEventObj as IFdtCommunicationEvents).OnDisconnectResponse(invokeId, response);
 				}
 				else
 				{
@@ -510,8 +526,6 @@ namespace FA.FdtFacilitation.ProxyManagement
                                           "Fdt1ToFdt1ChannelProxy",
                                           "OnDisconnectResponseReceived()");
 			}
-
-			UnregisterEvents();
             
             Logger.LogInternalMessage(InternalLogCategory.Trace,
                                       "Function ended",

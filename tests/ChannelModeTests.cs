@@ -52,6 +52,12 @@ namespace FA.FdtFacilitation.Tests
         private Guid Fdt1Connect(IFdtCommunication proxy, Fdt1Dtm dtm)
         {
             proxy.ConnectRequest(dtm, "c", Devices.Hart.ToString(), mXml.CreateConnectRequestXml(HartConnect()));
+            return Fdt1Connected(dtm);
+        }
+
+        /// <summary>Reads the connect answer of an FDT 1.2 DTM and returns the communication reference the device gave.</summary>
+        private Guid Fdt1Connected(Fdt1Dtm dtm)
+        {
             string[] connected = dtm.NextCallback();
             Assert.Equal(new[] { "OnConnectResponse", "c" }, connected.Take(2));
             HartConnectResponse response = (HartConnectResponse)mXml.CreateConnectResponseFromXml(connected[2]);
@@ -103,7 +109,12 @@ namespace FA.FdtFacilitation.Tests
             IFdtCommunication proxy = (IFdtCommunication)Create("K1", ProxyMode.Fdt1ToRSCFrameProxy, services);
             Fdt1Dtm dtm = new Fdt1Dtm();
 
-            Guid reference = Fdt1Connect(proxy, dtm);
+            // a second device behind the same services connects and disconnects while the first does
+            IFdtCommunication other = (IFdtCommunication)mFacilitator.CreateChannelProxy("K2", "PT-2", ProxyMode.Fdt1ToRSCFrameProxy, services, Devices.Protocol(Devices.Hart));
+            Fdt1Dtm otherDtm = new Fdt1Dtm();
+            proxy.ConnectRequest(dtm, "c", Devices.Hart.ToString(), mXml.CreateConnectRequestXml(HartConnect()));
+            Guid otherReference = Fdt1Connect(other, otherDtm);
+            Guid reference = Fdt1Connected(dtm);
             proxy.SequenceBegin(string.Empty);
             proxy.TransactionRequest("s1", Fdt1Transaction(reference, 1));
             proxy.TransactionRequest("s2", Fdt1Transaction(reference, 2));
@@ -111,8 +122,11 @@ namespace FA.FdtFacilitation.Tests
             proxy.SequenceStart(string.Empty);
             Assert.Equal(new[] { "s1 1:1,7", "s2 2:2,7" }, new[] { dtm.NextCallback(), dtm.NextCallback() }.Select(c => c[1] + " " + Answer(c[2])).OrderBy(c => c));
             proxy.DisconnectRequest("d", mXml.CreateDisconnectRequestXml(new HartDisconnectRequest(reference)));
+            other.DisconnectRequest("d", mXml.CreateDisconnectRequestXml(new HartDisconnectRequest(otherReference)));
             Assert.Equal(new[] { "OnDisconnectResponse", "d" }, dtm.NextCallback().Take(2));
+            Assert.Equal(new[] { "OnDisconnectResponse", "d" }, otherDtm.NextCallback().Take(2));
             Assert.False(services.Device.IsOpen(reference));
+            Assert.False(services.Device.IsOpen(otherReference));
         }
 
         [Fact]
@@ -159,6 +173,13 @@ namespace FA.FdtFacilitation.Tests
                 new HartTransactionRequest(48) { Id = "b" }
             }, connected.CommunicationReference, NoProgress, null, null));
             Assert.Equal(new[] { "a1", "b48" }, answers.Select(a => a.Id + ((HartTransactionResponse)a).CommandNumber).OrderBy(a => a));
+            // an empty list, and a list sent without a progress callback, are answered too
+            foreach (FdtList<TransactionRequest> requests in new[] { new FdtList<TransactionRequest>(), new FdtList<TransactionRequest> { new HartTransactionRequest(3) { Id = "c" }, new HartTransactionRequest(48) { Id = "d" } } })
+            {
+                IAsyncResult sent = proxy.BeginCommunicationRequest(requests, connected.CommunicationReference, null, null, null);
+                Assert.True(sent.AsyncWaitHandle.WaitOne(5000), requests.Count + " requests never answered");
+                Assert.Equal(requests.Select(r => r.Id), proxy.EndCommunicationRequest(sent).Select(a => a.Id).OrderBy(a => a));
+            }
             Assert.Equal(Devices.Hart, proxy.SupportedProtocols.Single().ProtocolId);
             proxy.EndDisconnect(proxy.BeginDisconnect(new HartDisconnectRequest(connected.CommunicationReference), null, null, null));
             Assert.False(channel.Device.IsOpen(connected.CommunicationReference));

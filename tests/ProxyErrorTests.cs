@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
 using FA.FdtFacilitation.ProxyManagement;
 using Fdt;
@@ -10,6 +11,7 @@ using Fdt.Dtm.Network.Hart;
 using Fdt.Transformers;
 using Hosts;
 using Jigfdt.Fdt100;
+using Welbetor.Fa.Config.Utility;
 using Xunit;
 
 namespace FA.FdtFacilitation.Tests
@@ -159,6 +161,41 @@ namespace FA.FdtFacilitation.Tests
             proxy.TransactionRequest("t", mXml.CreateTransactionRequestXml(new HartTransactionRequest(1), unknown));
             CommunicationError error = ErrorCallback(dtm, "OnTransactionResponse", "t");
             Assert.Equal(new[] { "PT-1", "5", "Unknown communication reference " + unknown }, new[] { error.DtmSystemGuiLabel, error.ErrorCode, error.ErrorDescriptor });
+        }
+
+        [Fact]
+        public void RemoteAbortsReachTheFdt1DtmAlsoAfterAnAbortLeftUnanswered()
+        {
+            RemoteCommunicationServices services = new RemoteCommunicationServices(Devices.HartDevice("PT-1"));
+            IFdtCommunication proxy = Create<IFdtCommunication>("PT-1", ProxyMode.Fdt1ToRSCFrameProxy, services, Devices.Hart);
+            Fdt1Dtm dtm = new Fdt1Dtm();
+            Func<Guid> connect = () =>
+            {
+                proxy.ConnectRequest(dtm, "c", Devices.Hart.ToString(), mXml.CreateConnectRequestXml(new HartConnectRequest(Devices.Hart, Guid.NewGuid(), null)));
+                return mXml.CreateConnectResponseFromXml(dtm.NextCallback()[2]).CommunicationReference;
+            };
+            ConfigSectionUtility settings = ConfigUtility.GetInstance().CommonConfigUtility;
+            string timeout = settings.GetValueFromKey("ProxyRequestTimeOut", "5000");
+
+            // the device has dropped the connection: the abort's disconnect is refused, its answer never comes
+            Guid reference = connect();
+            services.Device.AbortAll();
+            try
+            {
+                settings.Values["ProxyRequestTimeOut"] = "300";
+                proxy.Abort(mXml.CreateDisconnectRequestXml(new HartDisconnectRequest(reference)));
+            }
+            finally
+            {
+                settings.Values["ProxyRequestTimeOut"] = timeout;
+            }
+            Assert.Equal("OnDisconnectResponse", dtm.NextCallback()[0]);
+
+            // the services report the abort of the next connection through the callback the agent gave them
+            reference = connect();
+            object agent = Devices.AgentOf((IProxy)proxy);
+            agent.GetType().GetMethod("OnAbortCallback", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(agent, new object[] { new FAAbortMessage(reference, null) });
+            Assert.Equal(new[] { "OnAbort", reference.ToString() }, dtm.NextCallback().Take(2));
         }
     }
 }

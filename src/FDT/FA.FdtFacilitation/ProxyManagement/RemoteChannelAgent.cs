@@ -277,7 +277,6 @@ namespace FA.FdtFacilitation.ProxyManagement
                 mSequenceBegan = false;
                 mSequenceEnded = false;
                 mSequenceRequest.Clear();
-                bRetVal = true;
             }
 
             Logger.LogInternalMessage(
@@ -312,13 +311,9 @@ namespace FA.FdtFacilitation.ProxyManagement
                 mTransactionEventRegistered = true;
             }
 
-            if (mSequenceBegan)
+            if (mSequenceBegan && !mSequenceEnded)
             {
-                if (!mSequenceEnded)
-                {
-                    mSequenceRequest.AddRange(request);
-                    
-                }
+                mSequenceRequest.AddRange(request);
             }
             else
             {
@@ -342,8 +337,8 @@ namespace FA.FdtFacilitation.ProxyManagement
 
             if (Aborted != null)
             {
-                Aborted(abortMessage);
                 UnregisterEvents();
+                Aborted(abortMessage);
             }
 
             Logger.LogInternalMessage(
@@ -358,6 +353,11 @@ namespace FA.FdtFacilitation.ProxyManagement
                     InternalLogCategory.Method,
                     string.Format("Function started"),
                     "RemoteChannelAgent", "OnConnectResponseReceived()");
+
+            if (uniqueDeviceTag != this.UniqueDeviceTag)
+            {
+                return;
+            }
 
             if (ConnectResponseReceived != null)
             {
@@ -400,6 +400,13 @@ namespace FA.FdtFacilitation.ProxyManagement
                     string.Format("Function started"),
                     "RemoteChannelAgent", "OnDisconnectResponseReceived()");
 
+            if (uniqueDeviceTag != this.UniqueDeviceTag)
+            {
+                return;
+            }
+
+            UnregisterEvents();
+
             if (DisconnectResponseReceived != null)
             {
                 if (uniqueDeviceTag == this.UniqueDeviceTag)
@@ -413,8 +420,6 @@ namespace FA.FdtFacilitation.ProxyManagement
                     }
                 }
             }
-
-            UnregisterEvents();
 
             Logger.LogInternalMessage(
                     InternalLogCategory.Method,

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Security;
 using System.Threading;
 
 using Logging;
@@ -77,6 +78,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             {
                 Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message), "Fdt1ToRemoteChannelProxy", "ConnectRequest()");
             }
+            mAbortEventRegistered = false;
             Logger.LogInternalMessage(InternalLogCategory.Trace, string.Format("Function ended"), "Fdt1ToRemoteChannelProxy", "Abort()");
         }
 
@@ -310,6 +312,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                 Logger.LogInternalMessage(InternalLogCategory.Trace,
                  string.Format("Function started"), "Fdt1ToRemoteChannelProxy",
                  "OnAbortCallback()");
+                UnregisterEvents();
                 try
                 {
                     object fdtCommunicationEventsFromGIT = GlobarInterfaceTableUtility.GetInterfaceFromGlobal
@@ -327,11 +330,10 @@ namespace FA.FdtFacilitation.ProxyManagement
                             string.Format("Error getting IFdtCommunicationEvents object from GIT: mIFdtCommunicationEventsGITCookie = {0}", mIFdtCommunicationEventsGITCookie.ToString()),
                             "Fdt1ToRemoteChannelProxy", "OnAbortCallback()");
                     }  
-                 
-                    UnregisterEvents();
                 }
                 catch (Exception ex)
                 {
+                    Logger.LogInternalMessage(InternalLogCategory.Error, string.Format("{0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message), "Fdt1ToRemoteChannelProxy", "OnAbortCallback()");
                 }
                  
                 Logger.LogInternalMessage(InternalLogCategory.Trace,
@@ -416,6 +418,8 @@ namespace FA.FdtFacilitation.ProxyManagement
                   string.Format("Function started"),
                   "Fdt1ToRemoteChannelProxy", "OnDisconnectResponseReceived()");
 
+                UnregisterEvents();
+
                 if (abortEvent != null)
                 {
                     abortEvent.Set();
@@ -437,15 +441,17 @@ namespace FA.FdtFacilitation.ProxyManagement
                             if (fdtCommunicationEventsFromGIT as IFdtCommunicationEvents != null)
                             {
                                 Logger.LogInternalMessage(InternalLogCategory.Trace,
+                                    string.Format("Removing IFdtCommunicationEvents object from GIT"),
+                                    "Fdt1ToRemoteChannelProxy", "OnDisconnectResponseReceived()");
+                                GlobarInterfaceTableUtility.RevokeInterfaceFromGlobal(mIFdtCommunicationEventsGITCookie);
+                                mIFdtCommunicationEventsGITCookie = (uint)0;
+
+                                Logger.LogInternalMessage(InternalLogCategory.Trace,
                                     string.Format("Invoking OnDisconnectResponse"), "Fdt1ToRemoteChannelProxy",
                                     "OnDisconnectResponseReceived()");
                                 (fdtCommunicationEventsFromGIT as IFdtCommunicationEvents).OnDisconnectResponse(invokeId, disconnectResponse.Response);
 
                                 mCurrentRequest = new KeyValuePair<string, ErrorReceivedFrom>();
-
-                                Logger.LogInternalMessage(InternalLogCategory.Trace,
-                                    string.Format("Removing IFdtCommunicationEvents object from GIT"),
-                                    "Fdt1ToRemoteChannelProxy", "OnDisconnectResponseReceived()");
                             }
                             else
                             {
@@ -462,7 +468,6 @@ namespace FA.FdtFacilitation.ProxyManagement
                     }
                 }
 
-                UnregisterEvents();
                 Logger.LogInternalMessage(InternalLogCategory.Trace,
                   string.Format("Function ended"),
                   "Fdt1ToRemoteChannelProxy", "OnDisconnectResponseReceived()");
@@ -574,7 +579,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                 }
 
                 string errorData = string.Format("<fdt:CommunicationError communicationError=\"unknownError\"  tag=\"{0}\" errorCode=\"{1}\" descriptor=\"{2}\"/>",
-                   commErr.DtmSystemGuiLabel, commErr.ErrorCode, commErr.ErrorDescriptor);
+                   SecurityElement.Escape(commErr.DtmSystemGuiLabel), SecurityElement.Escape(commErr.ErrorCode), SecurityElement.Escape(commErr.ErrorDescriptor));
                 string paramErrorRes = string.Format("<FDT xmlns=\"x-schema:{0}\" xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\">{1}</FDT>", protocol, errorData);
                 string errorResponse = string.Format("<?xml version=\"1.0\"?>{0}", paramErrorRes);
 

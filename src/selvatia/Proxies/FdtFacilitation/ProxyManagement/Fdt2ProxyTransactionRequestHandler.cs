@@ -49,6 +49,11 @@ namespace FA.FdtFacilitation.ProxyManagement
                     mResponse = new FdtList<TransactionResponse>();
                 }
                 mResponse.Clear();
+                if (mRequest.Count == 0)
+                {
+                    (mAsyncResult as CancellableAsyncResult<Object>).Complete(mResponse);
+                    return;
+                }
                 try
                 {
                     Fdt1ChannelAgent.TransactionResponseReceived += OnResponseReceived;
@@ -96,9 +101,9 @@ namespace FA.FdtFacilitation.ProxyManagement
                         String invokeId = Guid.NewGuid().ToString();
                         try
                         {
-                            if (!mSentRequest.ContainsKey(invokeId))
+                            lock (mSentRequest)
                             {
-                                lock (mSentRequest)
+                                if (!mSentRequest.ContainsKey(invokeId))
                                 {
                                     mSentRequest.Add(invokeId, request);
                                 }
@@ -149,12 +154,12 @@ namespace FA.FdtFacilitation.ProxyManagement
         {
             //  Get the sent request based on invokeId
             TransactionRequest sentRequest = null;
-            if (!mSentRequest.TryGetValue(invokeId, out sentRequest))
-            {
-                return;
-            }
             lock (mSentRequest)
             {
+                if (!mSentRequest.TryGetValue(invokeId, out sentRequest))
+                {
+                    return;
+                }
                 mSentRequest.Remove(invokeId);
             }
             
@@ -208,27 +213,33 @@ namespace FA.FdtFacilitation.ProxyManagement
 
         private void AddTransactionResponse(TransactionResponse response)
         {
-            mResponse.Add(response);
-            if (mResponse.Count >= mRequest.Count)
+            lock (mResponse)
             {
-                try
+                mResponse.Add(response);
+                if (mResponse.Count >= mRequest.Count)
                 {
-                    Fdt1ChannelAgent.TransactionResponseReceived -= OnResponseReceived;
-                }
-                catch (Exception except)
-                {
-                    Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", except.GetType().Name, except.Source, 
-                                                            except.TargetSite, except.Message), "Fdt2ProxyTransactionRequestHandler", "AddTransactionResponse()");
-                }
+                    try
+                    {
+                        Fdt1ChannelAgent.TransactionResponseReceived -= OnResponseReceived;
+                    }
+                    catch (Exception except)
+                    {
+                        Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", except.GetType().Name, except.Source, 
+                                                                except.TargetSite, except.Message), "Fdt2ProxyTransactionRequestHandler", "AddTransactionResponse()");
+                    }
 
-                (mAsyncResult as CancellableAsyncResult<Object>).Complete(mResponse);
-                return;
+                    (mAsyncResult as CancellableAsyncResult<Object>).Complete(mResponse);
+                    return;
+                }
+                int percentage = mResponse.Count * 100 / mRequest.Count;
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, String.Format("Sending progress callback: Percentage: {0}",
+                                                                                                            percentage), "Fdt2ProxyTransactionRequestHandler", "AddTransactionResponse()");
+                ProgressInfo<FdtList<TransactionResponse>> info = new ProgressInfo<FdtList<TransactionResponse>>(percentage, new FdtList<TransactionResponse>(mResponse));
+                if (this.mProgressCallback != null)
+                {
+                    this.mProgressCallback.BeginInvoke(info, null, null, null);
+                }
             }
-            int percentage = mResponse.Count * 100 / mRequest.Count;
-            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, String.Format("Sending progress callback: Percentage: {0}",
-                                                                                                        percentage), "Fdt2ProxyTransactionRequestHandler", "AddTransactionResponse()");
-            ProgressInfo<FdtList<TransactionResponse>> info = new ProgressInfo<FdtList<TransactionResponse>>(percentage, mResponse);
-            this.mProgressCallback.BeginInvoke(info, null, null, null);
         }
 
         private CommunicationError GenerateCommunicationError(CommunicationErrors errType, string defaultDesc)
