@@ -28,6 +28,14 @@ namespace FA.FdtFacilitation.Tests
         [Fact]
         public void Fdt2AgentReportsItsStandbyTimeoutUnderPrm()
         {
+            // the FA proxies hear an agent's timeout without failing when the frame gave them no handler
+            foreach (ProxyMode mode in new[] { ProxyMode.FAToFdt1Frame, ProxyMode.FAToFdt2Frame, ProxyMode.FAToRSCFrame })
+            {
+                SimulatedDevice device = Devices.HartDevice("PT-" + mode);
+                IProxy unhandled = mFacilitator.CreateChannelProxy(device.Tag, device.Tag, mode, mode == ProxyMode.FAToFdt1Frame ? (object)new Fdt1Channel(device) : new Fdt2Channel(device), Devices.Protocol(Devices.Hart));
+                ((ChannelAgent)Devices.AgentOf(unhandled)).AgentConnectionTimeoutElapsed(device.Tag);
+            }
+
             IFACommunicationChannelProxy proxy = (IFACommunicationChannelProxy)mFacilitator.CreateChannelProxy("K1", "PT-1", ProxyMode.FAToFdt2Frame, new Fdt2Channel(Devices.HartDevice("PT-1")), Devices.Protocol(Devices.Hart));
             object timedOut = null;
             ((ChannelProxy)proxy).CommChannelProxyTimeout = tag => timedOut = tag;

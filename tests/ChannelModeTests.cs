@@ -188,7 +188,9 @@ namespace FA.FdtFacilitation.Tests
         /// <summary>Connect, two transactions and disconnect with typed FA HART requests.</summary>
         private void FATypedRequests(IFACommunicationChannelProxy proxy, SimulatedDevice device)
         {
-            FAHartConnectResponse connected = (FAHartConnectResponse)proxy.EndConnect(proxy.BeginConnect(FAHartConnect(), null, null, null, null));
+            IAsyncResult connect = proxy.BeginConnect(FAHartConnect(), null, null, null, "connect");
+            Assert.Equal("connect", connect.AsyncState);
+            FAHartConnectResponse connected = (FAHartConnectResponse)proxy.EndConnect(connect);
             Assert.Equal("PT-1", connected.Address.ShortTag);
             List<FATransactionResponse> answers = proxy.EndCommunicationRequest(proxy.BeginCommunicationRequest(new List<FATransactionRequest>
             {
@@ -197,8 +199,17 @@ namespace FA.FdtFacilitation.Tests
             }, connected.CommunicationReference, NoProgress, null, null));
             Assert.Equal(new[] { "a1", "b48" }, answers.Select(a => a.Id + ((FAHartTransactionResponse)a).CommandNumber).OrderBy(a => a));
             Assert.Equal(new byte[] { 9 }, answers.Cast<FAHartTransactionResponse>().Single(a => a.Id == "a").CommunicationData);
+            IAsyncResult unwatched = proxy.BeginCommunicationRequest(new List<FATransactionRequest>
+            {
+                new FAHartTransactionRequest { Id = "c", CommandNumber = 3, CommunicationReference = connected.CommunicationReference },
+                new FAHartTransactionRequest { Id = "d", CommandNumber = 13, CommunicationReference = connected.CommunicationReference }
+            }, connected.CommunicationReference, null, null, null);
+            Assert.True(unwatched.AsyncWaitHandle.WaitOne(10000), "the answers did not end a request sent without a progress callback");
+            Assert.Equal(new[] { "c3", "d13" }, proxy.EndCommunicationRequest(unwatched).Select(a => a.Id + ((FAHartTransactionResponse)a).CommandNumber).OrderBy(a => a));
             Assert.Equal(Devices.Hart, proxy.SupportedProtocols.Single().ProtocolId);
-            proxy.EndDisconnect(proxy.BeginDisconnect(new FAHartDisconnectRequest { CommunicationReference = connected.CommunicationReference }, null, null, null));
+            IAsyncResult disconnect = proxy.BeginDisconnect(new FAHartDisconnectRequest { CommunicationReference = connected.CommunicationReference }, null, null, "disconnect");
+            Assert.Equal("disconnect", disconnect.AsyncState);
+            proxy.EndDisconnect(disconnect);
             Assert.False(device.IsOpen(connected.CommunicationReference));
         }
 
@@ -222,7 +233,9 @@ namespace FA.FdtFacilitation.Tests
             Fdt2Channel channel = new Fdt2Channel(Devices.HartDevice("PT-1"));
             IFACommunicationChannelProxy proxy = (IFACommunicationChannelProxy)Create("K1", ProxyMode.FAToRSCFrame, channel);
 
-            FAFdtPassThroughConnectResponse connected = (FAFdtPassThroughConnectResponse)proxy.EndConnect(proxy.BeginConnect(new FAFdtPassThroughConnectRequest(Devices.Hart, Guid.NewGuid(), mXml.CreateConnectRequestXml(HartConnect())), null, null, null, null));
+            IAsyncResult connect = proxy.BeginConnect(new FAFdtPassThroughConnectRequest(Devices.Hart, Guid.NewGuid(), mXml.CreateConnectRequestXml(HartConnect())), null, null, null, "connect");
+            Assert.Equal("connect", connect.AsyncState);
+            FAFdtPassThroughConnectResponse connected = (FAFdtPassThroughConnectResponse)proxy.EndConnect(connect);
             Guid reference = mXml.CreateConnectResponseFromXml(connected.Response).CommunicationReference;
             Assert.Equal(reference, connected.CommunicationReference);
             List<FATransactionResponse> answers = proxy.EndCommunicationRequest(proxy.BeginCommunicationRequest(new List<FATransactionRequest>
@@ -231,7 +244,9 @@ namespace FA.FdtFacilitation.Tests
                 new FAFdtPassThroughTransactionRequest(Fdt1Transaction(reference, 2), "b")
             }, reference, null, null, null));
             Assert.Equal(new[] { "a 1:1,7", "b 2:2,7" }, answers.Cast<FAFdtPassThroughTransactionResponse>().Select(a => a.Id + " " + Answer(a.Response)));
-            proxy.EndDisconnect(proxy.BeginDisconnect(new FAFdtPassThroughDisconnectRequest(mXml.CreateDisconnectRequestXml(new HartDisconnectRequest(reference))), null, null, null));
+            IAsyncResult disconnect = proxy.BeginDisconnect(new FAFdtPassThroughDisconnectRequest(mXml.CreateDisconnectRequestXml(new HartDisconnectRequest(reference))), null, null, "disconnect");
+            Assert.Equal("disconnect", disconnect.AsyncState);
+            proxy.EndDisconnect(disconnect);
             Assert.False(channel.Device.IsOpen(reference));
         }
 

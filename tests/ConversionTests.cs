@@ -220,6 +220,21 @@ namespace FA.FdtFacilitation.Tests
             FAFFH1FmsStandardResponse written = Transact<FAFFH1FmsStandardResponse>(helper, device, write);
             Assert.Equal(new object[] { reference, 21, FAFFH1ResponseType.FmsWrite }, new object[] { written.CommunicationReference, written.NodeId, written.ResponseType });
 
+            // A service error of the object dictionary alone (no common part) converts, by itself and in a list.
+            FFH1FmsServiceError odError = new FFH1FmsServiceError
+            {
+                Id = "od",
+                nodeId = 21,
+                ODErrorType = new Lannovex.Fdt.Datatypes.FFH1.FFH1ODErrorType { ErrorInfo = new Lannovex.Fdt.Datatypes.FFH1.FFH1ErrorInfo { errorClass = 6, errorCode = 5 } }
+            };
+            foreach (FATransactionResponse converted in new[] { helper.ConvertTransactionResponseToCS(odError, null), helper.ConvertTransactionResponseToCS(new List<TransactionResponse> { odError }, null).Single() })
+            {
+                FAFFH1FmsServiceError faError = Assert.IsType<FAFFH1FmsServiceError>(converted);
+                Assert.Null(faError.CommonErrorType);
+                Assert.Equal(new object[] { "od", 21, 21, 6, 5 },
+                    new object[] { faError.Id, faError.ODErrorType.nodeId, faError.ODErrorType.ErrorInfo.nodeId, faError.ODErrorType.ErrorInfo.errorClass, faError.ODErrorType.ErrorInfo.errorCode });
+            }
+
             Assert.Equal(21, Assert.IsType<FAFFH1DisconnectResponse>(Disconnect(helper, device, new FAFFH1DisconnectRequest { CommunicationReference = reference, NodeId = 21 })).NodeId);
         }
 

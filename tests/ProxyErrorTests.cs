@@ -75,6 +75,19 @@ namespace FA.FdtFacilitation.Tests
             Assert.Null(Assert.IsType<FAHartTransactionResponse>(answers.Single(a => a.Id == "a")).ErrorInformation);
             InvalidReference(Assert.IsType<FACommunicationError>(Assert.IsType<FAErrorTransactionResponse>(answers.Single(a => a.Id == "b")).ErrorInformation), unknown);
 
+            // an answer that cannot be read ends its request with an error response of its own
+            Fdt1Channel silent = new Fdt1Channel(Devices.HartDevice("PT-3"));
+            IFACommunicationChannelProxy fa3 = Create<IFACommunicationChannelProxy>("PT-3", ProxyMode.FAToFdt1Frame, silent, Devices.Hart);
+            Guid reference3 = fa3.EndConnect(fa3.BeginConnect(FAHartConnect("PT-3"), null, null, null, null)).CommunicationReference;
+            silent.Answering = false;
+            FAProxyTransactionRequestHandler handler = new FAProxyTransactionRequestHandler("PT-3", new List<FATransactionRequest> { new FAHartTransactionRequest { Id = "c", CommandNumber = 1, CommunicationReference = reference3 } },
+                NoProgress, (Fdt1ChannelAgent)Devices.AgentOf((IProxy)fa3));
+            handler.Begin(null, null);
+            handler.OnResponseReceived("c", "no document");
+            FATransactionResponse unread = ((List<FATransactionResponse>)handler.End()).Single();
+            Assert.Equal("c", unread.Id);
+            Assert.Equal(new object[] { CommunicationErrors.Undefined, "PT-3" }, new object[] { unread.ErrorInformation.Error, unread.ErrorInformation.DtmSystemGuiLabel });
+
             ICommunicationChannelProxy fdt2 = Create<ICommunicationChannelProxy>("PT-2", ProxyMode.Fdt2ToFdt1, new Fdt1Channel(Devices.HartDevice("PT-2")), Devices.Hart);
             fdt2.EndConnect(fdt2.BeginConnect(new HartConnectRequest(Devices.Hart, Guid.NewGuid(), new HartDeviceAddress(3, "PT-2", "PT-2", HartDeviceAddress.AddressingModeSelection.STANDARD, null)), null, null, null, null));
             TransactionResponse answer = fdt2.EndCommunicationRequest(fdt2.BeginCommunicationRequest(new FdtList<TransactionRequest> { new HartTransactionRequest(1) { Id = "x" } }, unknown, NoProgress, null, null)).Single();
@@ -101,6 +114,38 @@ namespace FA.FdtFacilitation.Tests
             IFACommunicationChannelProxy remote = Create<IFACommunicationChannelProxy>("PT-3", ProxyMode.FAToRSCFrame, new Fdt2Channel(Devices.HartDevice("PT-3")), Devices.Hart);
             Assert.Equal(mXml.CreateCommunicationErrorFromXml(refused.Response).ErrorDescriptor,
                 Assert.Throws<FdtOperationFailedException>(() => remote.EndConnect(remote.BeginConnect(Unreadable(), null, null, null, null))).Message);
+        }
+
+        [Fact]
+        public void FailedTypedConnectsAndDisconnectsThroughFAToFdt1ReachTheFrame()
+        {
+            // a silent device: the connect ends with the timeout the request queue reports
+            ConfigSectionUtility settings = ConfigUtility.GetInstance().BLFrameServerConfigUtility;
+            string timeout = settings.GetValueFromKey("ProxyRequestTimeOut", "60000");
+            IFACommunicationChannelProxy silent = Create<IFACommunicationChannelProxy>("PT-1", ProxyMode.FAToFdt1Frame, new Fdt1Channel(Devices.HartDevice("PT-1")) { Answering = false }, Devices.Hart);
+            try
+            {
+                settings.Values["ProxyRequestTimeOut"] = "400";
+                Assert.Equal("Request has timed-out.", Assert.Throws<FdtOperationFailedException>(() => silent.EndConnect(silent.BeginConnect(FAHartConnect("PT-1"), null, null, null, null))).InnerException.Message);
+            }
+            finally
+            {
+                settings.Values["ProxyRequestTimeOut"] = timeout;
+            }
+
+            // a HART connect cannot be written for a PROFIBUS device: nothing is sent
+            IFACommunicationChannelProxy profibus = Create<IFACommunicationChannelProxy>("FT-2", ProxyMode.FAToFdt1Frame,
+                new Fdt1Channel(new SimulatedDevice("FT-2", Devices.Profibus, "PROFIBUS", new ProfibusDpv1CommunicationSchemaTransformer())), Devices.Profibus);
+            Assert.Equal("Null reference: Connect request type not supported.",
+                Assert.Throws<FdtOperationFailedException>(() => profibus.EndConnect(profibus.BeginConnect(FAHartConnect("FT-2"), null, null, null, null))).InnerException.Message);
+
+            // a protocol without an FDT 2.0 transformer: the answers to typed requests cannot be read
+            IFACommunicationChannelProxy modbus = Create<IFACommunicationChannelProxy>("MB-3", ProxyMode.FAToFdt1Frame, new Fdt1Channel(Devices.HartDevice("MB-3")), Devices.Modbus);
+            Assert.Throws<FdtOperationFailedException>(() => modbus.EndConnect(modbus.BeginConnect(FAHartConnect("MB-3"), null, null, null, null)));
+            Guid reference = modbus.EndConnect(modbus.BeginConnect(new FAFdtPassThroughConnectRequest(Devices.Modbus, Guid.NewGuid(), mXml.CreateConnectRequestXml(new HartConnectRequest(Devices.Hart, Guid.NewGuid(), null))), null, null, null, null)).CommunicationReference;
+            IAsyncResult disconnect = modbus.BeginDisconnect(new FAHartDisconnectRequest { CommunicationReference = reference }, null, null, null);
+            Assert.True(disconnect.AsyncWaitHandle.WaitOne(10000), "the disconnect never ended");
+            Assert.Throws<FdtOperationFailedException>(() => modbus.EndDisconnect(disconnect));
         }
 
         [Fact]

@@ -251,6 +251,11 @@ namespace FA.FdtFacilitation.ProxyManagement
                 {
                     Logger.LogInternalMessage(Logging.InternalLogCategory.Normal, string.Format("Response transformation error: {0} on {1}:{2} -- {3}", e.GetType().Name, e.Source, e.TargetSite, e.Message),
                         "Fdt2ProxyTransactionRequestHandler", "OnResponseReceived()");
+                    transactionResponse = new FAErrorTransactionResponse(new FACommunicationError(FACommunicationErrors.Undefined, Fdt1ChannelAgent.UniqueDeviceTag)
+                    {
+                        ErrorDescriptor = string.Format("Response transformation error: {0}", e.Message)
+                    });
+                    transactionResponse.Id = invokeId;
                 }
             }
             else
@@ -308,7 +313,10 @@ namespace FA.FdtFacilitation.ProxyManagement
                     "AddTransactionResponse()");
 
                 var argOne = new ProgressInfo<List<FATransactionResponse>>(progressPercentage, mResponse);
-                mProgressCallback.BeginInvoke(argOne, null, null, null);
+                if (mProgressCallback != null)
+                {
+                    mProgressCallback.BeginInvoke(argOne, null, null, null);
+                }
             }
         }
     }
@@ -388,6 +396,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                         e.TargetSite,
                         e.Message,
                         e.InnerException != null ? e.InnerException.Message.ToString() : string.Empty), "FAProxyConnectRequestHandler", "ConvertToPassThroughConnectRequest()");
+                result = null;
             }
 
             Logger.LogInternalMessage(InternalLogCategory.Diagnostic, string.Format("Function Ended"),
@@ -532,7 +541,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                         var commError = mConversionHelper.Transformer.CreateCommunicationErrorFromXml(response);
                         var faCommunicationError = mConversionHelper.ConvertCommunicationErrorToCS(commError);
 
-                        (mAsyncResult as CancellableAsyncResult<object>).Complete(faCommunicationError);
+                        HandleException(new FdtOperationFailedException(faCommunicationError.ErrorDescriptor));
 
                         return;
                     }
@@ -547,6 +556,8 @@ namespace FA.FdtFacilitation.ProxyManagement
                 catch (Exception e)
                 {
                     Logger.LogInternalMessage(InternalLogCategory.Normal, string.Format("Error processing response:  {0}", e.Message), "FAProxyConnectRequestHandler", "OnResponseReceived()");
+                    HandleException(new FdtOperationFailedException(string.Format("Error processing connect response: {0}", response), e));
+                    return;
                 }
             }
             else

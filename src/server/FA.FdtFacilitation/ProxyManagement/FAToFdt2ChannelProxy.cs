@@ -36,7 +36,10 @@ namespace FA.FdtFacilitation.ProxyManagement
 
         private void OnAgentConnectionTimeoutElapsed(object data)
         {
-            this.CommChannelProxyTimeout(data);
+            if (this.CommChannelProxyTimeout != null)
+            {
+                this.CommChannelProxyTimeout(data);
+            }
         }
 
         public override bool IsAgentConnected
@@ -77,6 +80,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             catch (Exception ex)
             {
                 Logger.LogInternalMessage(InternalLogCategory.Error, string.Format("{0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message), "FAToFdt2ChannelProxy", "BeginCommunicationRequest()");
+                RemoveTransactionProgress(request);
                 throw new FAEx("Error converting the request to FDT 1.2 request", ex);
             }
 
@@ -114,15 +118,17 @@ namespace FA.FdtFacilitation.ProxyManagement
         {
             Logger.LogInternalMessage(InternalLogCategory.Information, string.Format("Function started"), "FAToFdt2ChannelProxy", "EndCommunicationRequest()");
             List<FATransactionResponse> response = null;
-            FdtList<Fdt.Communication.TransactionResponse> fdtResponse = GetAgent().EndCommunicationRequest(asyncResult);
+            FdtList<Fdt.Communication.TransactionResponse> fdtResponse = null;
 
             List<FATransactionRequest> request = GetRequest(asyncResult) as List<FATransactionRequest>;
             try
             {
+                fdtResponse = GetAgent().EndCommunicationRequest(asyncResult);
+
                 // Convert from back to Comm Service objects from FDT 1.2 objects                
                 response = mConversionHelper.ConvertTransactionResponseToCS(fdtResponse, request);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (fdtResponse != null)
             {
                 Logger.LogInternalMessage(InternalLogCategory.Error, string.Format("Exception: {0}", ex.ToString()), "FAToFdt2ChannelProxy", "EndCommunicationRequest()");
                 throw new FAEx("Error converting the response from FDT 1.2 to Comm Service equivalent", ex);
@@ -172,12 +178,12 @@ namespace FA.FdtFacilitation.ProxyManagement
                 throw new FAEx("Error converting the request to FDT 1.2 request", ex);
             }
 
+            this.mAbortCallback = abortCallback;
+
             // Make an asynchronous call
-            result = GetAgent().BeginConnect(fdtRequest, new AbortCallback(OnAbortCallback), progress, callback, request);
+            result = GetAgent().BeginConnect(fdtRequest, new AbortCallback(OnAbortCallback), progress, callback, asyncState);
 
             AddRequest(result, request);
-
-            this.mAbortCallback = abortCallback;
 
             Logger.LogInternalMessage(InternalLogCategory.Information, string.Format("Function ended"), "FAToFdt2ChannelProxy", "BeginConnect()");
             return result;
@@ -192,16 +198,18 @@ namespace FA.FdtFacilitation.ProxyManagement
         {
             Logger.LogInternalMessage(InternalLogCategory.Information, string.Format("Function started"), "FAToFdt2ChannelProxy", "EndConnect()");
             FAConnectResponse response = null;
-            Fdt.Communication.ConnectResponse fdtResponse = GetAgent().EndConnect(asyncResult);
-            mConnectCommReference = fdtResponse.CommunicationReference;
+            Fdt.Communication.ConnectResponse fdtResponse = null;
 
             FAConnectRequest request = GetRequest(asyncResult) as FAConnectRequest;
             try
             {
+                fdtResponse = GetAgent().EndConnect(asyncResult);
+                mConnectCommReference = fdtResponse.CommunicationReference;
+
                 // Convert back to Comm Service objects from FDT 1.2 objects                
                 response = mConversionHelper.ConvertConnectResponseToCS(fdtResponse, request);
             }
-            catch (Exception ex)
+            catch (Exception ex) when (fdtResponse != null)
             {
                 Logger.LogInternalMessage(InternalLogCategory.Error, string.Format("{0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message), "FAToFdt2ChannelProxy", "EndConnect()");
                 throw new FAEx("Error converting the response from FDT 1.2 to Comm Service equivalent", ex);
@@ -250,7 +258,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             }
 
             // Make an asynchronous call
-            result = GetAgent().BeginDisconnect(fdtDisconnectRequest, progress, callback, request);
+            result = GetAgent().BeginDisconnect(fdtDisconnectRequest, progress, callback, asyncState);
 
             AddRequest(result, request);
 

@@ -783,6 +783,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                             }
                         }
                         FFH1FmsGetOdRequest ffh1FmsGetOdRequest = new FFH1FmsGetOdRequest();
+                        ffh1FmsGetOdRequest.CommunicationReference = ffh1FmsGetOdReq.CommunicationReference;
                         ffh1FmsGetOdRequest.AccessSpecificationOd = accessSpecificationOd;
                         ffh1FmsGetOdRequest.AllAttributes = ffh1FmsGetOdReq.AllAttributes;
                         ffh1FmsGetOdRequest.Id = ffh1FmsGetOdReq.Id;
@@ -1229,7 +1230,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                 if (ffh1FmsServiceError.ODErrorType != null)
                 {
                     fAFFH1FmsServiceError.ODErrorType = new FA.FAFFH1ODErrorType();
-                    fAFFH1FmsServiceError.ODErrorType.nodeId = ffh1FmsServiceError.CommonErrorType.nodeId;
+                    fAFFH1FmsServiceError.ODErrorType.nodeId = ffh1FmsServiceError.nodeId;
                     if (ffh1FmsServiceError.ODErrorType.ErrorInfo != null)
                     {
                         fAFFH1FmsServiceError.ODErrorType.ErrorInfo = new FA.FAFFH1ErrorInfo();
@@ -1635,7 +1636,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                         if (ffh1FmsServiceError.ODErrorType != null)
                         {
                             fAFFH1FmsServiceError.ODErrorType = new FA.FAFFH1ODErrorType();
-                            fAFFH1FmsServiceError.ODErrorType.nodeId = ffh1FmsServiceError.CommonErrorType.nodeId;
+                            fAFFH1FmsServiceError.ODErrorType.nodeId = ffh1FmsServiceError.nodeId;
                             if (ffh1FmsServiceError.ODErrorType.ErrorInfo != null)
                             {
                                 fAFFH1FmsServiceError.ODErrorType.ErrorInfo = new FA.FAFFH1ErrorInfo();

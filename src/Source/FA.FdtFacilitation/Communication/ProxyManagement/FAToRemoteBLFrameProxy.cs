@@ -97,13 +97,14 @@ namespace FA.FdtFacilitation.ProxyManagement
             Logger.LogInternalMessage(InternalLogCategory.DEBUG_LOG, string.Format("Function started"), "FAToRemoteBLFrameProxy", "EndCommunicationRequest()");
 
             List<FATransactionResponse> response = null;
-            FdtList<TransactionResponse> frameResponse = GetAgent().EndCommunicationRequest(asyncResult);
+            FdtList<TransactionResponse> frameResponse = null;
             List<FATransactionRequest> fARequest = GetRequest(asyncResult) as List<FATransactionRequest>;
             try
             {
+                frameResponse = GetAgent().EndCommunicationRequest(asyncResult);
                 response = ConvertFdtTransResponseToFAFDT(frameResponse);
             }
-            catch (Exception e)
+            catch (Exception e) when (frameResponse != null)
             {
                 Logger.LogInternalMessage(InternalLogCategory.ERROR_LOG, 
                     string.Format("{0} on {1}:{2} -- {3}", e.GetType().Name, e.Source, e.TargetSite, e.Message), 
@@ -149,11 +150,11 @@ namespace FA.FdtFacilitation.ProxyManagement
 
             SetActive();
 
-            asyncResult = GetAgent().BeginConnect(request, new AbortCallback(OnAbortCallback), progress, callback, request);
+            mAbortCallback = abortCallback;
+
+            asyncResult = GetAgent().BeginConnect(request, new AbortCallback(OnAbortCallback), progress, callback, asyncState);
 
             AddRequest(asyncResult, request);
-
-            mAbortCallback = abortCallback;
 
             Logger.LogInternalMessage(InternalLogCategory.DEBUG_LOG, string.Format("Function ended"), "FAToRemoteBLFrameProxy", "BeginConnect()");
             return asyncResult;
@@ -164,11 +165,11 @@ namespace FA.FdtFacilitation.ProxyManagement
             Logger.LogInternalMessage(InternalLogCategory.DEBUG_LOG, string.Format("Function started"), "FAToRemoteBLFrameProxy", "EndConnect()");
 
             //the AsyncResult obtained upon the EndConnect() is no longer valid and cannot be used with the CancelConnect() method.
-            ConnectResponse response = GetAgent().EndConnect(asyncResult);
-            mConnectCommReference = response.CommunicationReference;
+            ConnectResponse response = null;
             try
             {
-
+                response = GetAgent().EndConnect(asyncResult);
+                mConnectCommReference = response.CommunicationReference;
             }
             finally
             {
@@ -195,7 +196,7 @@ namespace FA.FdtFacilitation.ProxyManagement
 
             SetActive();
             ((DisconnectRequest)request).CommunicationReference = GetCommRefFromXml(((request as FAFdtPassThroughDisconnectRequest).FieldbusFrame));
-            asyncResult = GetAgent().BeginDisconnect(request, progress, callback, request);
+            asyncResult = GetAgent().BeginDisconnect(request, progress, callback, asyncState);
 
             AddRequest(asyncResult, request);
 
@@ -415,7 +416,10 @@ namespace FA.FdtFacilitation.ProxyManagement
 
         private void OnAgentConnectionTimeout(object data)
         {
-            CommChannelProxyTimeout(data);
+            if (CommChannelProxyTimeout != null)
+            {
+                CommChannelProxyTimeout(data);
+            }
         }
 
         #endregion

@@ -77,6 +77,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                     e.GetType().Name, e.Source, e.TargetSite, e.Message),
                     "FAProxyDisconnectRequestHandler",
                     "ConvertToPassThroughDisconnectRequest()");
+                retVal = null;
             }
             Logger.LogInternalMessage(
                 InternalLogCategory.INFO,
@@ -182,8 +183,16 @@ namespace FA.FdtFacilitation.ProxyManagement
                     String.Format("Converting xml connect response to FADisconnectResponse"),
                     "FAProxyDisconnectRequestHandler",
                     "OnResponseReceived()");
-                Fdt.Communication.DisconnectResponse cargoResponse = mConversionHelper.Transformer.CreateDisconnectResponseFromXml(response);
-                disconnectResponse = mConversionHelper.ConvertDisconnectResponseToCS(cargoResponse, null);
+                try
+                {
+                    Fdt.Communication.DisconnectResponse cargoResponse = mConversionHelper.Transformer.CreateDisconnectResponseFromXml(response);
+                    disconnectResponse = mConversionHelper.ConvertDisconnectResponseToCS(cargoResponse, null);
+                }
+                catch (Exception exception)
+                {
+                    HandleException(new FdtOperationFailedException(String.Format("Error converting disconnect response: {0}", response), exception));
+                    return;
+                }
             }
             else
             {

@@ -33,7 +33,10 @@ namespace FA.FdtFacilitation.ProxyManagement
 
         private void OnAgentConnectionTimeout(object data)
         {
-            CommChannelProxyTimeout(data);
+            if (CommChannelProxyTimeout != null)
+            {
+                CommChannelProxyTimeout(data);
+            }
         }
 
         protected override void Dispose(bool isDisposing)
