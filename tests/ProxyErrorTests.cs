@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Xml;
 using FA.FdtFacilitation.ProxyManagement;
 using Fdt;
@@ -65,7 +66,8 @@ namespace FA.FdtFacilitation.Tests
         public void DeviceErrorDocumentsBecomeTheErrorInformationOfTheRequestsResponse()
         {
             Guid unknown = Guid.NewGuid();
-            IFACommunicationChannelProxy fa = Create<IFACommunicationChannelProxy>("PT-1", ProxyMode.FAToFdt1Frame, new Fdt1Channel(Devices.HartDevice("PT-1")), Devices.Hart);
+            Fdt1Channel channel = new Fdt1Channel(Devices.HartDevice("PT-1"));
+            IFACommunicationChannelProxy fa = Create<IFACommunicationChannelProxy>("PT-1", ProxyMode.FAToFdt1Frame, channel, Devices.Hart);
             Guid reference = fa.EndConnect(fa.BeginConnect(FAHartConnect("PT-1"), null, null, null, null)).CommunicationReference;
             List<FATransactionResponse> answers = fa.EndCommunicationRequest(fa.BeginCommunicationRequest(new List<FATransactionRequest>
             {
@@ -88,11 +90,28 @@ namespace FA.FdtFacilitation.Tests
             Assert.Equal("c", unread.Id);
             Assert.Equal(new object[] { CommunicationErrors.Undefined, "PT-3" }, new object[] { unread.ErrorInformation.Error, unread.ErrorInformation.DtmSystemGuiLabel });
 
-            ICommunicationChannelProxy fdt2 = Create<ICommunicationChannelProxy>("PT-2", ProxyMode.Fdt2ToFdt1, new Fdt1Channel(Devices.HartDevice("PT-2")), Devices.Hart);
+            Fdt1Channel channel2 = new Fdt1Channel(Devices.HartDevice("PT-2"));
+            ICommunicationChannelProxy fdt2 = Create<ICommunicationChannelProxy>("PT-2", ProxyMode.Fdt2ToFdt1, channel2, Devices.Hart);
             fdt2.EndConnect(fdt2.BeginConnect(new HartConnectRequest(Devices.Hart, Guid.NewGuid(), new HartDeviceAddress(3, "PT-2", "PT-2", HartDeviceAddress.AddressingModeSelection.STANDARD, null)), null, null, null, null));
             TransactionResponse answer = fdt2.EndCommunicationRequest(fdt2.BeginCommunicationRequest(new FdtList<TransactionRequest> { new HartTransactionRequest(1) { Id = "x" } }, unknown, NoProgress, null, null)).Single();
             Assert.Equal("x", Assert.IsType<HartTransactionResponse>(answer).Id);
             InvalidReference(answer.ErrorInformation, unknown);
+
+            // once the device has dropped the connection the agent refuses requests: each ends with an error response,
+            // and an empty list ends at once
+            channel.AbortConnections();
+            channel2.AbortConnections();
+            Assert.True(Devices.Eventually(() => !((ChannelProxy)fa).IsConnected() && !((ChannelProxy)fdt2).IsConnected()));
+            IAsyncResult[] refused =
+            {
+                fa.BeginCommunicationRequest(new List<FATransactionRequest> { new FAHartTransactionRequest { Id = "d", CommandNumber = 1, CommunicationReference = reference } }, reference, NoProgress, null, null),
+                fa.BeginCommunicationRequest(new List<FATransactionRequest>(), reference, NoProgress, null, null),
+                fdt2.BeginCommunicationRequest(new FdtList<TransactionRequest> { new HartTransactionRequest(1) { Id = "y" } }, unknown, NoProgress, null, null)
+            };
+            Assert.True(WaitHandle.WaitAll(refused.Select(r => r.AsyncWaitHandle).ToArray(), 5000), "a request never ended");
+            Assert.NotNull(fa.EndCommunicationRequest(refused[0]).Single().ErrorInformation);
+            Assert.Empty(fa.EndCommunicationRequest(refused[1]));
+            Assert.Equal(CommunicationErrors.InternalError, fdt2.EndCommunicationRequest(refused[2]).Single().ErrorInformation.Error);
         }
 
         [Fact]

@@ -50,6 +50,11 @@ namespace FA.FdtFacilitation.ProxyManagement
                     mResponse = new List<FATransactionResponse>();
                 }
                 mResponse.Clear();
+                if (mRequest.Count == 0)
+                {
+                    (mAsyncResult as CancellableAsyncResult<object>).Complete(mResponse);
+                    return;
+                }
 
                 try
                 {
@@ -145,8 +150,11 @@ namespace FA.FdtFacilitation.ProxyManagement
                             "FAProxyTransactionRequestHandler", "Execute()");
                         try
                         {
-                            Fdt1ChannelAgent.TransactionRequest(mBLKey, fdtpassthroughRequest.Id,
-                                                                fdtpassthroughRequest.FieldbusFrame);
+                            if (!Fdt1ChannelAgent.TransactionRequest(mBLKey, fdtpassthroughRequest.Id,
+                                                                fdtpassthroughRequest.FieldbusFrame))
+                            {
+                                throw new FdtOperationFailedException("The channel agent refused the transaction request.");
+                            }
                         }
                         catch (Exception e)
                         {
@@ -271,51 +279,54 @@ namespace FA.FdtFacilitation.ProxyManagement
 
         private void AddTransactionResponse(FATransactionResponse response)
         {
-            mResponse.Add(response);
-
-            if(mResponse.Count >= mRequest.Count)
+            lock (mResponse)
             {
-                Logger.LogInternalMessage(Logging.InternalLogCategory.Diagnostic, string.Format("Inside mResponse.Count: {0} >= mRequest.Count: {1}", mResponse.Count, mRequest.Count), "Fdt2ProxyTransactionRequestHandler",
-                    "AddTransactionResponse()");
+                mResponse.Add(response);
 
-                try
+                if(mResponse.Count >= mRequest.Count)
                 {
-                    Fdt1ChannelAgent.TransactionResponseReceived -= new ResponseEvent(OnResponseReceived);
-                }
-                catch (Exception e)
-                {
-                    Logger.LogInternalMessage(Logging.InternalLogCategory.Normal, 
-                        string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}",
-                        e.GetType().Name, 
-                        e.Source, 
-                        e.TargetSite, 
-                        e.Message),
+                    Logger.LogInternalMessage(Logging.InternalLogCategory.Diagnostic, string.Format("Inside mResponse.Count: {0} >= mRequest.Count: {1}", mResponse.Count, mRequest.Count), "Fdt2ProxyTransactionRequestHandler",
+                        "AddTransactionResponse()");
+
+                    try
+                    {
+                        Fdt1ChannelAgent.TransactionResponseReceived -= new ResponseEvent(OnResponseReceived);
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.LogInternalMessage(Logging.InternalLogCategory.Normal, 
+                            string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}",
+                            e.GetType().Name, 
+                            e.Source, 
+                            e.TargetSite, 
+                            e.Message),
+                            "Fdt2ProxyTransactionRequestHandler", "AddTransactionResponse()");
+                    }
+
+                    foreach (var listEntry in mResponse)
+                    {
+                        Logger.LogInternalMessage(InternalLogCategory.Normal, string.Format("response.type is {0}", listEntry.GetType()), "Fdt2ProxyTransactionRequestHandler",
+                        "AddTransactionResponse()");
+                    }
+
+                    (mAsyncResult as CancellableAsyncResult<object>).Complete(mResponse);
+
+                    Logger.LogInternalMessage(Logging.InternalLogCategory.Normal,
+                        string.Format("after (mAsyncResult as CancellableAsyncResult<object>).Complete(mResponse);"), 
                         "Fdt2ProxyTransactionRequestHandler", "AddTransactionResponse()");
                 }
-
-                foreach (var listEntry in mResponse)
+                else
                 {
-                    Logger.LogInternalMessage(InternalLogCategory.Normal, string.Format("response.type is {0}", listEntry.GetType()), "Fdt2ProxyTransactionRequestHandler",
-                    "AddTransactionResponse()");
-                }
+                    //progress % to send = (Number of responses/ total number of responses)*100
+                    int progressPercentage = ((mResponse.Count * 100) / mRequest.Count);
+                    Logger.LogInternalMessage(Logging.InternalLogCategory.Diagnostic, string.Format("Sending progress callback: Percentage: {0}", progressPercentage), "Fdt2ProxyTransactionRequestHandler",
+                        "AddTransactionResponse()");
 
-                (mAsyncResult as CancellableAsyncResult<object>).Complete(mResponse);
-
-                Logger.LogInternalMessage(Logging.InternalLogCategory.Normal,
-                    string.Format("after (mAsyncResult as CancellableAsyncResult<object>).Complete(mResponse);"), 
-                    "Fdt2ProxyTransactionRequestHandler", "AddTransactionResponse()");
-            }
-            else
-            {
-                //progress % to send = (Number of responses/ total number of responses)*100
-                int progressPercentage = ((mResponse.Count * 100) / mRequest.Count);
-                Logger.LogInternalMessage(Logging.InternalLogCategory.Diagnostic, string.Format("Sending progress callback: Percentage: {0}", progressPercentage), "Fdt2ProxyTransactionRequestHandler",
-                    "AddTransactionResponse()");
-
-                var argOne = new ProgressInfo<List<FATransactionResponse>>(progressPercentage, mResponse);
-                if (mProgressCallback != null)
-                {
-                    mProgressCallback.BeginInvoke(argOne, null, null, null);
+                    var argOne = new ProgressInfo<List<FATransactionResponse>>(progressPercentage, new List<FATransactionResponse>(mResponse));
+                    if (mProgressCallback != null)
+                    {
+                        mProgressCallback.BeginInvoke(argOne, null, null, null);
+                    }
                 }
             }
         }

@@ -108,7 +108,10 @@ namespace FA.FdtFacilitation.ProxyManagement
                                     mSentRequest.Add(invokeId, request);
                                 }
                             }
-                            Fdt1ChannelAgent.TransactionRequest(mBLKey, invokeId, requestString);
+                            if (!Fdt1ChannelAgent.TransactionRequest(mBLKey, invokeId, requestString))
+                            {
+                                throw new FdtOperationFailedException("The channel agent refused the transaction request.");
+                            }
                         }
                         catch (Exception except)
                         {
