@@ -117,12 +117,13 @@ namespace FA.FdtFacilitation.Tests
         [Fact]
         public void FailedPassThroughConnectsReachTheFrame()
         {
-            // FAToFdt1Frame hands the device's error document back and leaves the agent disconnected: the next connect is sent
+            // FAToFdt1Frame fails with the device's error document, which holds no communication reference, and leaves the
+            // agent disconnected: the next connect is sent
             Fdt1Channel fdt1 = new Fdt1Channel(Devices.HartDevice("PT-1"));
             IFACommunicationChannelProxy fa1 = Create<IFACommunicationChannelProxy>("PT-1", ProxyMode.FAToFdt1Frame, fdt1, Devices.Hart);
-            FAFdtPassThroughConnectResponse refused = Assert.IsType<FAFdtPassThroughConnectResponse>(fa1.EndConnect(fa1.BeginConnect(Unreadable(), null, null, null, null)));
-            Assert.Equal(Guid.Empty, refused.CommunicationReference);
-            Assert.Equal(FdtCommunicationSchemaTransformer.TypeOfTransactionResponse.Error, mXml.GetTypeOfTransactionResponse(refused.Response));
+            string refused = Assert.Throws<FdtOperationFailedException>(() => fa1.EndConnect(fa1.BeginConnect(Unreadable(), null, null, null, null))).InnerException.Message;
+            refused = refused.Substring(refused.IndexOf("<?xml"));
+            Assert.Equal(FdtCommunicationSchemaTransformer.TypeOfTransactionResponse.Error, mXml.GetTypeOfTransactionResponse(refused));
             IAsyncResult connect = fa1.BeginConnect(FAHartConnect("PT-1"), null, null, null, null);
             Assert.True(connect.AsyncWaitHandle.WaitOne(10000), "the second connect was not sent");
             Assert.True(fdt1.Device.IsOpen(fa1.EndConnect(connect).CommunicationReference));
@@ -131,21 +132,25 @@ namespace FA.FdtFacilitation.Tests
             IFACommunicationChannelProxy fa2 = Create<IFACommunicationChannelProxy>("PT-2", ProxyMode.FAToFdt2Frame, new Fdt2Channel(Devices.HartDevice("PT-2")), Devices.Hart);
             Assert.IsType<XmlException>(Assert.Throws<FAException>(() => fa2.BeginConnect(Unreadable(), null, null, null, null)).InnerException);
             IFACommunicationChannelProxy remote = Create<IFACommunicationChannelProxy>("PT-3", ProxyMode.FAToRSCFrame, new Fdt2Channel(Devices.HartDevice("PT-3")), Devices.Hart);
-            Assert.Equal(mXml.CreateCommunicationErrorFromXml(refused.Response).ErrorDescriptor,
+            Assert.Equal(mXml.CreateCommunicationErrorFromXml(refused).ErrorDescriptor,
                 Assert.Throws<FdtOperationFailedException>(() => remote.EndConnect(remote.BeginConnect(Unreadable(), null, null, null, null))).Message);
         }
 
         [Fact]
-        public void FailedTypedConnectsAndDisconnectsThroughFAToFdt1ReachTheFrame()
+        public void FailedTypedConnectsAndDisconnectsOverFdt1ChannelsReachTheCaller()
         {
-            // a silent device: the connect ends with the timeout the request queue reports
+            // a silent device: the connect ends with the timeout the request queue reports, also through Fdt2ToFdt1, where
+            // the timeout document holds no communication reference
             ConfigSectionUtility settings = ConfigUtility.GetInstance().BLFrameServerConfigUtility;
             string timeout = settings.GetValueFromKey("ProxyRequestTimeOut", "60000");
             IFACommunicationChannelProxy silent = Create<IFACommunicationChannelProxy>("PT-1", ProxyMode.FAToFdt1Frame, new Fdt1Channel(Devices.HartDevice("PT-1")) { Answering = false }, Devices.Hart);
+            ICommunicationChannelProxy silentFdt2 = Create<ICommunicationChannelProxy>("PT-4", ProxyMode.Fdt2ToFdt1, new Fdt1Channel(Devices.HartDevice("PT-4")) { Answering = false }, Devices.Hart);
             try
             {
                 settings.Values["ProxyRequestTimeOut"] = "400";
                 Assert.Equal("Request has timed-out.", Assert.Throws<FdtOperationFailedException>(() => silent.EndConnect(silent.BeginConnect(FAHartConnect("PT-1"), null, null, null, null))).InnerException.Message);
+                Assert.Contains("Request has timed-out.", Assert.Throws<FdtOperationFailedException>(() => silentFdt2.EndConnect(silentFdt2.BeginConnect(
+                    new HartConnectRequest(Devices.Hart, Guid.NewGuid(), new HartDeviceAddress(3, "PT-4", "PT-4", HartDeviceAddress.AddressingModeSelection.STANDARD, null)), null, null, null, null))).InnerException.Message);
             }
             finally
             {

@@ -580,6 +580,12 @@ namespace FA.FdtFacilitation.ProxyManagement
                 serverResponse.CommunicationReference = GetCommRefFromXml(response);
             }
 
+            if (serverResponse.CommunicationReference == Guid.Empty)
+            {
+                HandleException(new FdtOperationFailedException(string.Format("Error processing connect response: {0}", response)));
+                return;
+            }
+
             (mAsyncResult as CancellableAsyncResult<object>).Complete(serverResponse);
 
             Logger.LogInternalMessage(InternalLogCategory.Diagnostic, string.Format("Function ended"),

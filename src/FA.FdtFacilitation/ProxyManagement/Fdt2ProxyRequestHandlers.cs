@@ -223,6 +223,12 @@ namespace FA.FdtFacilitation.ProxyManagement
                 return;
             }
 
+            if (result.CommunicationReference == Guid.Empty)
+            {
+                HandleException(new Fdt.FdtOperationFailedException(string.Format("Error converting FDT 1.2 response to FDT 2.0 response: {0}", response)));
+                return;
+            }
+
 			(mAsyncResult as CancellableAsyncResult<object>).Complete(result);
 
             Logger.LogInternalMessage(InternalLogCategory.Trace,
