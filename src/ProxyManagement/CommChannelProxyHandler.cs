@@ -23,70 +23,70 @@ namespace FA.FdtFacilitation.ProxyManagement
         }
         #endregion
 
-        public override IProxy CreateProxy(string BLKey,string uniqueDeviceTag, ProxyMode mode, object toBeProxeid, FA.ProtocolInfo protocol)
+        public override IProxy CreateProxy(string BLKey,string uniqueDeviceTag, ProxyMode mode, object toBeProxied, FA.ProtocolInfo protocol)
         {
-            ChannelProxy Proxy = null;
+            ChannelProxy proxy = null;
 
-            ChannelAgent NewChannelAgent = GetChannelAgent(uniqueDeviceTag);
+            ChannelAgent channelAgent = GetChannelAgent(uniqueDeviceTag);
             switch (mode)
             {
                 case ProxyMode.Fdt1ToFdt1:
-                    Proxy = new Fdt1ToFdt1ChannelProxy(toBeProxeid,BLKey, protocol);
+                    proxy = new Fdt1ToFdt1ChannelProxy(toBeProxied,BLKey, protocol);
                     break;
                     
                 case ProxyMode.Fdt1ToRSCFrameProxy:
-                    if (NewChannelAgent == null)
+                    if (channelAgent == null)
                     {
-                        NewChannelAgent = new RemoteChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
-                        AddChannelAgent(uniqueDeviceTag, NewChannelAgent);
+                        channelAgent = new RemoteChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
+                        AddChannelAgent(uniqueDeviceTag, channelAgent);
                     }
         
-                    Proxy = new Fdt1ToRemoteChannelProxy(NewChannelAgent, BLKey, protocol);
+                    proxy = new Fdt1ToRemoteChannelProxy(channelAgent, BLKey, protocol);
                     break;
                 case ProxyMode.Fdt2ToFdt2:
-                    if (NewChannelAgent == null)
+                    if (channelAgent == null)
                     {
-                        NewChannelAgent = new Fdt2ChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
-                        AddChannelAgent(uniqueDeviceTag, NewChannelAgent);
+                        channelAgent = new Fdt2ChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
+                        AddChannelAgent(uniqueDeviceTag, channelAgent);
                     }
 
-                    Proxy = new Fdt2ChannelProxy(NewChannelAgent,BLKey);
+                    proxy = new Fdt2ChannelProxy(channelAgent,BLKey);
                     break;
                 case ProxyMode.Fdt2ToFdt1:
-                    if (NewChannelAgent == null)
+                    if (channelAgent == null)
                     {
-                        NewChannelAgent = this.SelectFdt1ChannelAgent(protocol, uniqueDeviceTag, toBeProxeid);
-                        AddChannelAgent(uniqueDeviceTag, NewChannelAgent);
+                        channelAgent = this.SelectFdt1ChannelAgent(protocol, uniqueDeviceTag, toBeProxied);
+                        AddChannelAgent(uniqueDeviceTag, channelAgent);
                     }
 
-                    Proxy = new Fdt2ToFdt1ChannelProxy(NewChannelAgent,BLKey);
+                    proxy = new Fdt2ToFdt1ChannelProxy(channelAgent,BLKey);
                     break;
                 case ProxyMode.FAToFdt1Frame:
-                    if (NewChannelAgent == null)
+                    if (channelAgent == null)
                     {
-                        NewChannelAgent = this.SelectFdt1ChannelAgent(protocol, uniqueDeviceTag, toBeProxeid);
-                        AddChannelAgent(uniqueDeviceTag, NewChannelAgent);
+                        channelAgent = this.SelectFdt1ChannelAgent(protocol, uniqueDeviceTag, toBeProxied);
+                        AddChannelAgent(uniqueDeviceTag, channelAgent);
                     }
 
-                    Proxy = new FAToFdt1ChannelProxy(NewChannelAgent,BLKey);
+                    proxy = new FAToFdt1ChannelProxy(channelAgent,BLKey);
                     break;
                 case ProxyMode.FAToFdt2Frame:
-                    if (NewChannelAgent == null)
+                    if (channelAgent == null)
                     {
-                        NewChannelAgent = new Fdt2ChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
-                        AddChannelAgent(uniqueDeviceTag, NewChannelAgent);
+                        channelAgent = new Fdt2ChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
+                        AddChannelAgent(uniqueDeviceTag, channelAgent);
                     }
 
-                    Proxy = new FAToFdt2ChannelProxy(NewChannelAgent, BLKey);
+                    proxy = new FAToFdt2ChannelProxy(channelAgent, BLKey);
                     break;
                 case ProxyMode.FAToRSCFrame:
-                    if (NewChannelAgent == null)
+                    if (channelAgent == null)
                     {
-                        NewChannelAgent = new Fdt2ChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
-                        AddChannelAgent(uniqueDeviceTag, NewChannelAgent);
+                        channelAgent = new Fdt2ChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
+                        AddChannelAgent(uniqueDeviceTag, channelAgent);
                     }
 
-                    Proxy = new FAToRemoteBLFrameProxy(NewChannelAgent,BLKey);
+                    proxy = new FAToRemoteBLFrameProxy(channelAgent,BLKey);
                     break;
                 default:
 
@@ -97,49 +97,49 @@ namespace FA.FdtFacilitation.ProxyManagement
 
             }
 
-            return Proxy;
+            return proxy;
         }//CreateProxy
 
         private Fdt1ChannelAgent SelectFdt1ChannelAgent(FA.ProtocolInfo  protocol, 
                                                                         string uniqueDeviceTag, 
-                                                                        object toBeProxeid)
+                                                                        object toBeProxied)
         {
              Fdt1ChannelAgent agent = null;
              if (protocol == null)
              {
-                 agent = new Fdt1ChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
+                 agent = new Fdt1ChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
              }
              else
              { 
                  var genericProtocolName = ConfigUtility.GetInstance().ProtocolConfigUtility.GetGenericProtocolName(new Guid(protocol.ProtocolId));
                  if (genericProtocolName.Equals("HART", StringComparison.InvariantCultureIgnoreCase))
                  {
-                    agent = new Fdt1HartChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
+                    agent = new Fdt1HartChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
             
                  }
                  else if (genericProtocolName.Equals("FF", StringComparison.InvariantCultureIgnoreCase))
                  {
-                    agent = new Fdt1FFChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
+                    agent = new Fdt1FFChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
                  }
                  else if (genericProtocolName.Equals("PROFIBUS", StringComparison.InvariantCultureIgnoreCase))
                  {
-                    agent = new Fdt1ProfibusChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
+                    agent = new Fdt1ProfibusChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
                  }
                  else if (genericProtocolName.Equals("ISA", StringComparison.InvariantCultureIgnoreCase))
                  {
-                    agent = new Fdt1ISAChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
+                    agent = new Fdt1ISAChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
                  }
                  else if (genericProtocolName.Equals("MODBUS", StringComparison.InvariantCultureIgnoreCase))
                  {
-                    agent = new Fdt1ModbusChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
+                    agent = new Fdt1ModbusChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
                  }
                  else if (genericProtocolName.Equals("BRAIN", StringComparison.InvariantCultureIgnoreCase))
                  {
-                    agent = new Fdt1BrainChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
+                    agent = new Fdt1BrainChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
                  }
                  else
                  {
-                    agent = new Fdt1ChannelAgent(uniqueDeviceTag, toBeProxeid, protocol);
+                    agent = new Fdt1ChannelAgent(uniqueDeviceTag, toBeProxied, protocol);
                  }
              }
              return agent;

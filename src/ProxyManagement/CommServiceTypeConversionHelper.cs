@@ -107,46 +107,46 @@ namespace FA.FdtFacilitation.ProxyManagement
             }
             else if (FAConnectRequest is FA.FADpv1ConnectRequest)
             {
-                FA.FADpv1ConnectRequest Dpv1ConnectRequest = FAConnectRequest as FA.FADpv1ConnectRequest;
+                FA.FADpv1ConnectRequest dpv1FAConnectRequest = FAConnectRequest as FA.FADpv1ConnectRequest;
 
                 Fdt.Dtm.Network.Profibus.ProfibusDeviceAddress destBusAddress = null;
-                if(Dpv1ConnectRequest.BusAddress != null)
+                if(dpv1FAConnectRequest.BusAddress != null)
                 {
-                    destBusAddress = new ProfibusDeviceAddress(Dpv1ConnectRequest.BusAddress.BusAddress) 
+                    destBusAddress = new ProfibusDeviceAddress(dpv1FAConnectRequest.BusAddress.BusAddress) 
                     { 
-                        IsReadable = Dpv1ConnectRequest.BusAddress.IsReadable, 
-                        IsWritable = Dpv1ConnectRequest.BusAddress.IsWritable 
+                        IsReadable = dpv1FAConnectRequest.BusAddress.IsReadable, 
+                        IsWritable = dpv1FAConnectRequest.BusAddress.IsWritable 
                     };
                 }
                 
                 Fdt.Dtm.Network.Profibus.ProfibusNetworkAddress destNetworkAddress = null;
-                if(Dpv1ConnectRequest.DestNetworkAddress != null)
+                if(dpv1FAConnectRequest.DestNetworkAddress != null)
                 {
-                    destNetworkAddress = new ProfibusNetworkAddress(Dpv1ConnectRequest.DestNetworkAddress.Api, 
-                        Dpv1ConnectRequest.DestNetworkAddress.Scl, 
-                        Dpv1ConnectRequest.DestNetworkAddress.NetworkMacAddress);
+                    destNetworkAddress = new ProfibusNetworkAddress(dpv1FAConnectRequest.DestNetworkAddress.Api, 
+                        dpv1FAConnectRequest.DestNetworkAddress.Scl, 
+                        dpv1FAConnectRequest.DestNetworkAddress.NetworkMacAddress);
                 }
                 
                 Fdt.FdtList<Fdt.Dtm.Network.Profibus.ProfibusSlaveAddress> redundantAddressList = null;
-                if(Dpv1ConnectRequest.RedundantAddresses != null)
+                if(dpv1FAConnectRequest.RedundantAddresses != null)
                 {
                     redundantAddressList = new Fdt.FdtList<ProfibusSlaveAddress>();
-                    foreach (FAProfibusSlaveAddress redundantAddres in Dpv1ConnectRequest.RedundantAddresses)
+                    foreach (FAProfibusSlaveAddress redundantAddres in dpv1FAConnectRequest.RedundantAddresses)
                     {
                         redundantAddressList.Add(new ProfibusSlaveAddress(redundantAddres.BusAddress));
                     }
                 }
                 
                 Fdt.Dtm.Network.Profibus.ProfibusNetworkAddress srcNetworkAddress = null;
-                if(Dpv1ConnectRequest.SrcNetworkAddress != null)
+                if(dpv1FAConnectRequest.SrcNetworkAddress != null)
                 {
-                    srcNetworkAddress = new ProfibusNetworkAddress(Dpv1ConnectRequest.SrcNetworkAddress.Api,
-                        Dpv1ConnectRequest.SrcNetworkAddress.Scl,
-                        Dpv1ConnectRequest.SrcNetworkAddress.NetworkMacAddress);
+                    srcNetworkAddress = new ProfibusNetworkAddress(dpv1FAConnectRequest.SrcNetworkAddress.Api,
+                        dpv1FAConnectRequest.SrcNetworkAddress.Scl,
+                        dpv1FAConnectRequest.SrcNetworkAddress.NetworkMacAddress);
                 }
                 
-                connectRequest = new Fdt.Communication.Profibus.Dpv1ConnectRequest(Dpv1ConnectRequest.DtmSystemTag, 
-                    Dpv1ConnectRequest.Api, destBusAddress)
+                connectRequest = new Fdt.Communication.Profibus.Dpv1ConnectRequest(dpv1FAConnectRequest.DtmSystemTag, 
+                    dpv1FAConnectRequest.Api, destBusAddress)
                 {
                     DestNetworkAddress = destNetworkAddress,
                     RedundantAddresses = redundantAddressList,
@@ -178,9 +178,9 @@ namespace FA.FdtFacilitation.ProxyManagement
                 {
                     // Generate Dtm system tag
                     string dtmSystemTag = connectReq.DtmSystemTag.ToString().ToLower();
-                    List<Guid> dsc = new List<Guid>();
-                    dsc.Add(connectReq.ProtocolId);
-                    connectRequest = mTransformer.CreateConnectRequestFromXml(connectReq.FieldbusFrame, connectReq.Parameters, dtmSystemTag, dsc);
+                    List<Guid> protocolIds = new List<Guid>();
+                    protocolIds.Add(connectReq.ProtocolId);
+                    connectRequest = mTransformer.CreateConnectRequestFromXml(connectReq.FieldbusFrame, connectReq.Parameters, dtmSystemTag, protocolIds);
                 }
             }
             return connectRequest;
@@ -455,7 +455,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                     Int32 nodeId;
                     if (Int32.TryParse(ffh1FmsIdentifyReq.NodeId.ToString(), out nodeId))
                     {
-                        (transactionRequest as FFH1FmsIdentifyRequest).NodeId = nodeId;
+                        ffh1FmsIdentifyRequest.NodeId = nodeId;
                     }
                 }
             }
@@ -828,7 +828,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                             Int32 nodeId;
                             if (Int32.TryParse(ffh1FmsIdentifyReq.NodeId.ToString(), out nodeId))
                             {
-                                (transactionRequest as FFH1FmsIdentifyRequest).NodeId = nodeId;
+                                ffh1FmsIdentifyRequest.NodeId = nodeId;
                             }
                         }
                     }
@@ -943,10 +943,10 @@ namespace FA.FdtFacilitation.ProxyManagement
             else if (connectResponse is Lannovex.Fdt.Communication.FFH1.FFH1ConnectResponse)
             {
                 Lannovex.Fdt.Communication.FFH1.FFH1ConnectResponse ffh1ConnectResponse = connectResponse as Lannovex.Fdt.Communication.FFH1.FFH1ConnectResponse;
-                FA.FAFFH1ConnectResponse ffh1ConnectResponsee = new FA.FAFFH1ConnectResponse();
-                ffh1ConnectResponsee.CommunicationReference = ffh1ConnectResponse.CommunicationReference;
-                ffh1ConnectResponsee.NodeId = ffh1ConnectResponse.NodeId;
-                connectResp = ffh1ConnectResponsee;
+                FA.FAFFH1ConnectResponse fAFFH1ConnectResponse = new FA.FAFFH1ConnectResponse();
+                fAFFH1ConnectResponse.CommunicationReference = ffh1ConnectResponse.CommunicationReference;
+                fAFFH1ConnectResponse.NodeId = ffh1ConnectResponse.NodeId;
+                connectResp = fAFFH1ConnectResponse;
             }
             else if (connectResponse is Fdt.Communication.Profibus.Dpv1ConnectResponse)
             {
@@ -975,8 +975,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                     redundantAddressList = new List<FA.FAProfibusSlaveAddress>();
                     foreach (ProfibusSlaveAddress redundantAddres in Dpv1ConnectResponse.RedundantAddresses)
                     {
-                        FA.FAProfibusSlaveAddress faProfibusSlaveAdrs = new FA.FAProfibusSlaveAddress(redundantAddres.BusAddress);
-                        redundantAddressList.Add(faProfibusSlaveAdrs);
+                        redundantAddressList.Add(new FA.FAProfibusSlaveAddress(redundantAddres.BusAddress));
                     }
                 }
 
@@ -988,26 +987,26 @@ namespace FA.FdtFacilitation.ProxyManagement
                         Dpv1ConnectResponse.SrcNetworkAddress.NetworkMacAddress);
                 }
 
-                FA.FADpv1ConnectResponse Dpv1ConnectResponsee = new FA.FADpv1ConnectResponse();
-                Dpv1ConnectResponsee.BusAddress = destBusAddress;
-                Dpv1ConnectResponsee.Api = Dpv1ConnectResponse.Api;
-                Dpv1ConnectResponsee.CommunicationReference = Dpv1ConnectResponse.CommunicationReference;
-                Dpv1ConnectResponsee.DestNetworkAddress = destNetworkAddress;
-                Dpv1ConnectResponsee.ErrorCode = Dpv1ConnectResponse.ErrorCode;
-                Dpv1ConnectResponsee.MaxLenDataUnit = Dpv1ConnectResponse.MaxLenDataUnit;
-                Dpv1ConnectResponsee.RedundantAddresses = redundantAddressList;
-                Dpv1ConnectResponsee.SrcNetworkAddress = srcNetworkAddress;
-                connectResp = Dpv1ConnectResponsee;
+                FA.FADpv1ConnectResponse fADpv1ConnectResponse = new FA.FADpv1ConnectResponse();
+                fADpv1ConnectResponse.BusAddress = destBusAddress;
+                fADpv1ConnectResponse.Api = Dpv1ConnectResponse.Api;
+                fADpv1ConnectResponse.CommunicationReference = Dpv1ConnectResponse.CommunicationReference;
+                fADpv1ConnectResponse.DestNetworkAddress = destNetworkAddress;
+                fADpv1ConnectResponse.ErrorCode = Dpv1ConnectResponse.ErrorCode;
+                fADpv1ConnectResponse.MaxLenDataUnit = Dpv1ConnectResponse.MaxLenDataUnit;
+                fADpv1ConnectResponse.RedundantAddresses = redundantAddressList;
+                fADpv1ConnectResponse.SrcNetworkAddress = srcNetworkAddress;
+                connectResp = fADpv1ConnectResponse;
             }
             else if (connectResponse is Lannovex.Fdt.Communication.ISA100.ISA100ConnectResponse)
             {
                 Lannovex.Fdt.Communication.ISA100.ISA100ConnectResponse isa100ConnectResponse = connectResponse as Lannovex.Fdt.Communication.ISA100.ISA100ConnectResponse;
 
-                FA.FAISA100ConnectResponse ISA100ConnectResponse = new FA.FAISA100ConnectResponse();
-                ISA100ConnectResponse.CommunicationReference = isa100ConnectResponse.CommunicationReference;
-                ISA100ConnectResponse.NodeId = isa100ConnectResponse.NodeId;
-                ISA100ConnectResponse.Status = GetFAISA100Status(isa100ConnectResponse.Status);
-                connectResp = ISA100ConnectResponse;
+                FA.FAISA100ConnectResponse fAISA100ConnectResponse = new FA.FAISA100ConnectResponse();
+                fAISA100ConnectResponse.CommunicationReference = isa100ConnectResponse.CommunicationReference;
+                fAISA100ConnectResponse.NodeId = isa100ConnectResponse.NodeId;
+                fAISA100ConnectResponse.Status = GetFAISA100Status(isa100ConnectResponse.Status);
+                connectResp = fAISA100ConnectResponse;
             }
             return connectResp;
         }
@@ -1028,16 +1027,16 @@ namespace FA.FdtFacilitation.ProxyManagement
             }
             else if (disconnectResponse is HartDisconnectResponse)
             {
-                HartDisconnectResponse disConnectResponse = disconnectResponse as HartDisconnectResponse;
-                disconnectResp = new FA.FAHartDisconnectResponse(disConnectResponse.CommunicationReference);
+                HartDisconnectResponse hartDisconnectResponse = disconnectResponse as HartDisconnectResponse;
+                disconnectResp = new FA.FAHartDisconnectResponse(hartDisconnectResponse.CommunicationReference);
             }
             else if (disconnectResponse is Lannovex.Fdt.Communication.FFH1.FFH1DisconnectResponse)
             {
                 Lannovex.Fdt.Communication.FFH1.FFH1DisconnectResponse ffh1DisconnectResponse = disconnectResponse as Lannovex.Fdt.Communication.FFH1.FFH1DisconnectResponse;
-                FA.FAFFH1DisconnectResponse ffh1DisconnectResponsee = new FA.FAFFH1DisconnectResponse();
-                ffh1DisconnectResponsee.CommunicationReference = ffh1DisconnectResponse.CommunicationReference;
-                ffh1DisconnectResponsee.NodeId = ffh1DisconnectResponse.NodeId;
-                disconnectResp = ffh1DisconnectResponsee;
+                FA.FAFFH1DisconnectResponse fAFFH1DisconnectResponse = new FA.FAFFH1DisconnectResponse();
+                fAFFH1DisconnectResponse.CommunicationReference = ffh1DisconnectResponse.CommunicationReference;
+                fAFFH1DisconnectResponse.NodeId = ffh1DisconnectResponse.NodeId;
+                disconnectResp = fAFFH1DisconnectResponse;
             }
             else if (disconnectResponse is Fdt.Communication.Profibus.Dpv1DisconnectResponse)
             {
@@ -1046,12 +1045,12 @@ namespace FA.FdtFacilitation.ProxyManagement
             }
             else if (disconnectResponse is Lannovex.Fdt.Communication.ISA100.ISA100DisconnectResponse)
             {
-                Lannovex.Fdt.Communication.ISA100.ISA100DisconnectResponse isa100DisconnectResponseReq = disconnectResponse as Lannovex.Fdt.Communication.ISA100.ISA100DisconnectResponse;
-                FA.FAISA100DisconnectResponse ISA100DisconnectResponse = new FA.FAISA100DisconnectResponse();
-                ISA100DisconnectResponse.CommunicationReference = isa100DisconnectResponseReq.CommunicationReference;
-                ISA100DisconnectResponse.NodeId = isa100DisconnectResponseReq.NodeId;
-                ISA100DisconnectResponse.Status = GetFAISA100Status(isa100DisconnectResponseReq.Status);
-                disconnectResp = ISA100DisconnectResponse;
+                Lannovex.Fdt.Communication.ISA100.ISA100DisconnectResponse isa100DisconnectResponse = disconnectResponse as Lannovex.Fdt.Communication.ISA100.ISA100DisconnectResponse;
+                FA.FAISA100DisconnectResponse fAISA100DisconnectResponse = new FA.FAISA100DisconnectResponse();
+                fAISA100DisconnectResponse.CommunicationReference = isa100DisconnectResponse.CommunicationReference;
+                fAISA100DisconnectResponse.NodeId = isa100DisconnectResponse.NodeId;
+                fAISA100DisconnectResponse.Status = GetFAISA100Status(isa100DisconnectResponse.Status);
+                disconnectResp = fAISA100DisconnectResponse;
             }
             return disconnectResp;
         }
@@ -1115,12 +1114,12 @@ namespace FA.FdtFacilitation.ProxyManagement
                 if (ffh1SmIdentifyResp.SmIdentifyResponseEntries != null)
                 {
                     fAFFH1SmIdentifyResponseEntries = new List<FA.FAFFH1SmIdentifyResponseEntry>();
-                    foreach (Lannovex.Fdt.Communication.FFH1.FFH1SmIdentifyResponseEntry ffh1SmIdentifyResponseEntries in ffh1SmIdentifyResp.SmIdentifyResponseEntries)
+                    foreach (Lannovex.Fdt.Communication.FFH1.FFH1SmIdentifyResponseEntry ffh1SmIdentifyResponseEntry in ffh1SmIdentifyResp.SmIdentifyResponseEntries)
                     {
                         FA.FAFFH1SmIdentifyResponseEntry fAFFH1SmIdentifyResponseEntry = new FA.FAFFH1SmIdentifyResponseEntry() 
                         { 
-                            DeviceId = ffh1SmIdentifyResponseEntries.DeviceId, 
-                            Tag = ffh1SmIdentifyResponseEntries.Tag 
+                            DeviceId = ffh1SmIdentifyResponseEntry.DeviceId, 
+                            Tag = ffh1SmIdentifyResponseEntry.Tag 
                         };
                         fAFFH1SmIdentifyResponseEntries.Add(fAFFH1SmIdentifyResponseEntry);
                     }
@@ -1341,95 +1340,95 @@ namespace FA.FdtFacilitation.ProxyManagement
             {
                 Lannovex.Fdt.Communication.ISA100.ISA100ConnectPortResponse isa100ConnectPortResp = item as Lannovex.Fdt.Communication.ISA100.ISA100ConnectPortResponse;
 
-                FA.FAISA100ConnectPortResponse ISA100ConnectPortResponse = new FA.FAISA100ConnectPortResponse();
-                ISA100ConnectPortResponse.CommunicationReference = isa100ConnectPortResp.CommunicationReference;
-                ISA100ConnectPortResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100ConnectPortResp.ErrorInformation);
-                ISA100ConnectPortResponse.Id = isa100ConnectPortResp.Id;
-                ISA100ConnectPortResponse.NodeId = isa100ConnectPortResp.NodeId;
-                ISA100ConnectPortResponse.PortCommunicationReference = isa100ConnectPortResp.PortCommunicationReference;
-                ISA100ConnectPortResponse.Status = GetFAISA100Status(isa100ConnectPortResp.Status);
-                fATransactionResponse = ISA100ConnectPortResponse;
+                FA.FAISA100ConnectPortResponse fAISA100ConnectPortResponse = new FA.FAISA100ConnectPortResponse();
+                fAISA100ConnectPortResponse.CommunicationReference = isa100ConnectPortResp.CommunicationReference;
+                fAISA100ConnectPortResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100ConnectPortResp.ErrorInformation);
+                fAISA100ConnectPortResponse.Id = isa100ConnectPortResp.Id;
+                fAISA100ConnectPortResponse.NodeId = isa100ConnectPortResp.NodeId;
+                fAISA100ConnectPortResponse.PortCommunicationReference = isa100ConnectPortResp.PortCommunicationReference;
+                fAISA100ConnectPortResponse.Status = GetFAISA100Status(isa100ConnectPortResp.Status);
+                fATransactionResponse = fAISA100ConnectPortResponse;
             }
             else if (item is Lannovex.Fdt.Communication.ISA100.ISA100DisconnectPortResponse)
             {
                 Lannovex.Fdt.Communication.ISA100.ISA100DisconnectPortResponse isa100DisconnectPortResp = item as Lannovex.Fdt.Communication.ISA100.ISA100DisconnectPortResponse;
 
-                FA.FAISA100DisconnectPortResponse ISA100DisconnectPortResponse = new FA.FAISA100DisconnectPortResponse();
-                ISA100DisconnectPortResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100DisconnectPortResp.ErrorInformation);
-                ISA100DisconnectPortResponse.Id = isa100DisconnectPortResp.Id;
-                ISA100DisconnectPortResponse.NodeId = isa100DisconnectPortResp.NodeId;
-                ISA100DisconnectPortResponse.PortCommunicationReference = isa100DisconnectPortResp.PortCommunicationReference;
-                ISA100DisconnectPortResponse.Status = GetFAISA100Status(isa100DisconnectPortResp.Status);
-                fATransactionResponse = ISA100DisconnectPortResponse;
+                FA.FAISA100DisconnectPortResponse fAISA100DisconnectPortResponse = new FA.FAISA100DisconnectPortResponse();
+                fAISA100DisconnectPortResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100DisconnectPortResp.ErrorInformation);
+                fAISA100DisconnectPortResponse.Id = isa100DisconnectPortResp.Id;
+                fAISA100DisconnectPortResponse.NodeId = isa100DisconnectPortResp.NodeId;
+                fAISA100DisconnectPortResponse.PortCommunicationReference = isa100DisconnectPortResp.PortCommunicationReference;
+                fAISA100DisconnectPortResponse.Status = GetFAISA100Status(isa100DisconnectPortResp.Status);
+                fATransactionResponse = fAISA100DisconnectPortResponse;
             }
             else if (item is Lannovex.Fdt.Communication.ISA100.ISA100MethodResponse)
             {
                 Lannovex.Fdt.Communication.ISA100.ISA100MethodResponse isa100MethodResp = item as Lannovex.Fdt.Communication.ISA100.ISA100MethodResponse;
 
-                FA.FAISA100MethodResponse ISA100MethodResponse = new FA.FAISA100MethodResponse();
-                ISA100MethodResponse.CommunicationData = new FA.ISA100CommunicationData()
+                FA.FAISA100MethodResponse fAISA100MethodResponse = new FA.FAISA100MethodResponse();
+                fAISA100MethodResponse.CommunicationData = new FA.ISA100CommunicationData()
                 { 
                     ByteArray = isa100MethodResp.CommunicationData.ByteArray, 
                     NodeId = isa100MethodResp.CommunicationData.NodeId 
                 };
-                ISA100MethodResponse.CommunicationReference = isa100MethodResp.CommunicationReference;
-                ISA100MethodResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100MethodResp.ErrorInformation);
-                ISA100MethodResponse.Id = isa100MethodResp.Id;
-                ISA100MethodResponse.NodeId = isa100MethodResp.NodeId;
-                ISA100MethodResponse.PortCommunicationReference = isa100MethodResp.PortCommunicationReference;
-                ISA100MethodResponse.Status = GetFAISA100Status(isa100MethodResp.Status);
-                fATransactionResponse = ISA100MethodResponse;
+                fAISA100MethodResponse.CommunicationReference = isa100MethodResp.CommunicationReference;
+                fAISA100MethodResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100MethodResp.ErrorInformation);
+                fAISA100MethodResponse.Id = isa100MethodResp.Id;
+                fAISA100MethodResponse.NodeId = isa100MethodResp.NodeId;
+                fAISA100MethodResponse.PortCommunicationReference = isa100MethodResp.PortCommunicationReference;
+                fAISA100MethodResponse.Status = GetFAISA100Status(isa100MethodResp.Status);
+                fATransactionResponse = fAISA100MethodResponse;
             }
             else if (item is Lannovex.Fdt.Communication.ISA100.ISA100ReadResponse)
             {
                 Lannovex.Fdt.Communication.ISA100.ISA100ReadResponse isa100ReadResp = item as Lannovex.Fdt.Communication.ISA100.ISA100ReadResponse;
 
-                FA.FAISA100ReadResponse ISA100ReadResponse = new FA.FAISA100ReadResponse();
-                ISA100ReadResponse.CommunicationData = new FA.ISA100CommunicationData()
+                FA.FAISA100ReadResponse fAISA100ReadResponse = new FA.FAISA100ReadResponse();
+                fAISA100ReadResponse.CommunicationData = new FA.ISA100CommunicationData()
                 { 
                     ByteArray = isa100ReadResp.CommunicationData.ByteArray, 
                     NodeId = isa100ReadResp.CommunicationData.NodeId 
                 };
-                ISA100ReadResponse.CommunicationReference = isa100ReadResp.CommunicationReference;
-                ISA100ReadResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100ReadResp.ErrorInformation);
-                ISA100ReadResponse.Id = isa100ReadResp.Id;
-                ISA100ReadResponse.NodeId = isa100ReadResp.NodeId;
-                ISA100ReadResponse.PortCommunicationReference = isa100ReadResp.PortCommunicationReference;
-                ISA100ReadResponse.Status = GetFAISA100Status(isa100ReadResp.Status);
-                fATransactionResponse = ISA100ReadResponse;
+                fAISA100ReadResponse.CommunicationReference = isa100ReadResp.CommunicationReference;
+                fAISA100ReadResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100ReadResp.ErrorInformation);
+                fAISA100ReadResponse.Id = isa100ReadResp.Id;
+                fAISA100ReadResponse.NodeId = isa100ReadResp.NodeId;
+                fAISA100ReadResponse.PortCommunicationReference = isa100ReadResp.PortCommunicationReference;
+                fAISA100ReadResponse.Status = GetFAISA100Status(isa100ReadResp.Status);
+                fATransactionResponse = fAISA100ReadResponse;
             }
             else if (item is Lannovex.Fdt.Communication.ISA100.ISA100SubscribeResponse)
             {
                 Lannovex.Fdt.Communication.ISA100.ISA100SubscribeResponse isa100SubscribeResp = item as Lannovex.Fdt.Communication.ISA100.ISA100SubscribeResponse;
 
-                FA.FAISA100SubscribeResponse ISA100SubscribeResponse = new FA.FAISA100SubscribeResponse();
-                ISA100SubscribeResponse.CommunicationData = new FA.ISA100CommunicationData()
+                FA.FAISA100SubscribeResponse fAISA100SubscribeResponse = new FA.FAISA100SubscribeResponse();
+                fAISA100SubscribeResponse.CommunicationData = new FA.ISA100CommunicationData()
                 { 
                     ByteArray = isa100SubscribeResp.CommunicationData.ByteArray, 
                     NodeId = isa100SubscribeResp.CommunicationData.NodeId 
                 };
-                ISA100SubscribeResponse.CommunicationReference = isa100SubscribeResp.CommunicationReference;
-                ISA100SubscribeResponse.ContentVersion = isa100SubscribeResp.ContentVersion;
-                ISA100SubscribeResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100SubscribeResp.ErrorInformation);
-                ISA100SubscribeResponse.FreshnessSeqNo = isa100SubscribeResp.FreshnessSeqNo;
-                ISA100SubscribeResponse.Id = isa100SubscribeResp.Id;
-                ISA100SubscribeResponse.NodeId = isa100SubscribeResp.NodeId;
-                ISA100SubscribeResponse.PortCommunicationReference = isa100SubscribeResp.PortCommunicationReference;
-                ISA100SubscribeResponse.Status = GetFAISA100Status(isa100SubscribeResp.Status);
-                fATransactionResponse = ISA100SubscribeResponse;
+                fAISA100SubscribeResponse.CommunicationReference = isa100SubscribeResp.CommunicationReference;
+                fAISA100SubscribeResponse.ContentVersion = isa100SubscribeResp.ContentVersion;
+                fAISA100SubscribeResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100SubscribeResp.ErrorInformation);
+                fAISA100SubscribeResponse.FreshnessSeqNo = isa100SubscribeResp.FreshnessSeqNo;
+                fAISA100SubscribeResponse.Id = isa100SubscribeResp.Id;
+                fAISA100SubscribeResponse.NodeId = isa100SubscribeResp.NodeId;
+                fAISA100SubscribeResponse.PortCommunicationReference = isa100SubscribeResp.PortCommunicationReference;
+                fAISA100SubscribeResponse.Status = GetFAISA100Status(isa100SubscribeResp.Status);
+                fATransactionResponse = fAISA100SubscribeResponse;
             }
             else if (item is Lannovex.Fdt.Communication.ISA100.ISA100WriteResponse)
             {
                 Lannovex.Fdt.Communication.ISA100.ISA100WriteResponse isa100WriteResp = item as Lannovex.Fdt.Communication.ISA100.ISA100WriteResponse;
 
-                FA.FAISA100WriteResponse ISA100WriteResponse = new FA.FAISA100WriteResponse();
-                ISA100WriteResponse.CommunicationReference = isa100WriteResp.CommunicationReference;
-                ISA100WriteResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100WriteResp.ErrorInformation);
-                ISA100WriteResponse.Id = isa100WriteResp.Id;
-                ISA100WriteResponse.NodeId = isa100WriteResp.NodeId;
-                ISA100WriteResponse.PortCommunicationReference = isa100WriteResp.PortCommunicationReference;
-                ISA100WriteResponse.Status = GetFAISA100Status(isa100WriteResp.Status);
-                fATransactionResponse = ISA100WriteResponse;
+                FA.FAISA100WriteResponse fAISA100WriteResponse = new FA.FAISA100WriteResponse();
+                fAISA100WriteResponse.CommunicationReference = isa100WriteResp.CommunicationReference;
+                fAISA100WriteResponse.ErrorInformation = ConvertCommunicationErrorToCS(isa100WriteResp.ErrorInformation);
+                fAISA100WriteResponse.Id = isa100WriteResp.Id;
+                fAISA100WriteResponse.NodeId = isa100WriteResp.NodeId;
+                fAISA100WriteResponse.PortCommunicationReference = isa100WriteResp.PortCommunicationReference;
+                fAISA100WriteResponse.Status = GetFAISA100Status(isa100WriteResp.Status);
+                fATransactionResponse = fAISA100WriteResponse;
             }
 
             return fATransactionResponse;
@@ -1442,7 +1441,7 @@ namespace FA.FdtFacilitation.ProxyManagement
         /// <returns></returns>
         private FA.ISA100Status GetFAISA100Status(Lannovex.Fdt.Datatypes.ISA100.ISA100Status fdtISA100Status)
         {
-            FA.ISA100Status fdtISA100status = new FA.ISA100Status()
+            FA.ISA100Status fAISA100Status = new FA.ISA100Status()
             {
                 AdditionalCode = fdtISA100Status.AdditionalCode,
                 AdditionalDescription = fdtISA100Status.AdditionalDescription,
@@ -1453,7 +1452,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                 StatusDescription = fdtISA100Status.StatusDescription,
                 StatusDetail = (FA.ISA100StatusDetails)Enum.Parse(typeof(Lannovex.Fdt.Datatypes.ISA100.ISA100StatusDetails), fdtISA100Status.StatusDetail.ToString())
             };
-            return fdtISA100status;
+            return fAISA100Status;
         }
 
         /// <summary>
@@ -1521,12 +1520,12 @@ namespace FA.FdtFacilitation.ProxyManagement
                         if(ffh1SmIdentifyResp.SmIdentifyResponseEntries != null)
                         {
                             fAFFH1SmIdentifyResponseEntries = new List<FA.FAFFH1SmIdentifyResponseEntry>();
-                            foreach (Lannovex.Fdt.Communication.FFH1.FFH1SmIdentifyResponseEntry ffh1SmIdentifyResponseEntries in ffh1SmIdentifyResp.SmIdentifyResponseEntries)
+                            foreach (Lannovex.Fdt.Communication.FFH1.FFH1SmIdentifyResponseEntry ffh1SmIdentifyResponseEntry in ffh1SmIdentifyResp.SmIdentifyResponseEntries)
                             {
                                 FA.FAFFH1SmIdentifyResponseEntry fAFFH1SmIdentifyResponseEntry = new FA.FAFFH1SmIdentifyResponseEntry() 
                                 { 
-                                    DeviceId = ffh1SmIdentifyResponseEntries.DeviceId, 
-                                    Tag = ffh1SmIdentifyResponseEntries.Tag 
+                                    DeviceId = ffh1SmIdentifyResponseEntry.DeviceId, 
+                                    Tag = ffh1SmIdentifyResponseEntry.Tag 
                                 };
                                 fAFFH1SmIdentifyResponseEntries.Add(fAFFH1SmIdentifyResponseEntry);
                             }

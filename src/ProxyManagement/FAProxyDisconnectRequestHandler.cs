@@ -54,18 +54,16 @@ namespace FA.FdtFacilitation.ProxyManagement
 
             try
             {
-                Fdt.Communication.DisconnectRequest cargoRequest = mConversionHelper.ConvertDisconnectRequestToFdt(request);
+                Fdt.Communication.DisconnectRequest fdtDisconnectRequest = mConversionHelper.ConvertDisconnectRequestToFdt(request);
                 retVal = new FAFdtPassThroughDisconnectRequest();
 
-                Guid protocolId = new Guid(Fdt1ChannelAgent.ProtocolInfo.ProtocolId);
-
-                String cargoXml = String.Empty;
-                if (cargoRequest != null && mConversionHelper.Transformer != null)
+                String xmlRequest = String.Empty;
+                if (fdtDisconnectRequest != null && mConversionHelper.Transformer != null)
                 {
-                    cargoXml = mConversionHelper.Transformer.CreateDisconnectRequestXml(cargoRequest);
+                    xmlRequest = mConversionHelper.Transformer.CreateDisconnectRequestXml(fdtDisconnectRequest);
                 }
                 retVal.AbortPendingTransactions = request.AbortPendingTransactions;
-                retVal.FieldbusFrame = cargoXml;
+                retVal.FieldbusFrame = xmlRequest;
                 retVal.UniqueDeviceTag = request.UniqueDeviceTag;
                 retVal.CommunicationReference = request.CommunicationReference;
             }
@@ -96,7 +94,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                 "FAProxyDisconnectRequestHandler",
                 "Execute()");
 
-            Boolean response = false;
+            Boolean isDisconnectRequested = false;
             if (mRequest == null)
             {
                 Logger.LogInternalMessage(
@@ -125,7 +123,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                 }
 
                 mInvokeId = Guid.NewGuid().ToString();
-                response = Fdt1ChannelAgent.DisconnectRequest(this.mBLKey, mInvokeId, mRequest.FieldbusFrame);
+                isDisconnectRequested = Fdt1ChannelAgent.DisconnectRequest(this.mBLKey, mInvokeId, mRequest.FieldbusFrame);
             }
             catch (Exception exception)
             {
@@ -140,7 +138,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                 return;
             }
 
-            if (response == false)
+            if (isDisconnectRequested == false)
             {
                 Logger.LogInternalMessage(
                     InternalLogCategory.INFO,
@@ -185,8 +183,8 @@ namespace FA.FdtFacilitation.ProxyManagement
                     "OnResponseReceived()");
                 try
                 {
-                    Fdt.Communication.DisconnectResponse cargoResponse = mConversionHelper.Transformer.CreateDisconnectResponseFromXml(response);
-                    disconnectResponse = mConversionHelper.ConvertDisconnectResponseToCS(cargoResponse, null);
+                    Fdt.Communication.DisconnectResponse fdtDisconnectResponse = mConversionHelper.Transformer.CreateDisconnectResponseFromXml(response);
+                    disconnectResponse = mConversionHelper.ConvertDisconnectResponseToCS(fdtDisconnectResponse, null);
                 }
                 catch (Exception exception)
                 {

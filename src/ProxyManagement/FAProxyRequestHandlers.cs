@@ -83,12 +83,12 @@ namespace FA.FdtFacilitation.ProxyManagement
 
                     foreach (var requestEntry in mRequest)
                     {
-                        var xfarRequest = mConversionHelper.ConvertTransactionRequestToFdt(requestEntry);
-                        var response = mConversionHelper.Transformer.CreateTransactionRequestXml(xfarRequest,
+                        var fdtRequest = mConversionHelper.ConvertTransactionRequestToFdt(requestEntry);
+                        var xmlRequest = mConversionHelper.Transformer.CreateTransactionRequestXml(fdtRequest,
                                                                                                        requestEntry.
                                                                                                            CommunicationReference);
 
-                        FAFdtPassThroughTransactionRequest newTransactionRequest = new FAFdtPassThroughTransactionRequest(response, requestEntry.Id);
+                        FAFdtPassThroughTransactionRequest newTransactionRequest = new FAFdtPassThroughTransactionRequest(xmlRequest, requestEntry.Id);
                         newTransactionRequest.CommunicationReference = requestEntry.CommunicationReference;
                         newTransactionRequest.UniqueDeviceTag = requestEntry.UniqueDeviceTag;
 
@@ -108,38 +108,36 @@ namespace FA.FdtFacilitation.ProxyManagement
 
                 }
 
-                foreach (FATransactionRequest request1 in mRequest)
+                foreach (FATransactionRequest request in mRequest)
                 {
 
-                    FATransactionResponse response1 = null;
-                    FAFdtPassThroughTransactionRequest fdtpassthroughRequest = request1 as FAFdtPassThroughTransactionRequest;
+                    FATransactionResponse response = null;
+                    FAFdtPassThroughTransactionRequest fdtpassthroughRequest = request as FAFdtPassThroughTransactionRequest;
                     if (mIsCancelled)
                     {
                         Logger.LogInternalMessage(InternalLogCategory.Diagnostic,
                                                   string.Format("Transaction request is cancelled.", "Fdt2ProxyTransactionRequestHandler", "Execute()"), "", "");
 
-                        var status = new FAFdtPassThroughTransactionResponse { Id = request1.Id };
-                        response1 = status;
+                        response = new FAFdtPassThroughTransactionResponse { Id = request.Id };
 
-                        response1.ErrorInformation = new FACommunicationError(FACommunicationErrors.CommunicationCancelled, Fdt1ChannelAgent.UniqueDeviceTag)
+                        response.ErrorInformation = new FACommunicationError(FACommunicationErrors.CommunicationCancelled, Fdt1ChannelAgent.UniqueDeviceTag)
                         {
                             ErrorDescriptor = string.Format("Transaction request is cancelled.")
                         };
-                        AddTransactionResponse(response1);
+                        AddTransactionResponse(response);
                     }
                     else if (fdtpassthroughRequest == null)
                     {
                         Logger.LogInternalMessage(InternalLogCategory.Normal, string.Format("Transaction request is not FAFdtPassThroughTransactionRequest."),
                                                   "FAProxyTransactionRequestHandler", "Execute()");
 
-                        var actualResponse = new FAFdtPassThroughTransactionResponse { Id = request1.Id };
-                        response1 = actualResponse;
-                        response1.ErrorInformation = new FACommunicationError(FACommunicationErrors.CommunicationDataTypeMismatch, Fdt1ChannelAgent.UniqueDeviceTag)
+                        response = new FAFdtPassThroughTransactionResponse { Id = request.Id };
+                        response.ErrorInformation = new FACommunicationError(FACommunicationErrors.CommunicationDataTypeMismatch, Fdt1ChannelAgent.UniqueDeviceTag)
                         {
                             ErrorDescriptor = "Not supported request type."
                         };
 
-                        AddTransactionResponse(response1);
+                        AddTransactionResponse(response);
                     }
                     else
                     {
@@ -163,16 +161,15 @@ namespace FA.FdtFacilitation.ProxyManagement
                                                           "Communication channel throws an exception while sending transaction request.: {0} on {1}:{2} -- {3}",
                                                           e.GetType().Name, e.Source, e.TargetSite, e.Message),
                                                       "FAProxyTransactionRequestHandler", "Execute()");
-                            var status = new FAFdtPassThroughTransactionResponse { Id = request1.Id };
-                            response1 = status;
-                            response1.ErrorInformation = new FACommunicationError(FACommunicationErrors.Undefined, Fdt1ChannelAgent.UniqueDeviceTag)
+                            response = new FAFdtPassThroughTransactionResponse { Id = request.Id };
+                            response.ErrorInformation = new FACommunicationError(FACommunicationErrors.Undefined, Fdt1ChannelAgent.UniqueDeviceTag)
                             {
                                 ErrorDescriptor =
                                     string.Format(
                                         "Communication channel throws an exception while sending transaction request. Exception: {0}",
                                         e.Message)
                             };
-                            AddTransactionResponse(response1);
+                            AddTransactionResponse(response);
                         }
                     }
                 }
@@ -250,8 +247,8 @@ namespace FA.FdtFacilitation.ProxyManagement
                     }
                     else
                     {
-                        var xfarResponse = mConversionHelper.Transformer.CreateTransactionResponseFromXml(response);
-                        transactionResponse = mConversionHelper.ConvertTransactionResponseToCS(xfarResponse, null);
+                        var fdtResponse = mConversionHelper.Transformer.CreateTransactionResponseFromXml(response);
+                        transactionResponse = mConversionHelper.ConvertTransactionResponseToCS(fdtResponse, null);
                     }
                     transactionResponse.Id = invokeId;
                 }
@@ -322,10 +319,10 @@ namespace FA.FdtFacilitation.ProxyManagement
                     Logger.LogInternalMessage(Logging.InternalLogCategory.Diagnostic, string.Format("Sending progress callback: Percentage: {0}", progressPercentage), "Fdt2ProxyTransactionRequestHandler",
                         "AddTransactionResponse()");
 
-                    var argOne = new ProgressInfo<List<FATransactionResponse>>(progressPercentage, new List<FATransactionResponse>(mResponse));
+                    var progressInfo = new ProgressInfo<List<FATransactionResponse>>(progressPercentage, new List<FATransactionResponse>(mResponse));
                     if (mProgressCallback != null)
                     {
-                        mProgressCallback.BeginInvoke(argOne, null, null, null);
+                        mProgressCallback.BeginInvoke(progressInfo, null, null, null);
                     }
                 }
             }
@@ -378,11 +375,9 @@ namespace FA.FdtFacilitation.ProxyManagement
 
             try
             {
-                Guid comProtocolId = new Guid(Fdt1ChannelAgent.ProtocolInfo.ProtocolId);
-
                 result = new FAFdtPassThroughConnectRequest();
 
-                var xfarRequest = mConversionHelper.ConvertConnectRequestToFdt(request);
+                var fdtConnectRequest = mConversionHelper.ConvertConnectRequestToFdt(request);
 
 
                 Logger.LogInternalMessage(InternalLogCategory.Diagnostic, string.Format("fdtConnectRequest: request was converted"),
@@ -390,9 +385,9 @@ namespace FA.FdtFacilitation.ProxyManagement
 
                 String xmlRequest = String.Empty;
 
-                if (xfarRequest != null && mConversionHelper.Transformer != null)
+                if (fdtConnectRequest != null && mConversionHelper.Transformer != null)
                 {
-                    xmlRequest = mConversionHelper.Transformer.CreateConnectRequestXml(xfarRequest);
+                    xmlRequest = mConversionHelper.Transformer.CreateConnectRequestXml(fdtConnectRequest);
                 }
                     result.DtmSystemTag = request.DtmSystemTag;
                     result.FieldbusFrame = xmlRequest;
@@ -406,7 +401,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                         e.Source,
                         e.TargetSite,
                         e.Message,
-                        e.InnerException != null ? e.InnerException.Message.ToString() : string.Empty), "FAProxyConnectRequestHandler", "ConvertToPassThroughConnectRequest()");
+                        e.InnerException != null ? e.InnerException.Message : string.Empty), "FAProxyConnectRequestHandler", "ConvertToPassThroughConnectRequest()");
                 result = null;
             }
 
@@ -559,9 +554,9 @@ namespace FA.FdtFacilitation.ProxyManagement
 
                     Logger.LogInternalMessage(InternalLogCategory.Diagnostic, string.Format("Proper response received:  {0}", response), "FAProxyConnectRequestHandler", "OnResponseReceived()");
 
-                    var xfarResult = mConversionHelper.Transformer.CreateConnectResponseFromXml(response);
+                    var fdtConnectResponse = mConversionHelper.Transformer.CreateConnectResponseFromXml(response);
 
-                    serverResponse = mConversionHelper.ConvertConnectResponseToCS(xfarResult, null);
+                    serverResponse = mConversionHelper.ConvertConnectResponseToCS(fdtConnectResponse, null);
                     serverResponse.CommunicationReference = GetCommRefFromXml(response);
                 }
                 catch (Exception e)

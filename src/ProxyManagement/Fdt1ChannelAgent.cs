@@ -380,12 +380,12 @@ namespace FA.FdtFacilitation.ProxyManagement
             {
                 if (String.IsNullOrEmpty(requiredKeyWord) || xml.IndexOf(requiredKeyWord,StringComparison.InvariantCultureIgnoreCase) >= 0)
                 {
-                    string determinedTemp = xml.Substring(xml.IndexOf(tagName));
-                    string[] sModelTest = determinedTemp.Split(new char[] { '=', '"' }, 4);
+                    string fromTag = xml.Substring(xml.IndexOf(tagName));
+                    string[] parts = fromTag.Split(new char[] { '=', '"' }, 4);
 
-                    if ((sModelTest != null) && (sModelTest.GetLength(0) > 2))
+                    if ((parts != null) && (parts.GetLength(0) > 2))
                     {
-                        result = sModelTest[2];
+                        result = parts[2];
                     }
                 }
             }

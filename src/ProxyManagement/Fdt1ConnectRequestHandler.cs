@@ -24,9 +24,9 @@ namespace FA.FdtFacilitation.ProxyManagement
             {
                 Fdt1CommChannel.ConnectResponseReceived += new ResponseEvent(OnResponseReceived);
             }
-            catch (Exception easer)
+            catch (Exception ex)
             {
-                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event subscription error: {0} on {1}:{2} -- {3}", easer.GetType().Name, easer.Source, easer.TargetSite, easer.Message), CLASS_NAME, "Execute()");
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event subscription error: {0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message), CLASS_NAME, "Execute()");
             }
 
             bool blnSendConnectRequestResult = false;
@@ -45,9 +45,9 @@ namespace FA.FdtFacilitation.ProxyManagement
                 {
                     Fdt1CommChannel.ConnectResponseReceived -= new ResponseEvent(OnResponseReceived);
                 }
-                catch (Exception easer)
+                catch (Exception ex)
                 {
-                    Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", easer.GetType().Name, easer.Source, easer.TargetSite, easer.Message), CLASS_NAME, "Execute()");
+                    Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message), CLASS_NAME, "Execute()");
                 }
                 
                 UninitRequestTimer();
@@ -72,9 +72,9 @@ namespace FA.FdtFacilitation.ProxyManagement
             {
                 Fdt1CommChannel.ConnectResponseReceived -= new ResponseEvent(OnResponseReceived);
             }
-            catch (Exception easer)
+            catch (Exception ex)
             {
-                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", easer.GetType().Name, easer.Source, easer.TargetSite, easer.Message), CLASS_NAME, "OnResponseReceived()");
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message), CLASS_NAME, "OnResponseReceived()");
             }
 
             UninitRequestTimer();
@@ -94,9 +94,9 @@ namespace FA.FdtFacilitation.ProxyManagement
             {
                 Fdt1CommChannel.ConnectResponseReceived -= new ResponseEvent(OnResponseReceived);
             }
-            catch (Exception easer)
+            catch (Exception ex)
             {
-                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", easer.GetType().Name, easer.Source, easer.TargetSite, easer.Message), CLASS_NAME, "UnsubsribeResponseEvent()");
+                Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Error, string.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message), CLASS_NAME, "UnsubsribeResponseEvent()");
             }
         }
     }

@@ -58,10 +58,10 @@ namespace FA.FdtFacilitation.ProxyManagement
                 {
                     Fdt1ChannelAgent.TransactionResponseReceived += OnResponseReceived;
                 }
-                catch (Exception except)
+                catch (Exception ex)
                 {
-                    Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Event subscription error: {0} on {1}:{2} -- {3}", except.GetType().Name, except.Source,
-                            except.TargetSite, except.Message), "Fdt2ProxyTransactionRequestHandler", "Execute()");
+                    Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Event subscription error: {0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source,
+                            ex.TargetSite, ex.Message), "Fdt2ProxyTransactionRequestHandler", "Execute()");
                 }
                 foreach (TransactionRequest request in mRequest)
                 {
@@ -70,11 +70,11 @@ namespace FA.FdtFacilitation.ProxyManagement
                     if (mIsCancelled)
                     {
                         Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Debug, String.Format("Transaction request is cancelled.", "Fdt2ProxyTransactionRequestHandler", "Execute()"), "", "");
-                        CommunicationError cCError = GenerateCommunicationError(CommunicationErrors.RequestCanceled, "Transaction request is cancelled.");
+                        CommunicationError commError = GenerateCommunicationError(CommunicationErrors.RequestCanceled, "Transaction request is cancelled.");
 
                         response = CommServiceTypeConversionHelper.CreateTransactionResponse(request.GetType());
                         response.Id = request.Id;
-                        response.ErrorInformation = cCError;
+                        response.ErrorInformation = commError;
                         AddTransactionResponse(response);
                     }
                     else
@@ -83,15 +83,15 @@ namespace FA.FdtFacilitation.ProxyManagement
                         {
                             requestString = mTransformer.CreateTransactionRequestXml(request, mCommunicationReference);
                         }
-                        catch (Exception except)
+                        catch (Exception ex)
                         {
-                            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Error converting the transaction request to FDT 1.2 request: {0} on {1}:{2} -- {3}", except.GetType().Name,
-                                except.Source, except.TargetSite, except.Message), "Fdt2ProxyConnectRequestHandler", "Execute()");
-                            CommunicationError cCError = GenerateCommunicationError(CommunicationErrors.InternalError, "Error converting the transaction request to FDT 1.2 request.");
+                            Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Error converting the transaction request to FDT 1.2 request: {0} on {1}:{2} -- {3}", ex.GetType().Name,
+                                ex.Source, ex.TargetSite, ex.Message), "Fdt2ProxyConnectRequestHandler", "Execute()");
+                            CommunicationError commError = GenerateCommunicationError(CommunicationErrors.InternalError, "Error converting the transaction request to FDT 1.2 request.");
 
                             response = CommServiceTypeConversionHelper.CreateTransactionResponse(request.GetType());
                             response.Id = request.Id;
-                            response.ErrorInformation = cCError;
+                            response.ErrorInformation = commError;
                             AddTransactionResponse(response);
                             continue;
                         }
@@ -113,28 +113,28 @@ namespace FA.FdtFacilitation.ProxyManagement
                                 throw new FdtOperationFailedException("The channel agent refused the transaction request.");
                             }
                         }
-                        catch (Exception except)
+                        catch (Exception ex)
                         {
                             Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Communication channel throws an exception while sending transaction request.: {0} on {1}:{2} -- {3}",
-                                                                except.GetType().Name, except.Source, except.TargetSite, except.Message), "Fdt2ProxyTransactionRequestHandler", "Execute()");
+                                                                ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message), "Fdt2ProxyTransactionRequestHandler", "Execute()");
 
-                            CommunicationError cCError = GenerateCommunicationError(CommunicationErrors.InternalError, String.Format("Communication channel throws an exception while sending transaction request. Exception: {0}",
-                                                                                                                    except.Message));
+                            CommunicationError commError = GenerateCommunicationError(CommunicationErrors.InternalError, String.Format("Communication channel throws an exception while sending transaction request. Exception: {0}",
+                                                                                                                    ex.Message));
 
                             response = CommServiceTypeConversionHelper.CreateTransactionResponse(request.GetType());
                             response.Id = request.Id;
-                            response.ErrorInformation = cCError;
+                            response.ErrorInformation = commError;
                             AddTransactionResponse(response);
                         }
                     }
                 }
             }
-            catch (Exception except)
+            catch (Exception ex)
             {
                 Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Communication channel throws an exception while sending transaction request.: {0} on {1}:{2} -- {3}",
-                                                                                                                except.GetType().Name, except.Source, except.TargetSite, except.Message),
+                                                                                                                ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message),
                                                                                                                 "Fdt2ProxyTransactionRequestHandler", "Execute()");
-                HandleException(new FdtOperationFailedException("Communication channel throws an exception while sending transaction request.", except));
+                HandleException(new FdtOperationFailedException("Communication channel throws an exception while sending transaction request.", ex));
                 Fdt1ChannelAgent.TransactionResponseReceived -= OnResponseReceived;
                 return;
             }
@@ -177,17 +177,17 @@ namespace FA.FdtFacilitation.ProxyManagement
             {
                 try
                 {
-                    CommunicationError cCError = mTransformer.CreateCommunicationErrorFromXml(response);
+                    CommunicationError commError = mTransformer.CreateCommunicationErrorFromXml(response);
                     transactResponse = mTransformer.CreateEmptyTransactionResponse(sentRequest);
                     transactResponse.CommunicationReference = mCommunicationReference;
-                    transactResponse.ErrorInformation = cCError;
+                    transactResponse.ErrorInformation = commError;
                     transactResponse.Id = sentRequest.Id;
                 }
-                catch (Exception except)
+                catch (Exception ex)
                 {
                     Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Error converting FDT 1.2 response to FDT 2.0 response: Response: {0}, {1} on {2}:{3} -- {4}", response,
-                                                                                                                        except.GetType().Name, except.Source, except.TargetSite, except.Message), "Fdt2ProxyTransactionRequestHandler", "OnResponseReceived()");
-                    HandleException(new FdtOperationFailedException(String.Format("Error converting Fdt 1.2 response to FDT 2.0 response: {0}", response), except));
+                                                                                                                        ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message), "Fdt2ProxyTransactionRequestHandler", "OnResponseReceived()");
+                    HandleException(new FdtOperationFailedException(String.Format("Error converting Fdt 1.2 response to FDT 2.0 response: {0}", response), ex));
                     Fdt1ChannelAgent.TransactionResponseReceived -= OnResponseReceived;
                     return;
                 }
@@ -199,12 +199,12 @@ namespace FA.FdtFacilitation.ProxyManagement
                     transactResponse = mTransformer.CreateTransactionResponseFromXml(response);
                     transactResponse.Id = sentRequest.Id;
                 }
-                catch (Exception except)
+                catch (Exception ex)
                 {
                     Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Error converting FDT 1.2 response to FDT 2.0 response: Response: {0}, {1} on {2}:{3} -- {4}", response,
-                                                                                                                    except.GetType().Name, except.Source, except.TargetSite, except.Message),
+                                                                                                                    ex.GetType().Name, ex.Source, ex.TargetSite, ex.Message),
                                                                                                                     "Fdt2ProxyTransactionRequestHandler", "OnResponseReceived()");
-                    HandleException(new FdtOperationFailedException(String.Format("Error converting Fdt 1.2 response to FDT 2.0 response: {0}", response), except));
+                    HandleException(new FdtOperationFailedException(String.Format("Error converting Fdt 1.2 response to FDT 2.0 response: {0}", response), ex));
                     Fdt1ChannelAgent.TransactionResponseReceived -= OnResponseReceived;
                     return;
                 }
@@ -225,10 +225,10 @@ namespace FA.FdtFacilitation.ProxyManagement
                     {
                         Fdt1ChannelAgent.TransactionResponseReceived -= OnResponseReceived;
                     }
-                    catch (Exception except)
+                    catch (Exception ex)
                     {
-                        Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", except.GetType().Name, except.Source, 
-                                                                except.TargetSite, except.Message), "Fdt2ProxyTransactionRequestHandler", "AddTransactionResponse()");
+                        Logging.Logger.LogInternalMessage(Logging.InternalLogCategory.Exception, String.Format("Event unsubscription error: {0} on {1}:{2} -- {3}", ex.GetType().Name, ex.Source, 
+                                                                ex.TargetSite, ex.Message), "Fdt2ProxyTransactionRequestHandler", "AddTransactionResponse()");
                     }
 
                     (mAsyncResult as CancellableAsyncResult<Object>).Complete(mResponse);
@@ -247,12 +247,12 @@ namespace FA.FdtFacilitation.ProxyManagement
 
         private CommunicationError GenerateCommunicationError(CommunicationErrors errType, string defaultDesc)
         {
-            CommunicationError cCError = new CommunicationError();
-            cCError.Error = errType;
-            cCError.ErrorDescriptor = defaultDesc;
-            cCError.DtmSystemGuiLabel = Fdt1ChannelAgent.UniqueDeviceTag;
+            CommunicationError commError = new CommunicationError();
+            commError.Error = errType;
+            commError.ErrorDescriptor = defaultDesc;
+            commError.DtmSystemGuiLabel = Fdt1ChannelAgent.UniqueDeviceTag;
 
-            return cCError;
+            return commError;
         }
     }
 }

@@ -2,6 +2,6 @@ namespace FA.FdtFacilitation.ProxyManagement
 {
     internal abstract class ProxyFactoryCreator
     {
-        public abstract IProxy CreateProxy(string BLKey, string uniqueDeviceTag, ProxyMode mode, object toBeProxeid, ProtocolInfo protocol);
+        public abstract IProxy CreateProxy(string BLKey, string uniqueDeviceTag, ProxyMode mode, object toBeProxied, ProtocolInfo protocol);
     }
 }

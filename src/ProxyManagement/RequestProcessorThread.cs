@@ -42,7 +42,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             "ProcessThread", "Dispose()");
 
             mStopThreadEvent.Set();
-            TimeSpan ThreadWaitTimeSpan = new TimeSpan(0, 0, 5); ;
+            TimeSpan ThreadWaitTimeSpan = new TimeSpan(0, 0, 5);
             DequeueAllRequest();
             if (!mRequestThread.Join(ThreadWaitTimeSpan))
             {
@@ -177,7 +177,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             return retVal;
         }
 
-        protected void ProcessRequestQueueThread(object requestHandler)
+        protected void ProcessRequestQueueThread(object processThread)
         {
             bool keepGoing = true;
 
