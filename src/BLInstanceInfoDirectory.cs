@@ -24,7 +24,7 @@ namespace FA.FdtFacilitation
         /// <returns>BLKEY</returns>
         public string GenerateBLKey(Guid sessionId, string deviceTag)
         {            
-            return StringUtility.CombineStrings(sessionId.ToString().ToLower(), BLKEY_DELIMITER, deviceTag); ;
+            return StringUtility.CombineStrings(sessionId.ToString().ToLower(), BLKEY_DELIMITER, deviceTag);
         }
 
         public void AddBLInstanceInfo(BLInstanceInfo instanceInfo)

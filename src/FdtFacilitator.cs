@@ -29,7 +29,7 @@ namespace FA.FdtFacilitation
         /// <summary>
         /// Holds information of topological availability of instances
         /// </summary>
-        private TopologyManager mCommunicationTopology;// holds information of communcation topology of instances
+        private TopologyManager mTopologyManager;// holds information of communcation topology of instances
         #endregion
 
         private ProxyManager mProxyManager;
@@ -38,7 +38,7 @@ namespace FA.FdtFacilitation
         {
             mFdtSPLocator = new FdtSPLocator();
             mBLInstanceInfoDirectory = new BLInstanceInfoDirectory();
-            mCommunicationTopology = new TopologyManager();
+            mTopologyManager = new TopologyManager();
             mProxyManager = new ProxyManager();
         }
         #endregion
@@ -48,7 +48,7 @@ namespace FA.FdtFacilitation
         {
             mFdtSPLocator = null;
             mBLInstanceInfoDirectory = null;
-            mCommunicationTopology = null;
+            mTopologyManager = null;
             mProxyManager = null;
         }
         #endregion
@@ -294,7 +294,7 @@ namespace FA.FdtFacilitation
         /// <param name="childBLKey">Unique instance id</param>
         public void AddToTopology(String parentBLKey, String parentChannelId, String childBLKey)
         {
-            mCommunicationTopology.Add(parentBLKey, parentChannelId, childBLKey);
+            mTopologyManager.Add(parentBLKey, parentChannelId, childBLKey);
         }
 
         /// <summary>
@@ -303,7 +303,7 @@ namespace FA.FdtFacilitation
         /// <param name="blockKey">parent device channel id</param>
         public void RemoveFromTopology(String childBLKey)
         {
-            mCommunicationTopology.Remove(childBLKey);
+            mTopologyManager.Remove(childBLKey);
         }
 
         /// <summary>
@@ -313,7 +313,7 @@ namespace FA.FdtFacilitation
         /// <returns>List of BLKeys as parent/client links corresponding to strBLKey</returns>
         public List<CommTopologyInfo> GetParentInfo(String childBLKey)
         {
-            return mCommunicationTopology.GetParentInfo(childBLKey);
+            return mTopologyManager.GetParentInfo(childBLKey);
         }
 
         /// <summary>
@@ -323,7 +323,7 @@ namespace FA.FdtFacilitation
         /// <returns>List of BLKeys as sibling links corresponding to strBLKey</returns>
         public List<String> GetSiblingsInfo(String BLKey)
         {
-            return mCommunicationTopology.GetSiblingsInfo(BLKey);
+            return mTopologyManager.GetSiblingsInfo(BLKey);
         }
 
         /// <summary>
@@ -333,7 +333,7 @@ namespace FA.FdtFacilitation
         /// <returns>List of BLKeys as child links corresponding to strBLKey</returns>
         public List<String> GetChildrenInfo(String parentBLKey)
         {
-            return mCommunicationTopology.GetChildrenInfo(parentBLKey);
+            return mTopologyManager.GetChildrenInfo(parentBLKey);
         }
 
         /// <summary>
@@ -344,7 +344,7 @@ namespace FA.FdtFacilitation
         /// <returns></returns>
         public List<String> GetChildrenInfo(String parentBLKey, string parentChannelId)
         {
-            return mCommunicationTopology.GetChildrenInfo(parentBLKey, parentChannelId);
+            return mTopologyManager.GetChildrenInfo(parentBLKey, parentChannelId);
         }
 
         #endregion
@@ -392,12 +392,12 @@ namespace FA.FdtFacilitation
             // FDT1.2 gateway used for FDT1.2 device DTM
             if (blockInstanceInfo.CatalogInfo.DtmCategory != DtmCategory.Gateway)
             {
-                List<CommTopologyInfo> listComm = mCommunicationTopology.GetParentInfo(BLKey);
-                if (listComm == null)
+                List<CommTopologyInfo> links = mTopologyManager.GetParentInfo(BLKey);
+                if (links == null)
                 {
                     return BLKey;
                 }
-                foreach (CommTopologyInfo link in listComm)
+                foreach (CommTopologyInfo link in links)
                 {
                     BLInstanceInfo parentInstanceInfo = mBLInstanceInfoDirectory.GetBLInstanceInfo(link.BLKey);
                     if (parentInstanceInfo != null &&

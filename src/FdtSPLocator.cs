@@ -8,7 +8,7 @@ namespace FA.FdtFacilitation
     class FdtSPLocator
     {
         private Dictionary<FAFdtVersion, IFdtServiceProvider> mFdtServiceProviderMap;
-        private Dictionary<string, IFdtServiceProvider> mFdtServiceProviderMap2 = new Dictionary<string, IFdtServiceProvider>();
+        private Dictionary<string, IFdtServiceProvider> mServiceProviderMap = new Dictionary<string, IFdtServiceProvider>();
 
         public void AttachFdtServiceProvider(FAFdtVersion version, IFdtServiceProvider fdtServiceProvider)
         {
@@ -17,15 +17,15 @@ namespace FA.FdtFacilitation
 
         public void AttachFdtServiceProvider(string BLKey, IFdtServiceProvider fdtServiceProvider)
         {
-            if (this.mFdtServiceProviderMap2 == null)
+            if (this.mServiceProviderMap == null)
             {
-                mFdtServiceProviderMap2 = new Dictionary<string, IFdtServiceProvider>();
+                mServiceProviderMap = new Dictionary<string, IFdtServiceProvider>();
             }
-            lock (mFdtServiceProviderMap2)
+            lock (mServiceProviderMap)
             {
-                if (!this.mFdtServiceProviderMap2.ContainsKey(BLKey))
+                if (!this.mServiceProviderMap.ContainsKey(BLKey))
                 {
-                    this.mFdtServiceProviderMap2.Add(BLKey, fdtServiceProvider);
+                    this.mServiceProviderMap.Add(BLKey, fdtServiceProvider);
                 }
             }
         }
@@ -38,13 +38,13 @@ namespace FA.FdtFacilitation
         public IFdtServiceProvider GetFdtServiceProvider(string BLKey)
         {
             IFdtServiceProvider fdtServiceProvider = null;
-            if (mFdtServiceProviderMap2 != null)
+            if (mServiceProviderMap != null)
             {
-                lock (mFdtServiceProviderMap2)
+                lock (mServiceProviderMap)
                 {
-                    if (this.mFdtServiceProviderMap2.ContainsKey(BLKey))
+                    if (this.mServiceProviderMap.ContainsKey(BLKey))
                     {
-                        fdtServiceProvider = this.mFdtServiceProviderMap2[BLKey];
+                        fdtServiceProvider = this.mServiceProviderMap[BLKey];
                     }
                 }
             }
@@ -53,13 +53,13 @@ namespace FA.FdtFacilitation
 
         public bool RemoveFdtServiceProvider(string BLKey)
         {
-            if (this.mFdtServiceProviderMap2 != null)
+            if (this.mServiceProviderMap != null)
             {
-                lock (mFdtServiceProviderMap2)
+                lock (mServiceProviderMap)
                 {
-                    if (this.mFdtServiceProviderMap2.ContainsKey(BLKey))
+                    if (this.mServiceProviderMap.ContainsKey(BLKey))
                     {
-                        var fdtProvider = this.mFdtServiceProviderMap2[BLKey];
+                        var fdtProvider = this.mServiceProviderMap[BLKey];
                         Action d = () =>
                         {
                             try
@@ -69,7 +69,7 @@ namespace FA.FdtFacilitation
                             catch { }
                         };
                         d.BeginInvoke(null,null);
-                        this.mFdtServiceProviderMap2.Remove(BLKey);
+                        this.mServiceProviderMap.Remove(BLKey);
                         return true;
                     }
                 }
@@ -81,13 +81,13 @@ namespace FA.FdtFacilitation
         {
             get
             {
-                if (mFdtServiceProviderMap2 == null)
+                if (mServiceProviderMap == null)
                 {
                     return new string[0];
                 }
-                lock (mFdtServiceProviderMap2)
+                lock (mServiceProviderMap)
                 {
-                    return new List<string>(mFdtServiceProviderMap2.Keys);
+                    return new List<string>(mServiceProviderMap.Keys);
                 }
             }
         }

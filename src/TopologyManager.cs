@@ -139,18 +139,18 @@ namespace FA.FdtFacilitation
         /// <returns>Node information of the parent</returns>
         public List<CommTopologyInfo> GetParentInfo(string childBLKey)
         {
-            List<CommTopologyInfo> commTopologyInfoNode = new List<CommTopologyInfo>();
+            List<CommTopologyInfo> commTopologyInfoList = new List<CommTopologyInfo>();
 
             lock (mCommTopologyDictionary)
             {
-                if (mCommTopologyDictionary.TryGetValue(childBLKey, out commTopologyInfoNode))
+                if (mCommTopologyDictionary.TryGetValue(childBLKey, out commTopologyInfoList))
                 {
                     // a copy, as Add replaces the parent list's content
-                    commTopologyInfoNode = new List<CommTopologyInfo>(commTopologyInfoNode);
+                    commTopologyInfoList = new List<CommTopologyInfo>(commTopologyInfoList);
                 }
             }
 
-            return commTopologyInfoNode;
+            return commTopologyInfoList;
         }
 
         /// <summary>
@@ -178,8 +178,7 @@ namespace FA.FdtFacilitation
         /// <returns>Node information</returns>
         private CommTopologyInfo BuildNode(string parentBLKey, string parentChannelId)
         {
-            CommTopologyInfo commTopologyInfo = new CommTopologyInfo(parentBLKey, parentChannelId);
-            return commTopologyInfo;
+            return new CommTopologyInfo(parentBLKey, parentChannelId);
         }
     }
 }

@@ -39,11 +39,11 @@ namespace FA.FdtFacilitation.ProxyManagement
             this.mIsDisposing = false;
 
             // Determine session activity timeout interval
-            int timer;
-            if (int.TryParse(ConfigUtility.GetInstance().BLFrameServerConfigUtility.GetValueFromKey("MaxPRMStandbyTime", "2880"), out timer))
+            int maxPRMStandbyTime;
+            if (int.TryParse(ConfigUtility.GetInstance().BLFrameServerConfigUtility.GetValueFromKey("MaxPRMStandbyTime", "2880"), out maxPRMStandbyTime))
             {                
                 // Divide by 2 since the max_standby_time is 2 x session activity timeout 
-                activeTimer = new System.Timers.Timer(timer * 60 * 1000 / 2);
+                activeTimer = new System.Timers.Timer(maxPRMStandbyTime * 60 * 1000 / 2);
                 activeTimer.Elapsed += new System.Timers.ElapsedEventHandler(ActiveTimerTimeout);
                 activeTimer.Start();
             }

@@ -31,7 +31,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             mConnectCommReference = new Guid();
 
             // Subscribe to agent's AgentConnectionTimeoutElapsed event even though some methods such as communication request does not need the Abort (i.e. for InitiateQuery methods - Multi Drop Polling)
-            (GetAgent() as Fdt2ChannelAgent).AgentConnectionTimeoutElapsed += new Action<object>(OnAgentConnectionTimeoutElapsed);                      
+            GetAgent().AgentConnectionTimeoutElapsed += new Action<object>(OnAgentConnectionTimeoutElapsed);                      
         }
 
         private void OnAgentConnectionTimeoutElapsed(object data)

@@ -63,7 +63,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             FdtList<TransactionRequest> fdtFARequest = null;
             try
             {
-                fdtFARequest = ConvertFAtoFDTFARequests(request);
+                fdtFARequest = ConvertTransactionRequestsToFdt(request);
             }
             catch (Exception e)
             {
@@ -79,13 +79,13 @@ namespace FA.FdtFacilitation.ProxyManagement
             return asyncResult;
         }
 
-        private FdtList<TransactionRequest> ConvertFAtoFDTFARequests(List<FATransactionRequest> transactionRequests)
+        private FdtList<TransactionRequest> ConvertTransactionRequestsToFdt(List<FATransactionRequest> transactionRequests)
         {
             FdtList<TransactionRequest> fdtFARequest = new FdtList<TransactionRequest>();
 
             foreach (FATransactionRequest transaction in transactionRequests)
             {
-                fdtFARequest.Add(transaction as FATransactionRequest);
+                fdtFARequest.Add(transaction);
             }
 
             return fdtFARequest;
@@ -102,7 +102,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             try
             {
                 frameResponse = GetAgent().EndCommunicationRequest(asyncResult);
-                response = ConvertFdtTransResponseToFAFDT(frameResponse);
+                response = ConvertTransactionResponsesToFA(frameResponse);
             }
             catch (Exception e) when (frameResponse != null)
             {
@@ -121,16 +121,16 @@ namespace FA.FdtFacilitation.ProxyManagement
             return response;
         }
 
-        private List<FATransactionResponse> ConvertFdtTransResponseToFAFDT(FdtList<TransactionResponse> responses)
+        private List<FATransactionResponse> ConvertTransactionResponsesToFA(FdtList<TransactionResponse> responses)
         {
-            List<FATransactionResponse> fdtResponse = new List<FATransactionResponse>();
+            List<FATransactionResponse> faResponses = new List<FATransactionResponse>();
 
             foreach (TransactionResponse trans in responses)
             {
-                fdtResponse.Add(trans as FATransactionResponse);
+                faResponses.Add(trans as FATransactionResponse);
             }
 
-            return fdtResponse;
+            return faResponses;
         }
 
         public override void CancelCommunicationRequest(IAsyncResult asyncResult)
@@ -271,10 +271,10 @@ namespace FA.FdtFacilitation.ProxyManagement
             Guid commRef = Guid.Empty;
             try
             {
-                string search1 = "communicationReference";
-                string search2 = xml.Substring(xml.IndexOf(search1));
+                string tagName = "communicationReference";
+                string fromTag = xml.Substring(xml.IndexOf(tagName));
                 string[] tokens =
-                    search2.Split(new char[] { Convert.ToChar(@"="), Convert.ToChar(@""""), Convert.ToChar(@"="), Convert.ToChar(@"""") },
+                    fromTag.Split(new char[] { Convert.ToChar(@"="), Convert.ToChar(@""""), Convert.ToChar(@"="), Convert.ToChar(@"""") },
                                                     4, StringSplitOptions.None);
 
                 if (tokens != null && tokens.GetLength(0) > 2)

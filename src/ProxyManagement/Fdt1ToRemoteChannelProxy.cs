@@ -28,7 +28,7 @@ namespace FA.FdtFacilitation.ProxyManagement
 
             mIsForcedAbort = false;
 
-            mIFdtCommunicationEventsGITCookie = (uint)0;
+            mIFdtCommunicationEventsGITCookie = 0;
 
             mCurrentRequest = new KeyValuePair<string, ErrorReceivedFrom>();
             try
@@ -97,7 +97,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             	"Registering interface to GIT", 
             	"Fdt1ToRemoteChannelProxy", "ConnectRequest()");
 
-            if (mIFdtCommunicationEventsGITCookie != (uint)0)
+            if (mIFdtCommunicationEventsGITCookie != 0)
             {
                 Logger.LogInternalMessage(InternalLogCategory.Trace, 
                 	string.Format("IFdtCommunicationEvents has already been registered to GIT. Revoking interface from GIT: IFdtCommunicationEventsGITCookie = {0}", mIFdtCommunicationEventsGITCookie.ToString()), 
@@ -322,7 +322,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                         Logger.LogInternalMessage(InternalLogCategory.Trace,
                             string.Format("Invoking OnAbort"), "Fdt1ToRemoteChannelProxy",
                             "OnAbortCallback()");
-                        (fdtCommunicationEventsFromGIT as IFdtCommunicationEvents).OnAbort(((FAAbortMessage)abortMessage).CommunicationReference.ToString().ToLower());
+                        (fdtCommunicationEventsFromGIT as IFdtCommunicationEvents).OnAbort(abortMessage.CommunicationReference.ToString().ToLower());
                     }
                     else
                     {
@@ -444,7 +444,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                                     string.Format("Removing IFdtCommunicationEvents object from GIT"),
                                     "Fdt1ToRemoteChannelProxy", "OnDisconnectResponseReceived()");
                                 GlobarInterfaceTableUtility.RevokeInterfaceFromGlobal(mIFdtCommunicationEventsGITCookie);
-                                mIFdtCommunicationEventsGITCookie = (uint)0;
+                                mIFdtCommunicationEventsGITCookie = 0;
 
                                 Logger.LogInternalMessage(InternalLogCategory.Trace,
                                     string.Format("Invoking OnDisconnectResponse"), "Fdt1ToRemoteChannelProxy",

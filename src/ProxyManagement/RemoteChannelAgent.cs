@@ -367,7 +367,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                     {
                         if (response != null)
                         {
-                            mCommRef = (Guid)response.CommunicationReference;
+                            mCommRef = response.CommunicationReference;
                             ConnectResponseReceived(invokeId, response);
                         }
                     }
@@ -458,7 +458,7 @@ namespace FA.FdtFacilitation.ProxyManagement
             {
                 if (uniqueDeviceTag == this.UniqueDeviceTag)
                 {
-                    FACommunicationError errors = new FACommunicationError()
+                    FACommunicationError communicationError = new FACommunicationError()
                     {
                         DtmSystemGuiLabel = uniqueDeviceTag,
                         ErrorCode = string.Format("{0}",(int)response.Error.ErrorCode),
@@ -466,7 +466,7 @@ namespace FA.FdtFacilitation.ProxyManagement
                     };
                     if (ErrorResponseReceived != null)
                     {
-                        ErrorResponseReceived(invokeId, errors, receivedFrom);
+                        ErrorResponseReceived(invokeId, communicationError, receivedFrom);
                     }
                 }                
             }
