@@ -27,7 +27,7 @@ namespace Example
 
         private static readonly HartCommunicationSchemaTransformer mXml = new HartCommunicationSchemaTransformer();
 
-        private static readonly FdtFacilitator mFrame = new FdtFacilitator();
+        private static readonly FdtFacilitator mFacilitator = new FdtFacilitator();
 
         private static readonly Guid mSession = Guid.NewGuid();
 
@@ -35,38 +35,38 @@ namespace Example
         {
             string gateway = AddInstance("GW-1", DtmCategory.Gateway);
             string device = AddInstance("PT-1", DtmCategory.Device);
-            mFrame.AddToTopology(gateway, "CH0", device);
+            mFacilitator.AddToTopology(gateway, "CH0", device);
             FdtServiceProvider gatewayProvider = new FdtServiceProvider();
-            mFrame.SetFdtServiceProvider(gateway, gatewayProvider);
-            mFrame.SetFdtServiceProvider(FAFdtVersion.FDT20, new FdtServiceProvider());
-            Console.WriteLine("J1 provider of {0}: {1}", device, mFrame.GetFdtServiceProvider(device) == gatewayProvider ? "its gateway's" : "none");
-            Console.WriteLine("J2 BLKey of PT-1 in the session: {0}, label {1}", mFrame.GenerateBLKey(mSession, "PT-1"), mFrame.GetSystemGuiLabel(device));
-            Console.WriteLine("J3 parent of PT-1: {0} on {1}; children of GW-1: {2}", mFrame.GetParentInfo(device)[0].BLKey, mFrame.GetParentInfo(device)[0].ChannelId, string.Join(", ", mFrame.GetChildrenInfo(gateway)));
+            mFacilitator.SetFdtServiceProvider(gateway, gatewayProvider);
+            mFacilitator.SetFdtServiceProvider(FAFdtVersion.FDT20, new FdtServiceProvider());
+            Console.WriteLine("provider of {0}: {1}", device, mFacilitator.GetFdtServiceProvider(device) == gatewayProvider ? "its gateway's" : "none");
+            Console.WriteLine("BLKey of PT-1 in the session: {0}, label {1}", mFacilitator.GenerateBLKey(mSession, "PT-1"), mFacilitator.GetSystemGuiLabel(device));
+            Console.WriteLine("parent of PT-1: {0} on {1}; children of GW-1: {2}", mFacilitator.GetParentInfo(device)[0].BLKey, mFacilitator.GetParentInfo(device)[0].ChannelId, string.Join(", ", mFacilitator.GetChildrenInfo(gateway)));
 
             Fdt1Dtm fdt1Dtm = new Fdt1Dtm();
-            Fdt1DtmProxy fdt1Proxy = (Fdt1DtmProxy)mFrame.CreateDtmProxy("DTM1", "PT-1", ProxyMode.Fdt1_00_04, fdt1Dtm);
-            Fdt2DtmProxy fdt2Proxy = (Fdt2DtmProxy)mFrame.CreateDtmProxy("DTM2", "FT-2", ProxyMode.Fdt2_00_00ds1, new Fdt2Dtm("Flow 2", "Flow", new Dictionary<string, object> { { "PV", 12.5 } }, new Dictionary<string, object>()));
+            Fdt1DtmProxy fdt1Proxy = (Fdt1DtmProxy)mFacilitator.CreateDtmProxy("DTM1", "PT-1", ProxyMode.Fdt1_00_04, fdt1Dtm);
+            Fdt2DtmProxy fdt2Proxy = (Fdt2DtmProxy)mFacilitator.CreateDtmProxy("DTM2", "FT-2", ProxyMode.Fdt2_00_00ds1, new Fdt2Dtm("Flow 2", "Flow", new Dictionary<string, object> { { "PV", 12.5 } }, new Dictionary<string, object>()));
             IDeviceData deviceData = fdt2Proxy.DeviceData;
-            Console.WriteLine("J4 FDT 1.2 DTM in the table: {0}; FDT 2.0 DTM {1} reads PV = {2}", fdt1Proxy.GetDtm() == fdt1Dtm, fdt2Proxy.DtmSystemGuiLabel,
+            Console.WriteLine("FDT 1.2 DTM in the table: {0}; FDT 2.0 DTM {1} reads PV = {2}", fdt1Proxy.GetDtm() == fdt1Dtm, fdt2Proxy.DtmSystemGuiLabel,
                 deviceData.EndRead(deviceData.BeginRead(new FdtList<ReadRequest> { new ReadRequest { Id = "PV" } }, null, null, null))[0].Value);
 
-            Run("J6 Fdt1ToFdt1", ProxyMode.Fdt1ToFdt1, new Fdt1Channel(HartDevice()), proxy => RunFdt1((IFdtCommunication)proxy));
-            Run("J7 Fdt1ToRSCFrameProxy", ProxyMode.Fdt1ToRSCFrameProxy, new RemoteCommunicationServices(HartDevice()), proxy => RunFdt1((IFdtCommunication)proxy));
-            Run("J8 Fdt2ToFdt2", ProxyMode.Fdt2ToFdt2, new Fdt2Channel(HartDevice()), proxy => RunFdt2((ICommunicationChannelProxy)proxy));
-            Run("J9, J13 Fdt2ToFdt1", ProxyMode.Fdt2ToFdt1, new Fdt1Channel(HartDevice()), proxy => RunFdt2((ICommunicationChannelProxy)proxy));
-            Run("J10, J13 FAToFdt1Frame", ProxyMode.FAToFdt1Frame, new Fdt1Channel(HartDevice()), proxy => RunFA((IFACommunicationChannelProxy)proxy));
-            Run("J11 FAToFdt2Frame", ProxyMode.FAToFdt2Frame, new Fdt2Channel(HartDevice()), proxy => RunFA((IFACommunicationChannelProxy)proxy));
-            Run("J12 FAToRSCFrame", ProxyMode.FAToRSCFrame, new Fdt2Channel(HartDevice()), proxy => RunPassThrough((IFACommunicationChannelProxy)proxy));
+            Run(ProxyMode.Fdt1ToFdt1, new Fdt1Channel(HartDevice()), proxy => RunFdt1((IFdtCommunication)proxy));
+            Run(ProxyMode.Fdt1ToRSCFrameProxy, new RemoteCommunicationServices(HartDevice()), proxy => RunFdt1((IFdtCommunication)proxy));
+            Run(ProxyMode.Fdt2ToFdt2, new Fdt2Channel(HartDevice()), proxy => RunFdt2((ICommunicationChannelProxy)proxy));
+            Run(ProxyMode.Fdt2ToFdt1, new Fdt1Channel(HartDevice()), proxy => RunFdt2((ICommunicationChannelProxy)proxy));
+            Run(ProxyMode.FAToFdt1Frame, new Fdt1Channel(HartDevice()), proxy => RunFA((IFACommunicationChannelProxy)proxy));
+            Run(ProxyMode.FAToFdt2Frame, new Fdt2Channel(HartDevice()), proxy => RunFA((IFACommunicationChannelProxy)proxy));
+            Run(ProxyMode.FAToRSCFrame, new Fdt2Channel(HartDevice()), proxy => RunPassThrough((IFACommunicationChannelProxy)proxy));
 
-            mFrame.RemoveDtmProxy("DTM1");
-            mFrame.RemoveDtmProxy("DTM2");
-            Console.WriteLine("J4 FDT 1.2 DTM in the table after its removal: {0}", fdt1Proxy.GetDtm() != null);
+            mFacilitator.RemoveDtmProxy("DTM1");
+            mFacilitator.RemoveDtmProxy("DTM2");
+            Console.WriteLine("FDT 1.2 DTM in the table after its removal: {0}", fdt1Proxy.GetDtm() != null);
         }
 
         private static string AddInstance(string tag, DtmCategory category)
         {
-            string blKey = mFrame.GenerateBLKey(mSession, tag);
-            mFrame.AddBLInstanceInfo(new BLInstanceInfo { BLKey = blKey, SessionId = mSession, UniqueDeviceTag = tag, SystemGuiLabel = tag + " DTM", CatalogInfo = new BLCatalogInfo { FdtVersion = FAFdtVersion.FDT10, DtmCategory = category } });
+            string blKey = mFacilitator.GenerateBLKey(mSession, tag);
+            mFacilitator.AddBLInstanceInfo(new BLInstanceInfo { BLKey = blKey, SessionId = mSession, UniqueDeviceTag = tag, SystemGuiLabel = tag + " DTM", CatalogInfo = new BLCatalogInfo { FdtVersion = FAFdtVersion.FDT10, DtmCategory = category } });
             return blKey;
         }
 
@@ -76,15 +76,15 @@ namespace Example
         }
 
         /// <summary>Creates the proxy of a mode for two BLKeys on one channel device, runs the requests of the first, removes both.</summary>
-        private static void Run(string mode, ProxyMode proxyMode, object channel, Action<IProxy> requests)
+        private static void Run(ProxyMode proxyMode, object channel, Action<IProxy> requests)
         {
             ProtocolInfo hart = new ProtocolInfo { ProtocolId = HART.ToString() };
-            IProxy proxy = mFrame.CreateChannelProxy(proxyMode + "-K1", "GW-1/CH0", proxyMode, channel, hart);
-            mFrame.CreateChannelProxy(proxyMode + "-K2", "GW-1/CH0", proxyMode, channel, hart);
-            Console.WriteLine("{0} (J5: the proxy of its BLKey found again: {1})", mode, mFrame.GetChannelProxy(proxyMode + "-K1") == proxy);
+            IProxy proxy = mFacilitator.CreateChannelProxy(proxyMode + "-K1", "GW-1/CH0", proxyMode, channel, hart);
+            mFacilitator.CreateChannelProxy(proxyMode + "-K2", "GW-1/CH0", proxyMode, channel, hart);
+            Console.WriteLine("{0} (the proxy of its BLKey found again: {1})", proxyMode, mFacilitator.GetChannelProxy(proxyMode + "-K1") == proxy);
             requests(proxy);
-            mFrame.RemoveChannelProxy(proxyMode + "-K1");
-            mFrame.RemoveChannelProxy(proxyMode + "-K2");
+            mFacilitator.RemoveChannelProxy(proxyMode + "-K1");
+            mFacilitator.RemoveChannelProxy(proxyMode + "-K2");
         }
 
         private static HartConnectRequest Connect()

@@ -20,11 +20,6 @@ namespace FA.FdtFacilitation.Tests
     /// </summary>
     public class ConversionTests
     {
-        private static readonly Guid mHart = new Guid("036D1498-387B-11D4-86E1-00E0987270B9");
-        private static readonly Guid mProfibus = new Guid("036D1499-387B-11D4-86E1-00E0987270B9");
-        private static readonly Guid mFF = new Guid("036D1691-387B-11D4-86E1-00E0987270B9");
-        private static readonly Guid mIsa = new Guid("8C3A1E52-6D4B-4F0E-9A37-1B2C5D6E7F80");
-
         private static CommServiceTypeConversionHelper Helper(Guid protocolId)
         {
             CommServiceTypeConversionHelper helper = new CommServiceTypeConversionHelper();
@@ -79,12 +74,12 @@ namespace FA.FdtFacilitation.Tests
         [Fact]
         public void HartRequestsSurviveTheTripAndPassThroughAndErrorsConvert()
         {
-            CommServiceTypeConversionHelper helper = Helper(mHart);
-            SimulatedDevice device = new SimulatedDevice("PT-101", mHart, "HART", helper.Transformer);
+            CommServiceTypeConversionHelper helper = Helper(Devices.Hart);
+            SimulatedDevice device = new SimulatedDevice("PT-101", Devices.Hart, "HART", helper.Transformer);
 
             FAHartConnectResponse connected = Assert.IsType<FAHartConnectResponse>(Connect(helper, device, new FAHartConnectRequest
             {
-                BusProtocolId = mHart,
+                BusProtocolId = Devices.Hart,
                 DtmSystemTag = Guid.NewGuid(),
                 Address = new FAHartDeviceAddress(3, "PT-101", "PT-101 boiler feed", FAHartDeviceAddress.FAAddressingModeSelection.HALF_SECONDARY,
                     new FAHartLongAddress(0x26, 0x0A, 0x11, 0x22, 0x33)),
@@ -116,11 +111,11 @@ namespace FA.FdtFacilitation.Tests
 
             // Pass-through: FDT 1.2 documents in, FDT 2.0 objects out, on a helper that finds its transformer by itself.
             CommServiceTypeConversionHelper passThrough = new CommServiceTypeConversionHelper();
-            Guid dtm = Guid.NewGuid();
-            FAFdtPassThroughConnectRequest connectXml = new FAFdtPassThroughConnectRequest(mHart, dtm, helper.Transformer.CreateConnectRequestXml(
-                new HartConnectRequest(mHart, dtm, new Fdt.Dtm.Network.Hart.HartDeviceAddress(5, "LT-7", null, Fdt.Dtm.Network.Hart.HartDeviceAddress.AddressingModeSelection.P2P, null))));
+            Guid dtmSystemTag = Guid.NewGuid();
+            FAFdtPassThroughConnectRequest connectXml = new FAFdtPassThroughConnectRequest(Devices.Hart, dtmSystemTag, helper.Transformer.CreateConnectRequestXml(
+                new HartConnectRequest(Devices.Hart, dtmSystemTag, new Fdt.Dtm.Network.Hart.HartDeviceAddress(5, "LT-7", null, Fdt.Dtm.Network.Hart.HartDeviceAddress.AddressingModeSelection.P2P, null))));
             HartConnectRequest fdtConnect = Assert.IsType<HartConnectRequest>(passThrough.ConvertConnectRequestToFdt(connectXml));
-            Assert.Equal(new object[] { mHart, dtm, (byte)5, "LT-7" },
+            Assert.Equal(new object[] { Devices.Hart, dtmSystemTag, (byte)5, "LT-7" },
                 new object[] { fdtConnect.ProtocolId, fdtConnect.DtmSystemTag, fdtConnect.Address.ShortAddress, fdtConnect.Address.ShortTag });
             FAFdtPassThroughConnectResponse connectAnswer = Assert.IsType<FAFdtPassThroughConnectResponse>(passThrough.ConvertConnectResponseToCS(device.Connect(fdtConnect), connectXml));
             reference = connectAnswer.CommunicationReference;
@@ -149,8 +144,8 @@ namespace FA.FdtFacilitation.Tests
         [Fact]
         public void ProfibusDpv1RequestsSurviveTheTrip()
         {
-            CommServiceTypeConversionHelper helper = Helper(mProfibus);
-            SimulatedDevice device = new SimulatedDevice("FT-12", mProfibus, "PROFIBUS DPV1", helper.Transformer);
+            CommServiceTypeConversionHelper helper = Helper(Devices.Profibus);
+            SimulatedDevice device = new SimulatedDevice("FT-12", Devices.Profibus, "PROFIBUS DPV1", helper.Transformer);
 
             FADpv1ConnectResponse connected = Assert.IsType<FADpv1ConnectResponse>(Connect(helper, device, new FADpv1ConnectRequest
             {
@@ -182,8 +177,8 @@ namespace FA.FdtFacilitation.Tests
         [Fact]
         public void FFH1RequestsSurviveTheTrip()
         {
-            CommServiceTypeConversionHelper helper = Helper(mFF);
-            SimulatedDevice device = new SimulatedDevice("FIC-101", mFF, "FF H1", helper.Transformer);
+            CommServiceTypeConversionHelper helper = Helper(Devices.FF);
+            SimulatedDevice device = new SimulatedDevice("FIC-101", Devices.FF, "FF H1", helper.Transformer);
 
             FAFFH1ConnectResponse connected = Assert.IsType<FAFFH1ConnectResponse>(Connect(helper, device, new FAFFH1ConnectRequest { DtmSystemTag = Guid.NewGuid(), NodeId = 21 }));
             Assert.Equal(21, connected.NodeId);
@@ -241,8 +236,8 @@ namespace FA.FdtFacilitation.Tests
         [Fact]
         public void ISA100RequestsSurviveTheTripAlsoThroughTheListOverloads()
         {
-            CommServiceTypeConversionHelper helper = Helper(mIsa);
-            SimulatedDevice device = new SimulatedDevice("TT-201", mIsa, "ISA100", helper.Transformer);
+            CommServiceTypeConversionHelper helper = Helper(Devices.Isa);
+            SimulatedDevice device = new SimulatedDevice("TT-201", Devices.Isa, "ISA100", helper.Transformer);
 
             FAISA100ConnectRequest connect = new FAISA100ConnectRequest { DtmSystemTag = Guid.NewGuid(), Address = "FE80::1:2", Burst = 2, DeviceId = "00-1B-1E-F1-00-01", NodeId = 31, Tag = "TT-201" };
             ISA100ConnectRequest connectSent = Assert.IsType<ISA100ConnectRequest>(helper.Transformer.CreateConnectRequestFromXml(
